@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 using Balancity;
-using Balancity.Boosters;
 
 namespace Balancity
 {

@@ -27,7 +27,7 @@ namespace Balancity
             if (PlayerProfile.AutoSignInGameServices == true)
             {
                 Debug.Log("Triggering AUTO SIGN IN to game services , from player preferences");
-                Services.GameServices.SignIn();
+                Services.GameServices.SignIn(null);
             }
 
             // Telemetry, ads, invites and splash images start only inside this callback, which

@@ -343,7 +343,7 @@ namespace Balancity
 
             if (MonoSingleton<GameInput>.Instance.TouchCount == 2)
             {
-                MonoSingleton<HudBuildButtons>.Instance.HideBuildButtons();
+                MonoSingleton<HudBuildButtons>.Instance.HideBuildButtons(false);
                 var touch1 = MonoSingleton<GameInput>.Instance.GetTouchState(0);
                 var touch2 = MonoSingleton<GameInput>.Instance.GetTouchState(1);
 

@@ -190,7 +190,7 @@ namespace Balancity
                     }
 
                     string loc = I2.Loc.LocalizationManager.GetTermTranslation(key);
-                    return loc.Replace("[BLOCKTYPE]", BaseBlock.GetBlockName(m_blockType, m_level));
+                    return loc.Replace("[BLOCKTYPE]", BaseBlock.GetBlockName(m_blockType, m_level, false));
                 }
                 else
                 {

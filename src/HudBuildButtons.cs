@@ -414,16 +414,16 @@ namespace Balancity
 				{
 					t = 1 - t;
 				}
-				t = Math.Max(t, 0);
-				t = Math.Min(t, 1);
+				t = System.Math.Max(t, 0);
+				t = System.Math.Min(t, 1);
 
 				CanvasRenderer[] canvases = m_buildButtonsToolbar.GetComponentsInChildren<CanvasRenderer>();
 				float buttonMin = 100000000f;
 				float buttonMax = -100000000f;
 				foreach (CanvasRenderer canvas in canvases)
 				{
-					buttonMax = Math.Max(canvas.transform.position.x, buttonMax);
-					buttonMin = Math.Min(canvas.transform.position.x, buttonMin);
+					buttonMax = System.Math.Max(canvas.transform.position.x, buttonMax);
+					buttonMin = System.Math.Min(canvas.transform.position.x, buttonMin);
 				}
 				float buttonTotalWidth = buttonMax - buttonMin;
 
@@ -435,8 +435,8 @@ namespace Balancity
 					// first and disappears last. Example: at t = 0.5 the leftmost gets 2.5,
 					// clamped to 1, and the rightmost gets 0.5.
 					alpha *= 1 + 4 * (1 - (canvas.transform.position.x - buttonMin) / buttonTotalWidth);
-					alpha = Math.Max(alpha, 0);
-					alpha = Math.Min(alpha, 1);
+					alpha = System.Math.Max(alpha, 0);
+					alpha = System.Math.Min(alpha, 1);
 
 					canvas.SetAlpha(alpha);
 				}
@@ -768,7 +768,7 @@ namespace Balancity
 			{
 				float y = m_draggingTime - 0.1f;
 				y /= 0.1f;
-				y = Math.Min(y, 1);
+				y = System.Math.Min(y, 1);
 
 				float dpi = Screen.dpi;
 				// Screen.dpi reports 0 when unknown. 240 is then used, giving a factor of 1.
@@ -779,7 +779,7 @@ namespace Balancity
 				dpiFactor *= y;
 				uiTouchPosition.x += m_draggCursorFix.x * dpiFactor;
 				uiTouchPosition.y += m_draggCursorFix.y * dpiFactor;
-				worldTouchPosition = GameInput.TouchState.UIToWorldPos(uiTouchPosition.x, uiTouchPosition.y);
+				worldTouchPosition = GameInput.TouchState.UIToWorldPos(uiTouchPosition.x, uiTouchPosition.y, 0.0f);
 
 
 				// Dragging a ghost below the toolbar's first child for more than 0.5 s fades the
@@ -1213,7 +1213,7 @@ namespace Balancity
 			bool snapped = false;
 			foreach (float d in distances)
 			{
-				var myD = Math.Abs(d);
+				var myD = System.Math.Abs(d);
 				if (myD < ioAbsoluteSnapDistance)
 				{
 					ioSnapDistance = d;
@@ -1251,7 +1251,7 @@ namespace Balancity
 			for (int I = distances.Length - 1; I >= 0; --I)
 			{
 				var d = distances[I];
-				var myD = Math.Abs(d);
+				var myD = System.Math.Abs(d);
 				if (myD < absMinSnap)
 				{
 					snapDistance = d;
@@ -1264,7 +1264,7 @@ namespace Balancity
 					if (I > 1)
 					{
 						float heightBetween = (myPos.y - mySize.y * 0.5f) - (candidateBounds.center.y + candidateBounds.extents.y);
-						float absHeightBetween = Math.Abs(heightBetween);
+						float absHeightBetween = System.Math.Abs(heightBetween);
 						if (heightBetween > 0 && heightBetween < ioAbsoluteSnapYDistance)
 						{
 							ioSnapYDistance = heightBetween;

@@ -342,8 +342,8 @@ public class HudGoalDescription : MonoBehaviour {
     float currentDist = m_moveActualPosition - m_hiddenPosition;
 
     float t = currentDist / fullDist;
-    t = Math.Max(0.0f, t);
-    t = Math.Min(1.0f, t);
+    t = System.Math.Max(0.0f, t);
+    t = System.Math.Min(1.0f, t);
 
     Color c;
     c = m_progressText.color;

@@ -83,7 +83,7 @@ namespace Balancity
 
             //Free resources and fade out music
             AudioManager audio = MonoSingleton<AudioManager>.Instance;
-            audio.FadeOutMusic(duration:1.0f);
+            audio.FadeOutMusic(fadeOutTime:1.0f);
 
             //Disable Gravity
             LevelConfig.SetGravity(false);

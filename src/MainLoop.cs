@@ -1300,7 +1300,7 @@ namespace Balancity
         public void LoadSlot(int slot)
         {
             m_debugGS = new GameState();
-            if (m_debugGS.Load("balance_" + slot.ToString("00")) == GameState.GameStateError.NoError)
+            if (m_debugGS.Load("balance_" + slot.ToString("00")) == GameState.LoadResult.Sucessfull)
             {
                 if (IsPaused()) UnPauseGame();
                 Debug.Log("Load Scene from game state!");

@@ -974,7 +974,7 @@ namespace Balancity
 
 			public void UnlockBuildSlots(int count)
 			{
-				unlockedBuildSlots = Math.Max(unlockedBuildSlots, count);
+				unlockedBuildSlots = System.Math.Max(unlockedBuildSlots, count);
 			}
 
 			public int GetUnlockedBuildSlots()

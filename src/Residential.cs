@@ -98,7 +98,7 @@ namespace Balancity
 				m_happinessFactor = PolutionManager.CalculateHappinessFactorAt(pos);
 				// Floored, with a default of 10. A factor of 0.95 gives 9 (Polluted), 1.15 gives
 				// 11 (Normal) and 1.2 gives 12 (Happy).
-				m_population = (int) Math.Floor(m_defaultPopulation * m_happinessFactor);
+				m_population = (int) System.Math.Floor(m_defaultPopulation * m_happinessFactor);
 
 				if (m_population < m_defaultPopulation)
 					m_populationState = PopulationState.Polluted;

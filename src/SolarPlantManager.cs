@@ -96,7 +96,7 @@ namespace Balancity
                 {
                     // Smoke is created on the first heating frame and destroyed in StopHeating, so
                     // each entry has at most one.
-                    GlobalConfigRef config = MonoSingleton<ProgressionManager>.Instance.GetGlobalConfig();
+                    GlobalConfig config = MonoSingleton<ProgressionManager>.Instance.GetGlobalConfig();
                     m_smokeParticle = (GameObject)GameObject.Instantiate(config.GetUIReferences().m_solarPlantHeatingFx);
                 }
                 m_smokeParticle.transform.position = m_block.GetWorldPivot();

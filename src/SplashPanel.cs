@@ -152,7 +152,7 @@ namespace Balancity
                     Debug.Log("Try to load autosave");
                     // Only a load with no error is used; any load error falls through to the main
                     // menu.
-                    if (autoSaveState.LoadAutoSave() == GameState.ELoadError.None)
+                    if (autoSaveState.LoadAutoSave() == GameState.LoadResult.Sucessfull)
                     {
                         Loading.Instance.LoadSceneForGameState(autoSaveState, true);
                         success = true;

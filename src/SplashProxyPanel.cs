@@ -1,6 +1,6 @@
 using UnityEngine;
 using Balancity.Services;
-using Balancity.Services.OnlineServices;
+using static Balancity.Services.OnlineServices;
 
 namespace Balancity
 {

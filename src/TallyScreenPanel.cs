@@ -92,7 +92,7 @@ namespace Balancity
             Debug.Log("Show game over ad: " + zoneName);
             if(Ads.IsReady(adType, zoneName))
             {
-                Ads.Show(adType, zoneName);
+                Ads.Show(adType, zoneName, null);
             }
         }
 

@@ -98,10 +98,10 @@ namespace Balancity
             // Se o balão estiver próximo de sair da area visivel ele é puxado pra dentro
             if (screenPoint.x < 0.1 || screenPoint.x > 0.9 || screenPoint.y < 0.1 || screenPoint.y > 0.9)
             {
-                screenPoint.x = Math.Min(0.9f, screenPoint.x);
-                screenPoint.x = Math.Max(0.1f, screenPoint.x);
-                screenPoint.y = Math.Min(0.9f, screenPoint.y);
-                screenPoint.y = Math.Max(0.1f, screenPoint.y);
+                screenPoint.x = System.Math.Min(0.9f, screenPoint.x);
+                screenPoint.x = System.Math.Max(0.1f, screenPoint.x);
+                screenPoint.y = System.Math.Min(0.9f, screenPoint.y);
+                screenPoint.y = System.Math.Max(0.1f, screenPoint.y);
 
                 pos = cam.ViewportToWorldPoint(screenPoint);
                 this.transform.position = pos;

@@ -64,10 +64,10 @@ namespace Balancity.LevelScript
 				blockCount = MonoSingleton<MainLoop>.Instance.GetBlockCount(m_waitForBlockType, m_waitForBlockLevel);
 				if (m_manualTracker != null && m_goalUpdateIt)
 				{
-					Debug.Log("UPDATE TRACKER:" + Math.Max(0, blockCount - blockCountAtStart));
+					Debug.Log("UPDATE TRACKER:" + System.Math.Max(0, blockCount - blockCountAtStart));
 					// Progress is clamped at 0 because blocks can be lost, pushing the count below
 					// the starting value.
-					m_manualTracker.UpdateCount(Math.Max(0, blockCount - blockCountAtStart));
+					m_manualTracker.UpdateCount(System.Math.Max(0, blockCount - blockCountAtStart));
 				}
 			}
 		}

@@ -416,7 +416,7 @@ internal class OnlineServices
         {
             int error;
             var succResult = JALVIRIATools.ReadToMemoryStream(fileName, memStream, out error);
-            if (succResult == JALVIRIATools.IOResultCode.Success)
+            if (succResult == JALVIRIATools.IOResultCode.Ok)
             {
                 Debug.Log("Loaded Local Cloud Data Cache");
 
