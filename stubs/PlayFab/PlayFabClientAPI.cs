@@ -15,13 +15,18 @@ namespace PlayFab
             return PlayFabStandIn.PlayerId != null;
         }
 
-        /// <summary>Succeeds for any non-empty device id; the player id is a stable hash of it.</summary>
+        /// <summary>Succeeds for any non-empty device id unless offline; the player id is a stable hash of it.</summary>
         public static void LoginWithAndroidDeviceID(LoginWithAndroidDeviceIDRequest request, Action<LoginResult> resultCallback,
             Action<PlayFabError> errorCallback, object customData = null)
         {
             if (string.IsNullOrEmpty(request.AndroidDeviceId))
             {
                 errorCallback?.Invoke(new PlayFabError("AndroidDeviceId is required"));
+                return;
+            }
+            if (PlayFabStandIn.Offline)
+            {
+                errorCallback?.Invoke(new PlayFabError("Cannot reach the server"));
                 return;
             }
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(request.AndroidDeviceId));

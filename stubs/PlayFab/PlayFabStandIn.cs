@@ -23,6 +23,9 @@ namespace PlayFab
         /// <summary>Title display names per player id.</summary>
         public static Dictionary<string, string> DisplayNames { get; } = new Dictionary<string, string>();
 
+        /// <summary>When true, the server cannot be reached: login answers an error.</summary>
+        public static bool Offline { get; set; }
+
         /// <summary>The logged-in player's id; null before login.</summary>
         public static string PlayerId { get; internal set; }
 
@@ -60,6 +63,7 @@ namespace PlayFab
             Statistics.Clear();
             DisplayNames.Clear();
             PlayerId = null;
+            Offline = false;
         }
     }
 }
