@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using Balancity.Host;
 using GooglePlayGames;
 using UnityEngine;
@@ -26,20 +25,6 @@ namespace Balancity.Tests
             EngineDriver.Reset();
             if (newDevice) File.Delete(ProgressionFile);
             return Start(config);
-        }
-
-        private static void SetSaveVersion(string file, int major)
-        {
-            byte[] bytes = File.ReadAllBytes(file);
-            var formatter = new BinaryFormatter();
-            var input = new MemoryStream(bytes);
-            object version = formatter.Deserialize(input);
-            version.GetType().GetField("mayor").SetValue(version, major);
-            using (FileStream output = File.Create(file))
-            {
-                formatter.Serialize(output, version);
-                output.Write(bytes, (int)input.Position, bytes.Length - (int)input.Position);
-            }
         }
 
         private static Achievement CreateAchievement(string id, int steps)
@@ -83,7 +68,7 @@ namespace Balancity.Tests
             progression.MaxHeight = 42;
             EngineDriver.Frame();
 
-            SetSaveVersion(ProgressionFile, 8);
+            SaveFile.SetVersion(ProgressionFile, 8);
             progression = Restart();
             Assert.Equal(0, progression.GetCreditsCount());
             Assert.Equal(0, progression.MaxHeight);
@@ -91,7 +76,7 @@ namespace Balancity.Tests
             progression.AddCredits(50);
             progression.MaxHeight = 42;
             EngineDriver.Frame();
-            SetSaveVersion(ProgressionFile, 9);
+            SaveFile.SetVersion(ProgressionFile, 9);
             progression = Restart();
             Assert.Equal(ProgressionManager.OLD_STARTERCREDITS + 50, progression.GetCreditsCount());
             Assert.Equal(42, progression.MaxHeight);
