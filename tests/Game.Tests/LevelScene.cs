@@ -120,16 +120,24 @@ namespace Balancity.Tests
         /// </summary>
         public static BaseBlock Build(BlockType type, Vector2 world, int holdFrames = 2)
         {
-            if (!HudBuildButtons.Instance.GetBuildButtonsToolbar().activeSelf)
-            {
-                HudBuildButtons.Instance.ToggleBuildButtons();
-            }
-            Button(type).Select();
+            Select(Button(type));
             List<BaseBlock> before = Blocks();
             Touch(world, holdFrames);
             BaseBlock block = Blocks().Find(b => !before.Contains(b));
             EngineDriver.RunUntil(() => block == null || !block.IsRegisteredInSmoothUpdate, 2.0f);
             return block;
+        }
+
+        /// <summary>
+        /// Opens the build toolbar if it is hidden (the build button's click), then taps the tool.
+        /// </summary>
+        public static void Select(HudToolButton tool)
+        {
+            if (!HudBuildButtons.Instance.GetBuildButtonsToolbar().activeSelf)
+            {
+                HudBuildButtons.Instance.ToggleBuildButtons();
+            }
+            tool.Select();
         }
 
         /// <summary>

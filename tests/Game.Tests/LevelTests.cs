@@ -196,5 +196,179 @@ namespace Balancity.Tests
             Assert.Equal(0, PopulationAfterCheck());
             Assert.Empty(Errors());
         }
+
+        [Fact]
+        public void TwoPopulatedNeighbourHomesMergeIntoOneNextLevelHomeButAHomeBesideAnOfficeDoesNot()
+        {
+            LevelScene.Start();
+            PowerAndJobs();
+            Home(new Vector2(0.0f, 0.0f));
+            LevelScene.Build(BlockType.Office, new Vector2(1.05f, 0.0f));
+
+            Assert.Equal(10, PopulationAfterCheck());
+            Assert.Equal(1, LevelScene.MainLoop.GetBlockCount(BlockType.Residential));
+            Home(new Vector2(-1.05f, 0.0f));
+            EngineDriver.RunSeconds(1.1f);
+
+            Assert.Equal(0, LevelScene.MainLoop.GetBlockCount(BlockType.Residential, 0));
+            BaseBlock merged = LevelScene.Blocks().Single(b => b.GetBlockType() == BlockType.Residential);
+            Assert.Equal(1, merged.BlockLevel);
+            Assert.Equal(-0.509f, merged.transform.position.x, 3);
+            Assert.Equal(10, PopulationAfterCheck());
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void HoldingTheDestroyToolOnABlockForASecondDestroysAndUnregistersIt()
+        {
+            LevelScene.Start();
+            BaseBlock terrace = LevelScene.Build(BlockType.Terrace, new Vector2(0.0f, 0.0f));
+            LevelScene.Build(BlockType.Terrace, new Vector2(2.0f, 0.0f));
+            LevelScene.Select(LevelScene.DestroyButton);
+
+            LevelScene.Touch(new Vector2(4.0f, 0.5f), 40);
+            LevelScene.Touch(new Vector2(0.0f, 0.5f), 15);
+            Assert.True(terrace != null);
+            Assert.Equal(Color.white, terrace.GetComponent<SpriteRenderer>().color);
+            LevelScene.Touch(new Vector2(0.0f, 0.5f), 32);
+
+            Assert.True(terrace == null);
+            Assert.Single(LevelScene.Blocks());
+            Assert.Equal(1, LevelScene.MainLoop.GetBlockCount(BlockType.Terrace));
+            Assert.Contains(Resources.FindObjectsOfTypeAll<ParticleSystem>(), p => p.name == "BlockExplosion(Clone)");
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void EachSecondTheCityLinksPowerAndJobsAndPollutionLowersHappinessPopulationAndApproval()
+        {
+            LevelScene.Start();
+            PowerAndJobs();
+            Residential home = Home(new Vector2(0.0f, 0.0f));
+
+            Assert.Equal(10, PopulationAfterCheck());
+            Assert.IsType<Windmill>(home.EnergyBlock);
+            Assert.IsType<Office>(home.OfficeBlock);
+            Assert.Equal(70, ApprovalRatingManager.Instance.GetRating());
+            LevelScene.Build(BlockType.PowerPlant, new Vector2(3.0f, 0.0f));
+
+            Assert.Equal(8, PopulationAfterCheck());
+            Assert.Equal(0.8f, ResidentialManager.Instance.AverageHappinessFactor, 3);
+            EngineDriver.RunSeconds(3.0f);
+            Assert.InRange(ApprovalRatingManager.Instance.GetRating(), 56, 67);
+
+            home.transform.position = new Vector3(4.5f, 6.0f, 0.0f);
+            Assert.Equal(0, PopulationAfterCheck());
+            Assert.Null(home.EnergyBlock);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void APopulatedHomeRaisesTheMaxHeightAndEachHeightStepPaysItsCoinsOnce()
+        {
+            LevelScene.Start();
+            int credits = ProgressionManager.Instance.GetCreditsCount();
+            PowerAndJobs();
+            Home(new Vector2(6.0f, 4.0f));
+            Home(new Vector2(0.0f, 0.5f));
+
+            Assert.True(EngineDriver.RunUntil(() => ProgressionManager.Instance.GetCreditsCount() == credits + 10, 8.0f));
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.MainLoop.MaxHeight == 15, 3.0f));
+            Assert.Equal(15, ProgressionManager.Instance.MaxHeight);
+            EngineDriver.RunSeconds(5.0f);
+            Assert.Equal(credits + 10, ProgressionManager.Instance.GetCreditsCount());
+            Assert.Equal(10, LevelScene.MainLoop.CreditsWon);
+            Assert.Equal(15, LevelScene.MainLoop.MaxHeight);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void ReachingTheMilestonePopulationUnlocksTheSpecialBuildingWhichAdvancesTheMilestoneWithACelebration()
+        {
+            LevelScene.Start();
+            PowerAndJobs();
+            Home(new Vector2(0.0f, 0.0f));
+
+            Assert.Equal(10, PopulationAfterCheck());
+            LevelScene.Select(LevelScene.Button(BlockType.SpecialBuilding));
+            Assert.False(LevelScene.Button(BlockType.SpecialBuilding).Selected);
+            Home(new Vector2(2.0f, 0.0f));
+            Assert.Equal(20, PopulationAfterCheck());
+            Assert.True(LevelScene.Button(BlockType.SpecialBuilding).Enabled);
+            Assert.False(LevelScene.Button(BlockType.Residential).Enabled);
+            LevelScene.Build(BlockType.SpecialBuilding, new Vector2(0.0f, 3.0f));
+
+            Assert.Equal(1, LevelScene.MainLoop.CurrentMilestone);
+            Assert.Equal(20.0f, LevelScene.MainLoop.HeightLimit);
+            Assert.True(ProgressionManager.Instance.HasFinishedLevel("FreeBuild_1"));
+            Assert.Contains(Resources.FindObjectsOfTypeAll<Transform>(), t => t.name == "Fireworks(Clone)");
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.Hud.CurrentPanel != null, 1.0f));
+            MilestoneCelebration celebration = Assert.IsType<MilestoneCelebration>(LevelScene.Hud.CurrentPanel);
+            Assert.Equal("100", celebration.GetComponentsInChildren<UnityEngine.UI.Text>()[0].text);
+            Assert.True(LevelScene.MainLoop.IsPaused());
+            celebration.ClosePanel();
+            EngineDriver.Frame();
+            Assert.False(LevelScene.MainLoop.IsPaused());
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void TwoFingersPanAndZoomTheCameraWithinItsLimitsAndLookAtMovesItThere()
+        {
+            LevelScene.Start();
+            Camera camera = Camera.main;
+            void Fingers(float left, float right)
+            {
+                EngineDriver.SetTouches(EngineDriver.MakeTouch(0, new Vector2(left, 900.0f), TouchPhase.Moved),
+                    EngineDriver.MakeTouch(1, new Vector2(right, 900.0f), TouchPhase.Moved));
+                EngineDriver.Frames(3);
+            }
+
+            Fingers(400.0f, 680.0f);
+            Fingers(400.0f + 1920.0f / 14.0f, 680.0f + 1920.0f / 14.0f);
+            Assert.Equal(-1.0f, camera.transform.position.x, 3);
+            Fingers(397.0f, 957.0f);
+            Assert.Equal(3.5f, camera.orthographicSize, 3);
+            Fingers(652.0f, 702.0f);
+            Assert.Equal(20.0f, camera.orthographicSize, 3);
+            EngineDriver.SetTouches();
+            EngineDriver.Frames(2);
+
+            CameraController.Instance.LookAt(new Vector2(100.0f, 8.0f), 5.0f);
+            EngineDriver.RunSeconds(3.0f);
+            Assert.InRange(camera.orthographicSize, 4.8f, 5.2f);
+            Assert.Equal(20.0f - camera.orthographicSize * camera.aspect, camera.transform.position.x, 3);
+            Assert.InRange(camera.transform.position.y, 7.5f, 8.5f);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void TheAdvisorTypesItsTextAndIsDismissedTheAlertsFollowTheDisastersAndTheCounterShowsCredits()
+        {
+            LevelScene.Start(scene => scene.HudPrefab.GetComponent<HudMenuManager>().m_alertFire.SetActive(true));
+            HudMenuManager hud = LevelScene.Hud;
+            Advisor advisor = Advisor.Instance;
+
+            Assert.False(hud.m_alertFire.activeSelf);
+            Vector3 cameraPos = Camera.main.transform.position;
+            hud.OnClickAlertFire();
+            EngineDriver.Frame();
+            Assert.Equal(cameraPos, Camera.main.transform.position);
+
+            Assert.True(advisor.ShowText("Build homes"));
+            Assert.False(advisor.ShowText("Too soon"));
+            Assert.True(EngineDriver.RunUntil(() => advisor.m_advisorTextNoImage.text == "Build homes", 2.0f));
+            Assert.True(advisor.m_advisorPanel.activeSelf);
+            advisor.OnAdvisorTap();
+            Assert.True(EngineDriver.RunUntil(() => !advisor.m_advisorPanel.activeSelf, 1.0f));
+            Assert.True(advisor.ShowText("Bye"));
+            Assert.True(EngineDriver.RunUntil(() => !advisor.m_advisorPanel.activeSelf && advisor.IsIdle(), 6.0f));
+
+            Assert.Equal("0", hud.m_hudCreditsText.text);
+            ProgressionManager.Instance.AddCredits(1234);
+            EngineDriver.Frame();
+            Assert.Equal("1,234", hud.m_hudCreditsText.text);
+            Assert.Empty(Errors());
+        }
     }
 }
