@@ -88,6 +88,14 @@ namespace Balancity.Tests
         }
 
         /// <summary>
+        /// The message a message box panel shows.
+        /// </summary>
+        public static string MessageOf(BaseMenuPanel panel)
+        {
+            return panel.GetComponentsInChildren<Text>().Single(text => text.gameObject.name == "Text").text;
+        }
+
+        /// <summary>
         /// A scene panel: inactive until the manager opens it.
         /// </summary>
         public static T Panel<T>(Transform parent) where T : BaseMenuPanel
@@ -118,7 +126,8 @@ namespace Balancity.Tests
         }
 
         /// <summary>
-        /// A message box on host: its message term, and one button per term, each calling onClick.
+        /// A message box on host: its message term and one button per term; the last button is
+        /// the one the back key presses.
         /// </summary>
         public static MessageBox Box(GameObject host, GameObject panelPrefab, string message, params string[] buttonTerms)
         {
@@ -128,6 +137,7 @@ namespace Balancity.Tests
             {
                 m_messageTerm = message,
                 m_buttons = buttonTerms.Select(term => new MessageBox.Button { m_textTerm = term, m_onClick = new Button.ButtonClickedEvent() }).ToArray(),
+                m_cancelButtonIdx = buttonTerms.Length - 1,
             });
             return box;
         }
