@@ -97,6 +97,7 @@ namespace Balancity.Tests
 
             scene.UpdatePanel.OpenUpdate();
             Assert.Equal(Progression.GetGlobalConfig().GetStoreConfig().m_googlePlayUpdateUrl, EngineDriver.LastOpenedUrl);
+            Assert.Empty(Errors());
         }
 
         [Theory]
@@ -118,6 +119,7 @@ namespace Balancity.Tests
                 EngineDriver.Frames(2);
             }
             Assert.Same(scene.Splash, scene.Manager.CurrentPanel);
+            Assert.Empty(Errors());
         }
 
         [Fact]
@@ -141,7 +143,8 @@ namespace Balancity.Tests
 
             Progression.AddFinishedLevel("_T02_NEW");
             Progression.UnlockScenario("CityA");
-            scene.Main.OnEnterPanel();
+            LoadScene(MainMenuManager.SceneName);
+            Assert.Same(scene.Main, scene.Manager.CurrentPanel);
             Assert.False(scene.NewChallenges.activeSelf);
             Assert.False(scene.NewScenarios.activeSelf);
             Assert.Empty(Errors());
@@ -476,6 +479,7 @@ namespace Balancity.Tests
             Assert.False(AudioManager.Instance.MusicEnabled);
             Assert.True(AudioManager.Instance.SoundFxEnabled);
             AssertMixer(-80f, 0f);
+            Assert.Empty(Errors());
         }
 
         private static void AssertMixer(float music, float sound)

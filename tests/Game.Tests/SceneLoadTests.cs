@@ -61,6 +61,7 @@ namespace Balancity.Tests
 
             Hint hint = Loading.Instance.GetComponentsInChildren<Hint>()[0];
             Assert.Contains(hint.GetComponent<Text>().text, hints);
+            Assert.Empty(Errors());
         }
     }
 }
