@@ -29,11 +29,6 @@ namespace Balancity.Tests
             Assert.Empty(Errors());
         }
 
-        private static int LastLogIndex(string text)
-        {
-            return EngineDriver.Log.ToList().FindLastIndex(line => line.Contains(text));
-        }
-
         [Fact]
         public void PauseMenuAndAppPausePauseAndAutosaveAndTheGameResumesWhenThePanelsClose()
         {

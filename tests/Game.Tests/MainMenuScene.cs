@@ -179,6 +179,11 @@ namespace Balancity.Tests
 
         protected static ProgressionManager Progression => ProgressionManager.Instance;
 
+        protected static int LastLogIndex(string text)
+        {
+            return EngineDriver.Log.ToList().FindLastIndex(line => line.Contains(text));
+        }
+
         /// <summary>
         /// Boots as the host does and runs until the main menu has loaded and its first panels
         /// have had their frames.

@@ -9,11 +9,6 @@ namespace Balancity.Tests
 {
     public class SceneLoadTests : MenuTest
     {
-        private static int LastLogIndex(string text)
-        {
-            return EngineDriver.Log.ToList().FindLastIndex(line => line.Contains(text));
-        }
-
         [Fact]
         public void LoadSceneGoesThroughTheEmptySceneAndReloadBuildsTheSceneAgain()
         {
