@@ -18,6 +18,7 @@ namespace Balancity.Tests
     {
         public const string FreeBuild = "FreeBuild";
         public const int BlocksLayer = 8;
+        public const int TreeOverlapLayer = 9;
 
         private readonly Dictionary<(BlockType, int), GameObject> m_prefabs = new Dictionary<(BlockType, int), GameObject>();
 
@@ -157,6 +158,7 @@ namespace Balancity.Tests
         private void Build(string name, Action<LevelScene> setup)
         {
             m_prefabs.Clear();
+            EngineDriver.SetLayerCollisionMask(TreeOverlapLayer, 1 << TreeOverlapLayer);
             List<GameObject> roots = new List<GameObject>();
             GameObject Root(string rootName)
             {
@@ -338,7 +340,16 @@ namespace Balancity.Tests
                     w.m_wheelTransform.localPosition = new Vector3(0.0f, 1.0f, 0.0f);
                 })),
                 Setup(BlockType.SolarPlant, Block<SolarPlant>(BlockType.SolarPlant, 0, s => s.m_powerOutput = 4)),
-                Setup(BlockType.Tree, Block<ParkTree>(BlockType.Tree, 0)),
+                Setup(BlockType.Tree, Block<ParkTree>(BlockType.Tree, 0, t =>
+                {
+                    GameObject overlap = Child(t.gameObject, "Overlap");
+                    overlap.layer = TreeOverlapLayer;
+                    BoxCollider2D canopy = overlap.AddComponent<BoxCollider2D>();
+                    canopy.size = new Vector2(1.5f, 1.0f);
+                    canopy.offset = new Vector2(0.0f, 0.5f);
+                    canopy.isTrigger = true;
+                    overlap.AddComponent<ParkTreeOverlap>();
+                })),
                 Setup(BlockType.Elevator, Block<Elevator>(BlockType.Elevator, 0, e =>
                 {
                     e.m_elevatorBoxPrefab = Vehicle("ElevatorBox");

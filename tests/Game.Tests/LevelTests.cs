@@ -148,6 +148,22 @@ namespace Balancity.Tests
         }
 
         [Fact]
+        public void ATreeBuiltOverAnOlderTreeFadesAwayAndLeavesTheCity()
+        {
+            LevelScene.Start();
+            BaseBlock older = LevelScene.Build(BlockType.Tree, new Vector2(0.0f, 0.0f));
+            BaseBlock younger = LevelScene.Build(BlockType.Tree, new Vector2(1.2f, 0.0f));
+            int Trees() => Resources.FindObjectsOfTypeAll<SpriteRenderer>().Count(r => r.name == "Tree_0(Clone)");
+
+            Assert.True(younger == null);
+            Assert.Same(older, LevelScene.Blocks().Single());
+            Assert.Equal(2, Trees());
+            EngineDriver.RunSeconds(1.0f);
+            Assert.Equal(1, Trees());
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
         public void RoadsTrainStationsAndElevatorsRunTheirVehiclesAndStationsKeepAChopper()
         {
             LevelScene.Start();
