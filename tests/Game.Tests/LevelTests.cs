@@ -83,17 +83,16 @@ namespace Balancity.Tests
             LevelScene.Start();
             BlockType[] kinds =
             {
-                BlockType.Basic, BlockType.Residential, BlockType.Office, BlockType.Terrace, BlockType.PowerPlant,
-                BlockType.Windmill, BlockType.SolarPlant, BlockType.Tree, BlockType.Elevator, BlockType.FireStation,
-                BlockType.PoliceStation, BlockType.Hospital, BlockType.TrainStation, BlockType.Highway, BlockType.PlaneTunnel,
+                BlockType.Residential, BlockType.Office, BlockType.Terrace, BlockType.PowerPlant, BlockType.Windmill,
+                BlockType.SolarPlant, BlockType.Tree, BlockType.Elevator, BlockType.FireStation, BlockType.PoliceStation,
+                BlockType.Hospital, BlockType.TrainStation, BlockType.Highway, BlockType.PlaneTunnel,
             };
 
             Assert.Null(LevelScene.Button(BlockType.Basic));
             Assert.False(LevelScene.Button(BlockType.ControlTower).Enabled);
-            for (int i = 1; i < kinds.Length; i++)
+            for (int i = 0; i < kinds.Length; i++)
             {
-                Vector2 pos = new Vector2(-6.0f + 2.0f * (i % 7), 3.0f * (i / 7));
-                BaseBlock block = LevelScene.Build(kinds[i], pos);
+                BaseBlock block = LevelScene.Build(kinds[i], new Vector2(-4.0f + 2.0f * (i % 5), 3.0f * (i / 5)));
                 Assert.Equal(kinds[i], block.GetBlockType());
                 Assert.Equal(1, LevelScene.MainLoop.GetBlockCount(kinds[i]));
             }
@@ -167,7 +166,7 @@ namespace Balancity.Tests
         public void RoadsTrainStationsAndElevatorsRunTheirVehiclesAndStationsKeepAChopper()
         {
             LevelScene.Start();
-            Highway road = (Highway)LevelScene.Build(BlockType.Highway, new Vector2(0.0f, 0.0f));
+            LevelScene.Build(BlockType.Highway, new Vector2(0.0f, 0.0f));
             LevelScene.Build(BlockType.TrainStation, new Vector2(3.0f, 0.0f));
             LevelScene.Build(BlockType.Elevator, new Vector2(-3.0f, 0.0f));
             BasicStation[] stations =
