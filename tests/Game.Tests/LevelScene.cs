@@ -326,8 +326,8 @@ namespace Balancity.Tests
             return new[]
             {
                 Setup(BlockType.Basic, Block<BaseBlock>(BlockType.Basic, 0)),
-                Setup(BlockType.Residential, Mergeable(Block<Residential>(BlockType.Residential, 0, r => Consumer(r)), right),
-                    LevelOf(Block<Residential>(BlockType.Residential, 1, r => Consumer(r), 2.0f))),
+                Setup(BlockType.Residential, Mergeable(Block<Residential>(BlockType.Residential, 0, Consumer), right),
+                    LevelOf(Block<Residential>(BlockType.Residential, 1, Consumer, 2.0f))),
                 Setup(BlockType.Office, Mergeable(Block<Office>(BlockType.Office, 0, Employer), right),
                     LevelOf(Block<Office>(BlockType.Office, 1, Employer, 2.0f))),
                 Setup(BlockType.Terrace, Block<Terrace>(BlockType.Terrace, 0)),
