@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Balancity.Host;
+using Balancity.Services;
+using DeltaDNA;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.Analytics;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Balancity.Tests
+{
+    /// <summary>
+    /// The jobs of the outside services, each on a booted game (the boot scene's persistent objects,
+    /// services started, main menu loaded).
+    /// </summary>
+    public class ServiceTests : EngineTest
+    {
+        public ServiceTests()
+        {
+            // GameServices keeps one store for the process; each test starts with a new one.
+            typeof(GameServices).GetField("s_gameStore", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, new GameStore());
+        }
+
+        private static GlobalConfig Boot(Action<GlobalConfig> configure = null)
+        {
+            GlobalConfig config = BootScene.CreateGlobalConfig();
+            configure?.Invoke(config);
+            BootScene.Build(config);
+            Assert.True(EngineDriver.RunUntil(Program.MainMenuLoaded, 30.0f));
+            return config;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        private static GameObject TextChild(GameObject parent, string name)
+        {
+            GameObject child = Child(parent, name);
+            child.AddComponent<Text>();
+            return child;
+        }
+
+        private static string TextOf(GameObject go)
+        {
+            return go.GetComponent<Text>().text;
+        }
+
+        private static MessageBox MessageBoxChild(GameObject parent, string name, string messageTerm)
+        {
+            GameObject panelPrefab = EngineDriver.CreatePrefab(name + "Panel");
+            MessageBoxPanel panel = panelPrefab.AddComponent<MessageBoxPanel>();
+            SceneData.Set(panel, "m_messageText", TextChild(panelPrefab, "Message").GetComponent<Text>());
+            MessageBox box = Child(parent, name).AddComponent<MessageBox>();
+            SceneData.Set(box, "m_panelPrefab", panelPrefab);
+            SceneData.Set(box, "m_buttons", new MessageBox.Definition { m_messageTerm = messageTerm, m_buttons = new MessageBox.Button[0] });
+            return box;
+        }
+
+        private static void BuildStorePanel(GameObject prefab)
+        {
+            StoreMenu store = prefab.AddComponent<StoreMenu>();
+            SceneData.Set(store, "m_offerCardsRef", Child(prefab, "Offers"));
+            SceneData.Set(store, "m_workingScreen", Child(prefab, "Working"));
+            SceneData.Set(store, "m_backButton", Child(prefab, "Back").AddComponent<Button>());
+            SceneData.Set(store, "m_msgBoxPurchaseSucessfull", MessageBoxChild(prefab, "Thanks", "store_thanks"));
+            SceneData.Set(store, "m_msgBoxPurchaseFailed", MessageBoxChild(prefab, "Failed", "store_failed"));
+            SceneData.Set(store, "m_msgBoxInitFailed", MessageBoxChild(prefab, "InitFailed", "store_init_failed"));
+        }
+
+        private static GameObject OfferCardPrefab()
+        {
+            GameObject prefab = EngineDriver.CreatePrefab("OfferCard");
+            GameObject bestValue = Child(prefab, "BestValue");
+            bestValue.SetActive(false);
+            var card = prefab.AddComponent<StoreOfferCard>();
+            card.m_bestValue = bestValue;
+            card.m_offerTitle = TextChild(prefab, "Title");
+            card.m_offerPrice = TextChild(prefab, "Price");
+            card.m_itemReferences = Enumerable.Range(0, 2).Select(i => new StoreOfferCard.ItemRef
+            {
+                m_itemCount = TextChild(prefab, "Count" + i),
+                m_itemLogo = Child(prefab, "Logo" + i)
+            }).ToArray();
+            return prefab;
+        }
+
+        private static StoreConfig.StoreOffer Offer(string productId, GameObject card, params StoreConfig.StoreOfferItem[] items)
+        {
+            return new StoreConfig.StoreOffer { m_productId = productId, m_cardPrefab = card, m_items = items };
+        }
+
+        private static StoreConfig.StoreOfferItem Item(StoreConfig.EItemType type, int amount,
+            Powerup.EPowerupType powerup = Powerup.EPowerupType.SlowDown)
+        {
+            return new StoreConfig.StoreOfferItem { m_type = type, m_amount = amount, m_powerupType = powerup };
+        }
+
+        [Fact]
+        public void StoreListsItsOffersDeclinesUnpaidPurchasesAndCreditsOnlyGrantedReceiptsOfTheBoughtProduct()
+        {
+            GameObject card = OfferCardPrefab();
+            StoreConfig.StoreOffer coins = Offer("coins_500", card, Item(StoreConfig.EItemType.Coins, 1500),
+                Item(StoreConfig.EItemType.Powerup, 2, Powerup.EPowerupType.Move));
+            coins.m_showBestValue = true;
+            StoreConfig.StoreOffer noAds = Offer("no_ads", card, Item(StoreConfig.EItemType.MayorTip, 1));
+            StoreConfig.StoreOffer donation = Offer("donation", card, Item(StoreConfig.EItemType.Coins, 100));
+            donation.m_category = StoreConfig.EOfferCategory.Donation;
+            GlobalConfig config = Boot(c =>
+            {
+                c.GetStoreConfig().m_storeOffers = new[] { coins, noAds, donation };
+                BuildStorePanel(c.GetStoreConfig().m_storeMenuPanelPrefab);
+            });
+            LocalizationStandIn.Terms["store_PaymentDeclined"] = "Payment declined";
+            LocalizationStandIn.Terms["store_thanks"] = "Thank you!";
+            ProgressionManager progression = ProgressionManager.Instance;
+            var menus = new GameObject("Menus").AddComponent<MainMenuManager>();
+
+            menus.OpenPanelPrefab(config.GetStoreConfig().m_storeMenuPanelPrefab);
+            EngineDriver.Frame();
+
+            StoreMenu store = Assert.IsType<StoreMenu>(menus.CurrentPanel);
+            StoreOfferCard[] cards = store.GetComponentsInChildren<StoreOfferCard>();
+            Assert.Equal(new[] { "coins_500", "no_ads" }, cards.Select(c => TextOf(c.m_offerTitle)));
+            Assert.Equal("-", TextOf(cards[0].m_offerPrice));
+            Assert.Equal(new[] { "1,500", "2" }, cards[0].m_itemReferences.Select(r => TextOf(r.m_itemCount)));
+            Assert.False(cards[1].m_itemReferences[1].m_itemCount.activeSelf);
+            Assert.Equal(new[] { true, false }, cards.Select(c => c.m_bestValue.activeSelf));
+            Assert.False(store.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Working").gameObject.activeSelf);
+
+            cards[0].Purchase();
+            EngineDriver.Frame();
+            Assert.Equal("Payment declined", menus.CurrentPanel.GetComponentsInChildren<Text>().Single().text);
+            Assert.Equal(0, progression.GetCreditsCount());
+            Assert.Empty(Errors());
+
+            PurchasingStandIn.CompletePurchase("no_ads");
+            EngineDriver.Frame();
+            Assert.False(progression.HasNoAdsToken());
+            Assert.Contains(Errors(), line => line.Contains("product ID mismatch"));
+
+            PurchasingStandIn.GrantNextPurchase("coins_500");
+            cards[0].Purchase();
+            EngineDriver.Frame();
+            Assert.Equal(1500, progression.GetCreditsCount());
+            Assert.Equal(2, progression.GetPowerupCount(Powerup.EPowerupType.Move));
+            Assert.Equal("Thank you!", menus.CurrentPanel.GetComponentsInChildren<Text>().Single().text);
+
+            PurchasingStandIn.GrantNextPurchase("no_ads");
+            cards[1].Purchase();
+            EngineDriver.Frame();
+            Assert.True(progression.HasNoAdsToken());
+            Assert.Equal(new[] { "game.buyCoins", "game.buyPowerup", "game.buyMayorTip" }, AnalyticsStandIn.Events.Select(e => e.Name).Where(n => n.StartsWith("game.buy")));
+            Assert.Equal(1500, AnalyticsStandIn.Events.Single(e => e.Name == "game.buyCoins").Data["itemAmount"]);
+        }
+    }
+}
