@@ -4,6 +4,8 @@ using System.Reflection;
 using Balancity.Host;
 using Balancity.Services;
 using DeltaDNA;
+using DeltaDNAAds;
+using GooglePlayGames;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -160,6 +162,85 @@ namespace Balancity.Tests
             Assert.True(progression.HasNoAdsToken());
             Assert.Equal(new[] { "game.buyCoins", "game.buyPowerup", "game.buyMayorTip" }, AnalyticsStandIn.Events.Select(e => e.Name).Where(n => n.StartsWith("game.buy")));
             Assert.Equal(1500, AnalyticsStandIn.Events.Single(e => e.Name == "game.buyCoins").Data["itemAmount"]);
+        }
+
+        [Fact]
+        public void GameOverAdsFollowTheCadenceAndTheNoAdsTokenAndRewardedVideosStartTheirCoolDown()
+        {
+            Boot(c => c.m_gameOverInterstitialAdsPerVideo = 2);
+            ProgressionManager progression = ProgressionManager.Instance;
+
+            TallyScreenPanel.ShowGameOverAd();
+            Assert.Equal(1, progression.GetGameOverAdsCounter());
+            Assert.Equal(-1, LogIndex("AdOpened"));
+
+            SmartAdsStandIn.InterstitialReady = true;
+            TallyScreenPanel.ShowGameOverAd();
+            Assert.Equal(2, progression.GetGameOverAdsCounter());
+            Assert.False(SmartAdsStandIn.InterstitialReady);
+            Assert.True(LogIndex("DeltaDNA_OnInterstitialAdClosed") >= 0);
+
+            SmartAdsStandIn.InterstitialReady = true;
+            SmartAdsStandIn.RewardedReady = true;
+            TallyScreenPanel.ShowGameOverAd();
+            Assert.Equal(0, progression.GetGameOverAdsCounter());
+            Assert.False(SmartAdsStandIn.RewardedReady);
+            Assert.True(SmartAdsStandIn.InterstitialReady);
+
+            progression.SetTokenMayorTips();
+            TallyScreenPanel.ShowGameOverAd();
+            Assert.Equal(0, progression.GetGameOverAdsCounter());
+            Assert.True(SmartAdsStandIn.InterstitialReady);
+            Assert.Empty(Errors());
+
+            Assert.True(progression.CanUseVideoAdAgain());
+            SmartAdsStandIn.RewardedReady = true;
+            bool? rewarded = null;
+            Ads.Show(Ads.AdType.RewardedVideo, "gameOverRewind", result => rewarded = result);
+            Assert.True(rewarded);
+            progression.SaveUseVideoAdTimestamp();
+            Assert.False(progression.CanUseVideoAdAgain());
+
+            Ads.Show(Ads.AdType.RewardedVideo, "gameOverRewind", result => rewarded = result);
+            Assert.False(rewarded);
+            Assert.Contains(Errors(), line => line.Contains("not ready yet"));
+        }
+        private static Achievement NewAchievement(string id, int steps)
+        {
+            Achievement achievement = EngineDriver.CreateAsset<Achievement>();
+            achievement.m_stepsToGet = steps;
+            return SceneData.Set(achievement, "m_googlePlayId", id);
+        }
+
+        [Fact]
+        public void SignInSyncsAchievementsBothWaysAndARefusedSignInSyncsNothing()
+        {
+            Achievement builder = NewAchievement("ach_builder", 10);
+            Achievement mayor = NewAchievement("ach_mayor", 3);
+            Boot(c => SceneData.Set(c, "m_achievements", new[] { builder, mayor }));
+            ProgressionManager progression = ProgressionManager.Instance;
+            progression.IncreaseAchievement(builder, 4);
+            PlayGamesStandIn.AchievementSteps["ach_mayor"] = 2;
+            PlayGamesStandIn.AchievementSteps["ach_retired"] = 1;
+
+            PlayGamesStandIn.RefuseSignIn = true;
+            bool? signedIn = null;
+            GameServices.SignIn(success => signedIn = success);
+            Assert.False(signedIn);
+            Assert.False(GameServices.Connected);
+            Assert.False(PlayGamesStandIn.AchievementSteps.ContainsKey("ach_builder"));
+            Assert.Contains(Errors(), line => line.Contains("Failed to login to social platform"));
+
+            PlayGamesStandIn.RefuseSignIn = false;
+            GameServices.SignIn(success => signedIn = success);
+            Assert.True(signedIn);
+            Assert.True(GameServices.Connected);
+            Assert.Equal(4, PlayGamesStandIn.AchievementSteps["ach_builder"]);
+            Assert.Contains(Errors(), line => line.Contains("not registered in local scriptable objects, id = ach_retired"));
+
+            progression.IncreaseAchievement(mayor);
+            Assert.True(progression.HasUnlockedAchievement(mayor));
+            Assert.Equal(100.0, PlayGamesStandIn.AchievementProgress["ach_mayor"]);
         }
     }
 }
