@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Balancity.Host;
 using Balancity.Services;
 using DeltaDNA;
@@ -241,6 +243,67 @@ namespace Balancity.Tests
             progression.IncreaseAchievement(mayor);
             Assert.True(progression.HasUnlockedAchievement(mayor));
             Assert.Equal(100.0, PlayGamesStandIn.AchievementProgress["ach_mayor"]);
+        }
+        [Fact]
+        public void NoInviteArrivesAtBootAndASentInviteAnswersWithNoInvitation()
+        {
+            Boot();
+            Assert.Single(EngineDriver.Log, line => line == "No Invite or Deep Link received on start up");
+
+            var pair = new ConcurrentExclusiveSchedulerPair();
+            Task.Factory.StartNew(InviteFriends.SendInvite, CancellationToken.None, TaskCreationOptions.None, pair.ExclusiveScheduler).Wait();
+            pair.Complete();
+            pair.Completion.Wait();
+
+            Assert.True(LogIndex("Sending an invitation...") >= 0);
+            Assert.Equal(-1, LogIndex("Invite code"));
+            Assert.Equal(-1, LogIndex("Invitation canceled"));
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void TextsAreSetFromTermsAndAMissingTermGivesAnEmptyText()
+        {
+            LocalizationStandIn.Terms["hud_height"] = "Height: [H]";
+            LocalizationStandIn.Terms["store_title"] = "Coin store";
+            var panel = new GameObject("Panel");
+            GameObject title = TextChild(panel, "Title");
+            Text height = TextChild(panel, "Height").GetComponent<Text>();
+            height.gameObject.AddComponent<Localize>().Term = "hud_height";
+            Text population = TextChild(panel, "Population").GetComponent<Text>();
+            population.gameObject.AddComponent<Localize>().Term = "hud_population";
+
+            JALVIRIATools.UIChangeAndTranslateText(title, "store_title");
+            JALVIRIATools.UIChangeAndTranslateText(null, "store_title");
+            var heightText = new DynamicText<int> { FormatType = DynamicTextFormat.CommaSeparated };
+            heightText.InitializeWithGameObject(height, "[H]", 1200, null, 1.0f);
+            Assert.Equal("Height: 1,200", height.text);
+            Assert.True(heightText.Update(25000));
+            Assert.False(heightText.Update(25000));
+            var populationText = new DynamicText<int>();
+            populationText.InitializeWithGameObject(population, "[P]", 7, null, 1.0f);
+            populationText.Update(8);
+
+            Assert.Equal("Coin store", TextOf(title));
+            Assert.Equal("Height: 25,000", height.text);
+            Assert.Equal("", population.text);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void FacebookLoginAnswersCancelledAndBeforeInitIsRefused()
+        {
+            bool? loggedIn = null;
+            FacebookConnection.Login(success => loggedIn = success);
+            Assert.False(loggedIn);
+            Assert.Contains(Errors(), line => line.Contains("Can't login if FB is not initialized!"));
+
+            Boot();
+            loggedIn = null;
+            FacebookConnection.Login(success => loggedIn = success);
+            Assert.False(loggedIn);
+            Assert.False(FacebookConnection.IsConnected());
+            Assert.True(LogIndex("Cancelled Login pop up confirmation") >= 0);
         }
     }
 }
