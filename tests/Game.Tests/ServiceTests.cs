@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -9,6 +10,7 @@ using DeltaDNA;
 using DeltaDNAAds;
 using GooglePlayGames;
 using I2.Loc;
+using PlayFab;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Purchasing;
@@ -304,6 +306,39 @@ namespace Balancity.Tests
             Assert.False(loggedIn);
             Assert.False(FacebookConnection.IsConnected());
             Assert.True(LogIndex("Cancelled Login pop up confirmation") >= 0);
+        }
+        private static object Field(object plain, params object[] path)
+        {
+            foreach (object step in path)
+            {
+                plain = step is int index ? ((List<object>)plain)[index] : ((Dictionary<string, object>)plain)[(string)step];
+            }
+            return plain;
+        }
+
+        [Fact]
+        public void TheGamesEventsReachBothAnalyticsServicesWithTheirParameters()
+        {
+            Boot();
+            Assert.Equal(PlayFabStandIn.PlayerId, AnalyticsStandIn.UserId);
+            int unityEvents = AnalyticsStandIn.Events.Count;
+            int dnaEvents = DeltaDNAStandIn.Events.Count;
+
+            Telemetry.UsePowerup("Move");
+            Telemetry.UnlockMilestone("Downtown_2");
+            Telemetry.BuyPowerup("Heavy", 3, 450);
+            Telemetry.BuyScenario("Island", 0);
+
+            Assert.Contains(Errors(), line => line.Contains("can't log UsePowerup this event if not ingame"));
+            Assert.Equal(new[] { "game.unlockMilestone", "game.buyPowerup", "game.buyScenario" },
+                AnalyticsStandIn.Events.Skip(unityEvents).Select(e => e.Name));
+            var dna = DeltaDNAStandIn.Events.Skip(dnaEvents).ToArray();
+            Assert.Equal(new[] { "game_unlockMilestone", "game_buyPowerup", "transaction", "game_buyScenario" }, dna.Select(e => e.Name));
+            Assert.Equal("Downtown_2", dna[0].Parameters["milestoneCode"]);
+            Assert.Equal("Heavy", Field(dna[2].Parameters, "productsReceived", "items", 0, "item", "itemName"));
+            Assert.Equal(3, Field(dna[2].Parameters, "productsReceived", "items", 0, "item", "itemAmount"));
+            Assert.Equal(450, Field(dna[2].Parameters, "productsSpent", "virtualCurrencies", 0, "virtualCurrency", "virtualCurrencyAmount"));
+            Assert.Equal("Island", AnalyticsStandIn.Events.Last().Data["scenarioName"]);
         }
     }
 }
