@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -20,8 +19,8 @@ using Xunit;
 namespace Balancity.Tests
 {
     /// <summary>
-    /// The jobs of the outside services, each on a booted game (the boot scene's persistent objects,
-    /// services started, main menu loaded).
+    /// The services' jobs (group C): store, ads, telemetry, sign-in, Facebook and friends' heights,
+    /// leaderboard post, invites and localisation, through the game's classes and the stand-ins.
     /// </summary>
     public class ServiceTests : EngineTest
     {
@@ -32,25 +31,9 @@ namespace Balancity.Tests
                 .SetValue(null, new GameStore());
         }
 
-        private static GlobalConfig Boot(Action<GlobalConfig> configure = null)
-        {
-            GlobalConfig config = BootScene.CreateGlobalConfig();
-            configure?.Invoke(config);
-            BootScene.Build(config);
-            Assert.True(EngineDriver.RunUntil(Program.MainMenuLoaded, 30.0f));
-            return config;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child;
-        }
-
         private static GameObject TextChild(GameObject parent, string name)
         {
-            GameObject child = Child(parent, name);
+            GameObject child = LevelScene.Child(parent, name);
             child.AddComponent<Text>();
             return child;
         }
@@ -65,7 +48,7 @@ namespace Balancity.Tests
             GameObject panelPrefab = EngineDriver.CreatePrefab(name + "Panel");
             MessageBoxPanel panel = panelPrefab.AddComponent<MessageBoxPanel>();
             SceneData.Set(panel, "m_messageText", TextChild(panelPrefab, "Message").GetComponent<Text>());
-            MessageBox box = Child(parent, name).AddComponent<MessageBox>();
+            MessageBox box = LevelScene.Child(parent, name).AddComponent<MessageBox>();
             SceneData.Set(box, "m_panelPrefab", panelPrefab);
             SceneData.Set(box, "m_buttons", new MessageBox.Definition { m_messageTerm = messageTerm, m_buttons = new MessageBox.Button[0] });
             return box;
@@ -74,9 +57,9 @@ namespace Balancity.Tests
         private static void BuildStorePanel(GameObject prefab)
         {
             StoreMenu store = prefab.AddComponent<StoreMenu>();
-            SceneData.Set(store, "m_offerCardsRef", Child(prefab, "Offers"));
-            SceneData.Set(store, "m_workingScreen", Child(prefab, "Working"));
-            SceneData.Set(store, "m_backButton", Child(prefab, "Back").AddComponent<Button>());
+            SceneData.Set(store, "m_offerCardsRef", LevelScene.Child(prefab, "Offers"));
+            SceneData.Set(store, "m_workingScreen", LevelScene.Child(prefab, "Working"));
+            SceneData.Set(store, "m_backButton", LevelScene.Child(prefab, "Back").AddComponent<Button>());
             SceneData.Set(store, "m_msgBoxPurchaseSucessfull", MessageBoxChild(prefab, "Thanks", "store_thanks"));
             SceneData.Set(store, "m_msgBoxPurchaseFailed", MessageBoxChild(prefab, "Failed", "store_failed"));
             SceneData.Set(store, "m_msgBoxInitFailed", MessageBoxChild(prefab, "InitFailed", "store_init_failed"));
@@ -85,7 +68,7 @@ namespace Balancity.Tests
         private static GameObject OfferCardPrefab()
         {
             GameObject prefab = EngineDriver.CreatePrefab("OfferCard");
-            GameObject bestValue = Child(prefab, "BestValue");
+            GameObject bestValue = LevelScene.Child(prefab, "BestValue");
             bestValue.SetActive(false);
             var card = prefab.AddComponent<StoreOfferCard>();
             card.m_bestValue = bestValue;
@@ -94,7 +77,7 @@ namespace Balancity.Tests
             card.m_itemReferences = Enumerable.Range(0, 2).Select(i => new StoreOfferCard.ItemRef
             {
                 m_itemCount = TextChild(prefab, "Count" + i),
-                m_itemLogo = Child(prefab, "Logo" + i)
+                m_itemLogo = LevelScene.Child(prefab, "Logo" + i)
             }).ToArray();
             return prefab;
         }
@@ -114,28 +97,27 @@ namespace Balancity.Tests
         public void StoreListsItsOffersDeclinesUnpaidPurchasesAndCreditsOnlyGrantedReceiptsOfTheBoughtProduct()
         {
             GameObject card = OfferCardPrefab();
-            StoreConfig.StoreOffer coins = Offer("coins_500", card, Item(StoreConfig.EItemType.Coins, 1500),
+            StoreConfig.StoreOffer coins = Offer("coins_1500", card, Item(StoreConfig.EItemType.Coins, 1500),
                 Item(StoreConfig.EItemType.Powerup, 2, Powerup.EPowerupType.Move));
             coins.m_showBestValue = true;
             StoreConfig.StoreOffer noAds = Offer("no_ads", card, Item(StoreConfig.EItemType.MayorTip, 1));
             StoreConfig.StoreOffer donation = Offer("donation", card, Item(StoreConfig.EItemType.Coins, 100));
             donation.m_category = StoreConfig.EOfferCategory.Donation;
-            GlobalConfig config = Boot(c =>
-            {
-                c.GetStoreConfig().m_storeOffers = new[] { coins, noAds, donation };
-                BuildStorePanel(c.GetStoreConfig().m_storeMenuPanelPrefab);
-            });
+            LevelScene.Boot();
+            StoreConfig config = ProgressionManager.Instance.GetGlobalConfig().GetStoreConfig();
+            config.m_storeOffers = new[] { coins, noAds, donation };
+            BuildStorePanel(config.m_storeMenuPanelPrefab);
             LocalizationStandIn.Terms["store_PaymentDeclined"] = "Payment declined";
             LocalizationStandIn.Terms["store_thanks"] = "Thank you!";
             ProgressionManager progression = ProgressionManager.Instance;
             var menus = new GameObject("Menus").AddComponent<MainMenuManager>();
 
-            menus.OpenPanelPrefab(config.GetStoreConfig().m_storeMenuPanelPrefab);
+            menus.OpenPanelPrefab(config.m_storeMenuPanelPrefab);
             EngineDriver.Frame();
 
             StoreMenu store = Assert.IsType<StoreMenu>(menus.CurrentPanel);
             StoreOfferCard[] cards = store.GetComponentsInChildren<StoreOfferCard>();
-            Assert.Equal(new[] { "coins_500", "no_ads" }, cards.Select(c => TextOf(c.m_offerTitle)));
+            Assert.Equal(new[] { "coins_1500", "no_ads" }, cards.Select(c => TextOf(c.m_offerTitle)));
             Assert.Equal("-", TextOf(cards[0].m_offerPrice));
             Assert.Equal(new[] { "1,500", "2" }, cards[0].m_itemReferences.Select(r => TextOf(r.m_itemCount)));
             Assert.False(cards[1].m_itemReferences[1].m_itemCount.activeSelf);
@@ -153,7 +135,7 @@ namespace Balancity.Tests
             Assert.False(progression.HasNoAdsToken());
             Assert.Contains(Errors(), line => line.Contains("product ID mismatch"));
 
-            PurchasingStandIn.GrantNextPurchase("coins_500");
+            PurchasingStandIn.GrantNextPurchase("coins_1500");
             cards[0].Purchase();
             EngineDriver.Frame();
             Assert.Equal(1500, progression.GetCreditsCount());
@@ -166,13 +148,15 @@ namespace Balancity.Tests
             Assert.True(progression.HasNoAdsToken());
             Assert.Equal(new[] { "game.buyCoins", "game.buyPowerup", "game.buyMayorTip" }, AnalyticsStandIn.Events.Select(e => e.Name).Where(n => n.StartsWith("game.buy")));
             Assert.Equal(1500, AnalyticsStandIn.Events.Single(e => e.Name == "game.buyCoins").Data["itemAmount"]);
+            Assert.Single(Errors());
         }
 
         [Fact]
         public void GameOverAdsFollowTheCadenceAndTheNoAdsTokenAndRewardedVideosStartTheirCoolDown()
         {
-            Boot(c => c.m_gameOverInterstitialAdsPerVideo = 2);
+            LevelScene.Boot();
             ProgressionManager progression = ProgressionManager.Instance;
+            progression.GetGlobalConfig().m_gameOverInterstitialAdsPerVideo = 2;
 
             TallyScreenPanel.ShowGameOverAd();
             Assert.Equal(1, progression.GetGameOverAdsCounter());
@@ -209,6 +193,7 @@ namespace Balancity.Tests
             Assert.False(rewarded);
             Assert.Contains(Errors(), line => line.Contains("not ready yet"));
         }
+
         private static Achievement NewAchievement(string id, int steps)
         {
             Achievement achievement = EngineDriver.CreateAsset<Achievement>();
@@ -221,8 +206,9 @@ namespace Balancity.Tests
         {
             Achievement builder = NewAchievement("ach_builder", 10);
             Achievement mayor = NewAchievement("ach_mayor", 3);
-            Boot(c => SceneData.Set(c, "m_achievements", new[] { builder, mayor }));
+            LevelScene.Boot();
             ProgressionManager progression = ProgressionManager.Instance;
+            SceneData.Set(progression.GetGlobalConfig(), "m_achievements", new[] { builder, mayor });
             progression.IncreaseAchievement(builder, 4);
             PlayGamesStandIn.AchievementSteps["ach_mayor"] = 2;
             PlayGamesStandIn.AchievementSteps["ach_retired"] = 1;
@@ -245,17 +231,19 @@ namespace Balancity.Tests
             progression.IncreaseAchievement(mayor);
             Assert.True(progression.HasUnlockedAchievement(mayor));
             Assert.Equal(100.0, PlayGamesStandIn.AchievementProgress["ach_mayor"]);
+            Assert.Equal(2, Errors().Length);
         }
+
         [Fact]
-        public void NoInviteArrivesAtBootAndASentInviteAnswersWithNoInvitation()
+        public async Task NoInviteArrivesAtBootAndASentInviteAnswersWithNoInvitation()
         {
-            Boot();
+            LevelScene.Boot();
             Assert.Single(EngineDriver.Log, line => line == "No Invite or Deep Link received on start up");
 
             var pair = new ConcurrentExclusiveSchedulerPair();
-            Task.Factory.StartNew(InviteFriends.SendInvite, CancellationToken.None, TaskCreationOptions.None, pair.ExclusiveScheduler).Wait();
+            await Task.Factory.StartNew(InviteFriends.SendInvite, CancellationToken.None, TaskCreationOptions.None, pair.ExclusiveScheduler);
             pair.Complete();
-            pair.Completion.Wait();
+            await pair.Completion;
 
             Assert.True(LogIndex("Sending an invitation...") >= 0);
             Assert.Equal(-1, LogIndex("Invite code"));
@@ -292,21 +280,6 @@ namespace Balancity.Tests
             Assert.Empty(Errors());
         }
 
-        [Fact]
-        public void FacebookLoginAnswersCancelledAndBeforeInitIsRefused()
-        {
-            bool? loggedIn = null;
-            FacebookConnection.Login(success => loggedIn = success);
-            Assert.False(loggedIn);
-            Assert.Contains(Errors(), line => line.Contains("Can't login if FB is not initialized!"));
-
-            Boot();
-            loggedIn = null;
-            FacebookConnection.Login(success => loggedIn = success);
-            Assert.False(loggedIn);
-            Assert.False(FacebookConnection.IsConnected());
-            Assert.True(LogIndex("Cancelled Login pop up confirmation") >= 0);
-        }
         private static object Field(object plain, params object[] path)
         {
             foreach (object step in path)
@@ -316,29 +289,101 @@ namespace Balancity.Tests
             return plain;
         }
 
+        private static void Play(string level)
+        {
+            Loading.Instance.LoadScene(level);
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying && LevelConfig.Instance.name == level, 10.0f));
+        }
+
         [Fact]
         public void TheGamesEventsReachBothAnalyticsServicesWithTheirParameters()
         {
-            Boot();
+            LevelScene.Boot();
             Assert.Equal(PlayFabStandIn.PlayerId, AnalyticsStandIn.UserId);
+            ProgressionManager.Instance.GetGlobalConfig().MissionsConfiguration.m_challenges =
+                new[] { new MissionsConfig.ChallengeInfo { m_levelUID = "M01", m_isTutorial = false } };
+            LevelScene.Register(LevelScene.FreeBuild);
+            LevelScene.Register("M01", scene => scene.Config.m_isFreeBuildLevel = false);
             int unityEvents = AnalyticsStandIn.Events.Count;
             int dnaEvents = DeltaDNAStandIn.Events.Count;
 
             Telemetry.UsePowerup("Move");
-            Telemetry.UnlockMilestone("Downtown_2");
+            Telemetry.UnlockMilestone("FreeBuild_1");
             Telemetry.BuyPowerup("Heavy", 3, 450);
             Telemetry.BuyScenario("Island", 0);
+            Play(LevelScene.FreeBuild);
+            Telemetry.UsePowerup("Move");
+            Telemetry.GameOver();
+            Play("M01");
+            Telemetry.LevelCompleted(250);
 
             Assert.Contains(Errors(), line => line.Contains("can't log UsePowerup this event if not ingame"));
-            Assert.Equal(new[] { "game.unlockMilestone", "game.buyPowerup", "game.buyScenario" },
-                AnalyticsStandIn.Events.Skip(unityEvents).Select(e => e.Name));
+            var unity = AnalyticsStandIn.Events.Skip(unityEvents).ToArray();
+            Assert.Equal(new[] { "game.unlockMilestone", "game.buyPowerup", "game.buyScenario", "game.start", "game.usePowerup",
+                "game.gameOver", "missionStarted", "missionCompleted" }, unity.Select(e => e.Name));
             var dna = DeltaDNAStandIn.Events.Skip(dnaEvents).ToArray();
-            Assert.Equal(new[] { "game_unlockMilestone", "game_buyPowerup", "transaction", "game_buyScenario" }, dna.Select(e => e.Name));
-            Assert.Equal("Downtown_2", dna[0].Parameters["milestoneCode"]);
+            Assert.Equal(new[] { "game_unlockMilestone", "game_buyPowerup", "transaction", "game_buyScenario", "game_start",
+                "game_usePowerup", "game_gameOver", "missionStarted", "missionCompleted" }, dna.Select(e => e.Name));
+            Assert.Equal("FreeBuild_1", dna[0].Parameters["milestoneCode"]);
             Assert.Equal("Heavy", Field(dna[2].Parameters, "productsReceived", "items", 0, "item", "itemName"));
             Assert.Equal(3, Field(dna[2].Parameters, "productsReceived", "items", 0, "item", "itemAmount"));
             Assert.Equal(450, Field(dna[2].Parameters, "productsSpent", "virtualCurrencies", 0, "virtualCurrency", "virtualCurrencyAmount"));
-            Assert.Equal("Island", AnalyticsStandIn.Events.Last().Data["scenarioName"]);
+            Assert.Equal("Island", unity[2].Data["scenarioName"]);
+            Assert.Equal(LevelScene.FreeBuild, unity[3].Data["missionName"]);
+            Assert.Equal("FreeBuild_0", dna[6].Parameters["milestoneCode"]);
+            Assert.Equal(0, dna[6].Parameters["maxHeight"]);
+            Assert.Equal(new object[] { "M01", false }, new[] { dna[7].Parameters["missionID"], dna[7].Parameters["isTutorial"] });
+            Assert.Equal(250, Field(dna[8].Parameters, "reward", "rewardProducts", "virtualCurrencies", 0, "virtualCurrency", "virtualCurrencyAmount"));
+            Assert.Single(Errors());
+        }
+
+        [Fact]
+        public void TheMaxHeightIsPostedAsTheScenariosHeightStatisticOnceConnected()
+        {
+            Assert.False(OnlineServices.PostStats());
+            Assert.Contains(Errors(), line => line.Contains("Can't call PostStats if not connected!"));
+
+            LevelScene.Start();
+            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
+            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
+            LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.MainLoop.MaxHeight == 10, 10.0f));
+
+            Assert.True(OnlineServices.PostStats());
+            Assert.Equal(10, PlayFabStandIn.Statistics[PlayFabStandIn.PlayerId]["FreeBuildMaxHeight"]);
+            Assert.Single(Errors());
+        }
+
+        [Fact]
+        public void FacebookLoginAnswersCancelledSoTheHeightsOfFriendsWithTheScenariosStatisticShowNoMarker()
+        {
+            bool? loggedIn = null;
+            FacebookConnection.Login(success => loggedIn = success);
+            Assert.False(loggedIn);
+            Assert.Contains(Errors(), line => line.Contains("Can't login if FB is not initialized!"));
+
+            PlayFabStandIn.AddFriend("F1", "Ann", "FreeBuildMaxHeight", 120);
+            PlayFabStandIn.AddFriend("F2", "Bob", "IslandMaxHeight", 80);
+            LevelScene.Start(scene =>
+            {
+                scene.Config.m_hasLeaderboard = true;
+                GameObject marker = EngineDriver.CreatePrefab("FriendMarker");
+                SceneData.Set(marker.AddComponent<FriendHeightMarker>(), "m_picture", marker.AddComponent<Image>());
+                FriendHeightManager friends = LevelScene.Child(scene.Level, "FriendHeights").AddComponent<FriendHeightManager>();
+                friends.m_canvas = friends.gameObject.AddComponent<Canvas>();
+                friends.m_friendMarkerTemplate = marker;
+            });
+            loggedIn = null;
+            FacebookConnection.Login(success => loggedIn = success);
+            EngineDriver.Frame();
+
+            Assert.False(loggedIn);
+            Assert.False(FacebookConnection.IsConnected());
+            Assert.True(LogIndex("Cancelled Login pop up confirmation") >= 0);
+            Assert.True(LogIndex("Received playfab score: F1 Ann 120") >= 0);
+            Assert.Equal(-1, LogIndex("Received playfab score: F2"));
+            Assert.Empty(FriendHeightManager.Instance.m_canvas.GetComponentsInChildren<FriendHeightMarker>(true));
+            Assert.Single(Errors());
         }
     }
 }
