@@ -74,6 +74,9 @@ namespace Balancity.Tests
             return (TallyScreenPanel)LevelScene.Hud.CurrentPanel;
         }
 
+        private static GameOverSequence Sequence() =>
+            Resources.FindObjectsOfTypeAll<GameOverSequence>().Single(s => s.name == "GameOverSequence(Clone)");
+
         private static bool Replayed(MainLoop old) => LevelScene.IsPlaying && LevelScene.MainLoop != old;
 
         [Fact]
@@ -103,15 +106,10 @@ namespace Balancity.Tests
             Assert.True(HudInfo.Instance == null);
             Assert.True(Advisor.Instance == null);
             Assert.True(LogIndex("Error:Could not create image message from response") >= 0);
-            Assert.Equal(height.ToString(), NewspaperHeight());
+            Assert.Equal(height.ToString(), Sequence().m_textMaxHeight.text);
             Assert.Equal(1.0f, Camera.main.GetComponent<GameOverGrayscale>().m_magnitude);
             Assert.Equal(RewindCost.ToString(), tally.m_rewindCostsText.text);
             Assert.Empty(Errors());
-        }
-
-        private static string NewspaperHeight()
-        {
-            return Resources.FindObjectsOfTypeAll<GameOverSequence>().Single(s => s.name == "GameOverSequence(Clone)").m_textMaxHeight.text;
         }
 
         [Fact]
@@ -120,7 +118,7 @@ namespace Balancity.Tests
             LevelScene scene = LevelScene.Start(GameOverParts);
             MainLoop old = LevelScene.MainLoop;
             FallIntoTheTrigger(scene);
-            GameOverSequence sequence = Resources.FindObjectsOfTypeAll<GameOverSequence>().Single(s => s.name == "GameOverSequence(Clone)");
+            GameOverSequence sequence = Sequence();
 
             sequence.OnButtonClicked();
             EngineDriver.RunSeconds(6.0f);
@@ -212,6 +210,111 @@ namespace Balancity.Tests
             GameOverToTally(scene).GoToMainMenu();
             Assert.True(EngineDriver.RunUntil(Program.MainMenuLoaded, 10.0f));
             Assert.Equal(2, ProgressionManager.Instance.GetGameOverAdsCounter());
+            Assert.Empty(Errors());
+        }
+
+        /// <summary>
+        /// Two missions, M1 (scene Mission1, prize 500) then M2 (scene Mission2, prize 300); the
+        /// finish panel's animations send StartCoinsCount and AnimationFinished as events.
+        /// </summary>
+        private static void Missions(params string[] finishing)
+        {
+            LevelScene.Boot();
+            GlobalConfig config = ProgressionManager.Instance.GetGlobalConfig();
+            config.MissionsConfiguration.m_challenges = new[] { Challenge("M1", "Mission1"), Challenge("M2", "Mission2") };
+            config.GetStoreConfig().m_challengesPrizes = new[] { Prize("M1", 500), Prize("M2", 300) };
+            foreach ((string scene, string uid) in new[] { ("Mission1", "M1"), ("Mission2", "M2") })
+            {
+                LevelScene.Register(scene, level =>
+                {
+                    level.Config.m_levelUID = uid;
+                    level.Config.m_isFreeBuildLevel = false;
+                    level.HudPrefab.GetComponent<HudMenuManager>().m_missionFinishPrefab = MissionFinishPrefab();
+                    if (finishing.Contains(scene))
+                    {
+                        LevelScene.Child(level.Level, "Finish").AddComponent<FinishMissionStep>();
+                    }
+                });
+            }
+        }
+
+        private static MissionsConfig.ChallengeInfo Challenge(string uid, string scene) =>
+            new MissionsConfig.ChallengeInfo { m_levelUID = uid, m_levelFileName = scene, m_isAvailable = true };
+
+        private static StoreConfig.ChallengesPrizes Prize(string uid, int coins) =>
+            new StoreConfig.ChallengesPrizes { m_levelUID = uid, m_coinsToWin = coins };
+
+        private static GameObject MissionFinishPrefab()
+        {
+            GameObject prefab = EngineDriver.CreatePrefab("MissionFinish");
+            MissionFinishPanel panel = prefab.AddComponent<MissionFinishPanel>();
+            panel.m_coinsCounter = LevelScene.Child(prefab, "Coins").AddComponent<Text>();
+            panel.m_nextMissionButton = LevelScene.Child(prefab, "Next").AddComponent<Button>();
+            panel.m_canvasGroup = prefab.AddComponent<CanvasGroup>();
+            panel.m_myAnimator = prefab.AddComponent<Animator>();
+            panel.m_openAnimation = EngineDriver.CreateClip("Open", 2.0f, (0.5f, "StartCoinsCount"), (1.9f, "AnimationFinished"));
+            panel.m_closeAnimation = EngineDriver.CreateClip("Close", 1.0f, (0.9f, "AnimationFinished"));
+            panel.m_openAnimationNoCoins = EngineDriver.CreateClip("OpenNoCoins", 1.0f, (0.9f, "AnimationFinished"));
+            panel.m_closeAnimationNoCoins = EngineDriver.CreateClip("CloseNoCoins", 1.0f, (0.9f, "AnimationFinished"));
+            foreach (AnimationClip clip in new[] { panel.m_openAnimation, panel.m_closeAnimation, panel.m_openAnimationNoCoins, panel.m_closeAnimationNoCoins })
+            {
+                EngineDriver.AddClip(panel.m_myAnimator, clip);
+            }
+            return prefab;
+        }
+
+        private static MissionFinishPanel FinishPanel()
+        {
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.Hud != null && LevelScene.Hud.CurrentPanel is MissionFinishPanel, 30.0f));
+            return (MissionFinishPanel)LevelScene.Hud.CurrentPanel;
+        }
+
+        [Fact]
+        public void FinishingAMissionTheFirstTimeCreditsItsPrizeOnceAfterTheOpenAnimationThenLoadsTheNextMission()
+        {
+            Missions("Mission1");
+            int credits = ProgressionManager.Instance.GetCreditsCount();
+            Loading.Instance.LoadScene("Mission1");
+            MissionFinishPanel panel = FinishPanel();
+
+            Assert.Equal(MainLoop.MainLoopState.GameOver, LevelScene.MainLoop.State);
+            Assert.True(ProgressionManager.Instance.HasFinishedLevel("M1"));
+            Assert.True(panel.m_nextMissionButton.interactable);
+            Assert.True(HudBuildButtons.Instance == null);
+            EngineDriver.RunSeconds(1.0f);
+            Assert.Equal(credits, ProgressionManager.Instance.GetCreditsCount());
+            Assert.InRange(int.Parse(panel.m_coinsCounter.text), 1, 499);
+            Assert.True(EngineDriver.RunUntil(() => ProgressionManager.Instance.GetCreditsCount() != credits, 2.0f));
+            Assert.Equal("500", panel.m_coinsCounter.text);
+            EngineDriver.RunSeconds(2.0f);
+            Assert.Equal(credits + 500, ProgressionManager.Instance.GetCreditsCount());
+
+            panel.GoToNextMission();
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying && LevelConfig.Instance.m_levelUID == "M2", 10.0f));
+            Assert.Equal("Mission2", Loading.Instance.GetLastLoadedSceneName());
+            Assert.Equal(credits + 500, ProgressionManager.Instance.GetCreditsCount());
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void AFinishedLastMissionPaysNoPrizeHasNoNextMissionAndItsFirstChoiceTakesItToTheMainMenu()
+        {
+            Missions("Mission2");
+            ProgressionManager.Instance.AddFinishedLevel("M2");
+            int credits = ProgressionManager.Instance.GetCreditsCount();
+            Loading.Instance.LoadScene("Mission2");
+            MissionFinishPanel panel = FinishPanel();
+
+            Assert.False(panel.m_nextMissionButton.interactable);
+            Assert.True(File.Exists(Autosave));
+            EngineDriver.RunSeconds(2.0f);
+            Assert.Equal("", panel.m_coinsCounter.text);
+            panel.GoToMainMenu();
+            panel.GoToNextMission();
+
+            Assert.True(EngineDriver.RunUntil(Program.MainMenuLoaded, 10.0f));
+            Assert.Equal(credits, ProgressionManager.Instance.GetCreditsCount());
+            Assert.False(File.Exists(Autosave));
             Assert.Empty(Errors());
         }
     }
