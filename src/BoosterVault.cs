@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Balancity
 {
     /// <summary>
-    /// Editor-created asset holding every booster. Boosters are looked up by their asset name.
+    /// Editor-created asset holding every booster. Boosters are looked up by their m_boosterId.
     /// </summary>
     [CreateAssetMenu(fileName = "ScriptableData/Boosters/NewVault", menuName = "BalancityBoosters/BoosterValut")]
     public class BoosterVault : ScriptableObject
@@ -90,14 +90,14 @@ namespace Balancity
         }
 
         /// <summary>
-        /// Compares against asset names, not m_boosterId. Returns null when nothing matches, and
-        /// throws if m_boosts is null.
+        /// Compares against m_boosterId, the id SelectedBoosters stores. Returns null when nothing
+        /// matches, and throws if m_boosts is null.
         /// </summary>
         public BoosterBase GetBoosterById(string bid)
         {
             for (int i = 0; i < m_boosts.Length; i++)
             {
-                if (m_boosts[i] != null && m_boosts[i].name != null && m_boosts[i].name.Equals(bid))
+                if (m_boosts[i] != null && m_boosts[i].m_boosterId != null && m_boosts[i].m_boosterId.Equals(bid))
                 {
                     return m_boosts[i];
                 }

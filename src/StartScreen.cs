@@ -350,6 +350,7 @@ namespace Balancity
 				if (c != null && c.Icon != null)
 				{
 					PlayerProfile.AddSelectedBoosterId(c.Icon.BoosterBase.m_boosterId);
+					c.Icon.BoosterBase.onStartGame();
 					c.Icon.MoveTo(MonoSingleton<HudBuildButtons>.Instance.GetBuildButton().transform.position, 0.5f, 0.25f, 0.25f + 0.05f*i, 0.25f);
 					i++;
 				}
