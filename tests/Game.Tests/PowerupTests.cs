@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using Balancity.Host;
 using DeltaDNA;
 using I2.Loc;
 using UnityEngine;
@@ -27,24 +28,22 @@ namespace Balancity.Tests
         private static StoreConfig Store => Progression.GetGlobalConfig().GetStoreConfig();
 
         /// <summary>
-        /// A power-up button under the HUD's power-up buttons, with its count label.
+        /// A power-up button under the HUD's power-up buttons, with its count label and the fill
+        /// image the timed ones show their life on.
         /// </summary>
         private static T Button<T>(LevelScene scene, float life = 2.0f) where T : Powerup
         {
             GameObject go = LevelScene.Child(scene.HudPrefab.GetComponent<HudMenuManager>().m_powerupButtons, typeof(T).Name);
             GameObject label = LevelScene.Child(go, "Label");
             label.AddComponent<Text>();
+            GameObject fill = LevelScene.Child(go, "Fill");
+            fill.AddComponent<Image>();
             T powerup = go.AddComponent<T>();
             powerup.m_labelObject = label;
             powerup.m_totalLife = life;
+            if (powerup is PwrpSlowdown slowdown) slowdown.m_fill = fill;
+            if (powerup is PwrpHeavy heavy) heavy.m_fill = fill;
             return powerup;
-        }
-
-        private static GameObject Fill(Powerup powerup)
-        {
-            GameObject fill = LevelScene.Child(powerup.gameObject, "Fill");
-            fill.AddComponent<Image>();
-            return fill;
         }
 
         private static T Live<T>() where T : Powerup
@@ -78,14 +77,125 @@ namespace Balancity.Tests
             Store.m_storeMenuPanelPrefab.AddComponent<BaseMenuPanel>();
         }
 
+        /// <summary>
+        /// The start screen the HUD holds (inactive until opened), its panel, and the booster slot
+        /// purchase panel. Each slot has its lock logos and an unlock button.
+        /// </summary>
+        private static void StartScreen(LevelScene scene)
+        {
+            HudMenuManager menu = scene.HudPrefab.GetComponent<HudMenuManager>();
+            GameObject root = LevelScene.Child(scene.HudPrefab, "StartScreen");
+            root.SetActive(false);
+            GameObject slot = LevelScene.Child(LevelScene.Child(root, "Selection"), "Slot");
+            GameObject slotLock = LevelScene.Child(slot, "SlotLock");
+            GameObject boosterLock = LevelScene.Child(slot, "BoosterLock");
+            GameObject unlock = LevelScene.Child(slot, "Unlock");
+            unlock.AddComponent<Button>();
+            BoosterSlot slotTemplate = slot.AddComponent<BoosterSlot>();
+            SceneData.Set(slotTemplate, "m_slotLockLogo", slotLock);
+            SceneData.Set(slotTemplate, "m_boosterLockLogo", boosterLock);
+            SceneData.Set(slotTemplate, "m_unlockButton", unlock);
+            GameObject icons = LevelScene.Child(root, "Icons");
+            icons.AddComponent<CanvasGroup>();
+            GameObject icon = LevelScene.Child(icons, "Icon");
+            icon.AddComponent<Image>();
+            icon.AddComponent<BoosterIcon>();
+
+            StartScreen screen = root.AddComponent<StartScreen>();
+            screen.m_boosterSlotTemplate = slot;
+            screen.m_boosterIconTemplate = icon;
+            screen.m_collectionGrid = LevelScene.Child(root, "Collection");
+            screen.m_goals = new GameObject[3];
+            screen.m_goalTexts = new Text[3];
+            for (int i = 0; i < 3; i++)
+            {
+                screen.m_goals[i] = LevelScene.Child(root, "Goal" + i);
+                screen.m_goalTexts[i] = screen.m_goals[i].AddComponent<Text>();
+            }
+            screen.m_myAnimator = root.AddComponent<Animator>();
+            screen.m_clipOpen = EngineDriver.CreateClip("Open", 0.5f);
+            screen.m_clipCloseAll = EngineDriver.CreateClip("CloseAll", 0.5f);
+            screen.m_clipOpenCollection = EngineDriver.CreateClip("OpenCollection", 0.5f);
+            screen.m_clipCloseFromCollection = EngineDriver.CreateClip("CloseFromCollection", 0.5f);
+            menu.m_startScreen = screen;
+            menu.m_startScreenPanelPrefab = EngineDriver.CreatePrefab("StartScreenPanel");
+            menu.m_startScreenPanelPrefab.AddComponent<StartScreenPanel>();
+            menu.m_purchaseBoosterSlotPrefab = EngineDriver.CreatePrefab("PurchaseBoosterSlot");
+            Text price = LevelScene.Child(menu.m_purchaseBoosterSlotPrefab, "Price").AddComponent<Text>();
+            SceneData.Set(menu.m_purchaseBoosterSlotPrefab.AddComponent<PurchaseBoosterSlot>(), "m_priceText", price);
+        }
+
+        /// <summary>
+        /// Opens the start screen as the level's start does and ends its opening animation.
+        /// </summary>
+        private static StartScreen OpenStartScreen()
+        {
+            StartScreen screen = LevelScene.Hud.m_startScreen;
+            LevelScene.Hud.OpenStartScreen();
+            EngineDriver.Frames(2);
+            screen.OnFinishAnimation();
+            return screen;
+        }
+
+        private static BoosterSlot[] SelectionSlots(StartScreen screen)
+        {
+            return screen.m_boosterSlotTemplate.transform.parent.GetComponentsInChildren<BoosterSlot>();
+        }
+
+        private static bool Locked(BoosterSlot slot)
+        {
+            return slot.gameObject.GetComponentsInChildren<Button>(true)[0].gameObject.activeSelf;
+        }
+
+        private static T Booster<T>(string id) where T : BoosterBase
+        {
+            T booster = EngineDriver.CreateAsset<T>();
+            booster.name = "Booster_" + id;
+            booster.m_boosterId = id;
+            return booster;
+        }
+
+        /// <summary>
+        /// Boosters the saved progression holds as unlocked; no game code unlocks one.
+        /// </summary>
+        private static void UnlockBoosters(string ids)
+        {
+            FieldInfo field = typeof(ProgressionManager).GetField("m_data", BindingFlags.Instance | BindingFlags.NonPublic);
+            object data = field.GetValue(Progression);
+            data.GetType().GetField("unlockedBoosters").SetValue(data, ids);
+            field.SetValue(Progression, data);
+        }
+
+        /// <summary>
+        /// What the event system sends while an icon is dragged and dropped on a slot.
+        /// </summary>
+        private static void Drag(BoosterIcon icon, BoosterSlot slot)
+        {
+            icon.OnBeginDrag(null);
+            slot.OnDrop(null);
+            icon.OnEndDrag(null);
+            EngineDriver.Frame();
+        }
+
+        /// <summary>
+        /// A terrace block prefab of another look.
+        /// </summary>
+        private static GameObject TerraceCostume()
+        {
+            GameObject prefab = EngineDriver.CreatePrefab("TerraceCostume");
+            prefab.layer = LevelScene.BlocksLayer;
+            prefab.transform.tag = "Block";
+            prefab.AddComponent<SpriteRenderer>().sprite = LevelScene.BlankSprite(1.0f, 1.0f);
+            prefab.AddComponent<BoxCollider2D>();
+            prefab.AddComponent<Rigidbody2D>();
+            prefab.AddComponent<Terrace>().m_prefabReference = prefab;
+            return prefab;
+        }
+
         [Fact]
         public void SlowDownSlowsSceneTimeForItsLifeAndASecondTapStopsItKeepingTheCountAndTheLifeLeft()
         {
-            LevelScene.Start(scene =>
-            {
-                PwrpSlowdown prefab = Button<PwrpSlowdown>(scene);
-                prefab.m_fill = Fill(prefab);
-            });
+            LevelScene.Start(scene => Button<PwrpSlowdown>(scene));
             PwrpSlowdown slow = Stocked<PwrpSlowdown>(3);
             Assert.Equal("3", Label(slow));
 
@@ -111,13 +221,13 @@ namespace Balancity.Tests
             Assert.Contains(DeltaDNAStandIn.Events, e => e.Name == "game_usePowerup");
             Assert.Empty(Errors());
         }
+
         [Fact]
         public void HeavyChainsThePlatformWithExtraMassAndATapEndsItEarlyKeepingTheCountUntilItsLifeRunsOut()
         {
-            LevelScene scene = LevelScene.Start(s =>
+            LevelScene.Start(scene =>
             {
-                PwrpHeavy prefab = Button<PwrpHeavy>(s, 3.0f);
-                prefab.m_fill = Fill(prefab);
+                PwrpHeavy prefab = Button<PwrpHeavy>(scene, 3.0f);
                 prefab.m_chainsPrefab = EngineDriver.CreatePrefab("Chain");
                 prefab.m_chainsPrefab.AddComponent<SpriteRenderer>();
             });
@@ -214,6 +324,151 @@ namespace Balancity.Tests
             Assert.Equal(new[] { BlockType.PowerPlant }, LevelScene.Blocks().Select(b => b.GetBlockType()));
             Assert.Equal(1, Count(Powerup.EPowerupType.Rewind));
             Assert.Equal("1", Label(Live<PwrpRewind>()));
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void APowerupTappedWithNoneLeftOpensItsPurchaseWhichRefusesTooFewCreditsAndThenBuysThePack()
+        {
+            LevelScene.Start(scene =>
+            {
+                HudMenuManager menu = scene.HudPrefab.GetComponent<HudMenuManager>();
+                menu.m_purchasePowerupPanelPrefab = EngineDriver.CreatePrefab("PurchasePowerup");
+                PurchasePowerup panel = menu.m_purchasePowerupPanelPrefab.AddComponent<PurchasePowerup>();
+                foreach (string field in new[] { "m_nameText", "m_descriptionText", "m_amountText", "m_priceText" })
+                {
+                    SceneData.Set(panel, field, LevelScene.Child(menu.m_purchasePowerupPanelPrefab, field).AddComponent<Text>());
+                }
+                SceneData.Set(panel, "m_iconImage", LevelScene.Child(menu.m_purchasePowerupPanelPrefab, "Icon").AddComponent<Image>());
+                Button<PwrpSlowdown>(scene);
+            });
+            CoinStorePanel();
+            Store.m_powerups = new[]
+            {
+                new StoreConfig.StorePowerup { m_type = Powerup.EPowerupType.Heavy, m_coinsValue = 50, m_amount = 1, m_nameKey = "pu_heavy" },
+                new StoreConfig.StorePowerup { m_type = Powerup.EPowerupType.SlowDown, m_coinsValue = 100, m_amount = 3, m_nameKey = "pu_slow" },
+            };
+            LocalizationStandIn.Terms["pu_slow"] = "Slow down";
+            int credits = Progression.GetCreditsCount();
+            Progression.AddCredits(60);
+            PwrpSlowdown slow = Live<PwrpSlowdown>();
+            Assert.Equal("+", Label(slow));
+
+            slow.OnClick();
+            EngineDriver.Frame();
+            PurchasePowerup purchase = Assert.IsType<PurchasePowerup>(LevelScene.Hud.CurrentPanel);
+            Text[] texts = purchase.gameObject.GetComponentsInChildren<Text>();
+            Assert.Equal(new[] { "Slow down", "", "3", "100" }, texts.Select(t => t.text));
+            Assert.True(LevelScene.MainLoop.IsPaused());
+            purchase.Purchase();
+            EngineDriver.Frame();
+            Assert.Equal("StoreMenuPanel(Clone)", LevelScene.Hud.CurrentPanel.name);
+            Assert.Equal(credits + 60, Progression.GetCreditsCount());
+            Assert.Equal(0, Count(Powerup.EPowerupType.SlowDown));
+
+            LevelScene.Hud.CurrentPanel.ClosePanel();
+            Progression.AddCredits(60);
+            purchase.Purchase();
+            EngineDriver.Frames(2);
+            Assert.Equal(credits + 20, Progression.GetCreditsCount());
+            Assert.Equal(3, Count(Powerup.EPowerupType.SlowDown));
+            Assert.Equal("3", Label(slow));
+            Assert.Null(LevelScene.Hud.CurrentPanel);
+            Assert.False(LevelScene.MainLoop.IsPaused());
+            Assert.Contains(DeltaDNAStandIn.Events, e => e.Name == "game_buyPowerup");
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void TheStartScreenShowsTheGoalsTakesTheBoostersDraggedIntoItsSlotsAndStartsThemInPlay()
+        {
+            BoosterOverrideBlock costume = Booster<BoosterOverrideBlock>("costume");
+            costume.m_blockType = BlockType.Terrace;
+            costume.m_prefab = TerraceCostume();
+            BoosterPolutionFactor cleaner = Booster<BoosterPolutionFactor>("cleaner");
+            BoosterBase spare = Booster<BoosterBase>("spare");
+            LevelScene.Start(scene =>
+            {
+                StartScreen(scene);
+                BoosterVault.Instance.m_boosts = new[] { costume, cleaner, spare };
+            });
+            UnlockBoosters("costume,cleaner");
+            PlayerProfile.SelectedBoosters = "cleaner";
+            LocalizationStandIn.Terms["goal_homes"] = "Build 3 homes";
+            LocalizationStandIn.Terms["goal_height"] = "Reach 50 m";
+            foreach (string key in new[] { "goal_homes", "goal_height" })
+            {
+                GoalManual goal = EngineDriver.CreateAsset<GoalManual>();
+                goal.m_goalId = key;
+                goal.m_localizationDescriptionKey = key;
+                goal.m_keepAfterSession = false;
+                GoalsManager.Instance.StartGoal(goal);
+            }
+
+            StartScreen screen = OpenStartScreen();
+            Assert.Equal(new[] { "Build 3 homes", "Reach 50 m" }, screen.m_goalTexts.Take(2).Select(t => t.text));
+            Assert.False(screen.m_goals[2].activeSelf);
+            Assert.True(LevelScene.MainLoop.IsPaused());
+            BoosterSlot[] slots = SelectionSlots(screen);
+            Assert.Equal(new[] { false, false, false, true }, slots.Select(Locked));
+            BoosterIcon cleanerIcon = slots[0].Icon;
+            Assert.Same(cleaner, cleanerIcon.BoosterBase);
+
+            screen.OpenCollectionDialog();
+            screen.OnFinishAnimation();
+            BoosterIcon[] offered = screen.m_boosterIconTemplate.transform.parent.GetComponentsInChildren<BoosterIcon>().Where(i => i.Slot.Type == BoosterSlot.EType.Collection).ToArray();
+            BoosterIcon costumeIcon = Assert.Single(offered);
+            Assert.Same(costume, costumeIcon.BoosterBase);
+            BoosterSlot costumeHome = costumeIcon.Slot;
+            Drag(costumeIcon, screen.FindCollectionSlotFor(spare));
+            Assert.Same(costumeHome, costumeIcon.Slot);
+            Drag(costumeIcon, slots[0]);
+            Assert.Same(costumeIcon, slots[0].Icon);
+            Assert.Same(screen.FindCollectionSlotFor(cleaner), cleanerIcon.Slot);
+            Drag(cleanerIcon, slots[1]);
+
+            screen.OnPressStart();
+            screen.OnFinishAnimation();
+            EngineDriver.Frames(2);
+            Assert.Equal("costume,cleaner", PlayerProfile.SelectedBoosters);
+            Assert.Null(LevelScene.Hud.CurrentPanel);
+            Assert.False(LevelScene.MainLoop.IsPaused());
+            Assert.Equal("TerraceCostume(Clone)", LevelScene.Build(BlockType.Terrace, new Vector2(-4.0f, 0.0f)).name);
+            Assert.Equal(0.8f, LevelScene.MainLoop.CurrentPerks.PolutionFactor);
+            LevelScene.Build(BlockType.PowerPlant, new Vector2(3.0f, 0.0f));
+            Assert.Equal(0.84f, PolutionManager.CalculateHappinessFactorAt(Vector3.zero), 3);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void BuyingABoosterSlotSpendsItsPriceAddsAStartScreenSlotAndRaisesThePriceBeyondTheCreditsLeft()
+        {
+            LevelScene.Start(StartScreen);
+            CoinStorePanel();
+            Store.m_boosterBaseCost = 500;
+            int credits = Progression.GetCreditsCount();
+            Progression.AddCredits(1800);
+            StartScreen screen = OpenStartScreen();
+
+            LevelScene.Hud.ShowPurchaseBoosterSlotDialog();
+            EngineDriver.Frame();
+            PurchaseBoosterSlot purchase = Assert.IsType<PurchaseBoosterSlot>(LevelScene.Hud.CurrentPanel);
+            Assert.Equal("500", purchase.gameObject.GetComponentInChildren<Text>().text);
+            purchase.Purchase();
+            EngineDriver.Frames(2);
+            Assert.Equal(credits + 1300, Progression.GetCreditsCount());
+            Assert.Equal(4, Progression.GetUnlockedBuildSlots());
+            Assert.Equal(new[] { false, false, false, false, true }, SelectionSlots(screen).Select(Locked));
+
+            LevelScene.Hud.ShowPurchaseBoosterSlotDialog();
+            EngineDriver.Frame();
+            purchase = Assert.IsType<PurchaseBoosterSlot>(LevelScene.Hud.CurrentPanel);
+            Assert.Equal("1500", purchase.gameObject.GetComponentInChildren<Text>().text);
+            purchase.Purchase();
+            EngineDriver.Frame();
+            Assert.Equal("StoreMenuPanel(Clone)", LevelScene.Hud.CurrentPanel.name);
+            Assert.Equal(credits + 1300, Progression.GetCreditsCount());
+            Assert.Equal(4, Progression.GetUnlockedBuildSlots());
             Assert.Empty(Errors());
         }
     }
