@@ -97,7 +97,7 @@ namespace Balancity.Tests
         }
 
         /// <summary>
-        /// The value of a step's private DisasterType field: one kind, or an array of kinds.
+        /// Values of a step's private DisasterType enum, by name.
         /// </summary>
         private static Array Kinds(BaseStep step, params string[] names)
         {
@@ -162,6 +162,8 @@ namespace Balancity.Tests
                 SceneData.Set(force, "m_types", Kinds(force, "Fire", "Riot"));
                 ForceDisasterStep fire = Step<ForceDisasterStep>(scene);
                 SceneData.Set(fire, "m_type", Kinds(fire, "Fire").GetValue(0));
+                WaitDisasterStep fires = Step<WaitDisasterStep>(scene);
+                SceneData.Set(fires, "m_type", Kinds(fires, "Fire").GetValue(0));
             });
             FireMgr.Instance.m_fireFighterAchievement.m_stepsToGet = 2;
             Chopper[] fireChoppers = Choppers(LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f)),
@@ -184,7 +186,9 @@ namespace Balancity.Tests
             LevelScene.Touch(terraces[1].GetWorldPivot());
             Assert.True(fireChoppers[0].IsBusy());
             Assert.False(police.IsBusy());
-            Assert.True(EngineDriver.RunUntil(() => FireMgr.Instance.GetFireCount() == 0, 10.0f));
+            Assert.Equal(-1, LogIndex("Finished Level Script!"));
+            Assert.True(EngineDriver.RunUntil(() => LogIndex("Finished Level Script!") >= 0, 10.0f));
+            Assert.Equal(0, FireMgr.Instance.GetFireCount());
             Assert.True(ProgressionManager.Instance.HasUnlockedAchievement(FireMgr.Instance.m_fireFighterAchievement));
             Assert.Equal(2, LevelScene.MainLoop.GetBlockCount(BlockType.Terrace));
 
@@ -207,7 +211,7 @@ namespace Balancity.Tests
         [Fact]
         public void ARiotIsScheduledOnlyOnceTheApprovalLevelAllowsRiotsAndItsProtesterSetsFiresAroundIt()
         {
-            LevelScene.Start(scene =>
+            LevelScene level = LevelScene.Start(scene =>
             {
                 Arm(scene);
                 SceneData.Set(ProgressionManager.Instance.GetGlobalConfig(), "m_approvalLevels", new[]
@@ -239,7 +243,7 @@ namespace Balancity.Tests
             Assert.True(LevelScene.Hud.m_alertRiot.activeSelf);
             Riot riot = Live<Riot>().Single();
             Assert.Equal(0.0f, riot.transform.position.y, 3);
-            Assert.Same(LevelScene.MainLoop.GetRandomPlatform().transform, riot.transform.parent);
+            Assert.Same(level.Platform.transform, riot.transform.parent);
             Assert.True(EngineDriver.RunUntil(() => FireMgr.Instance.GetFireCount() == 2, 1.2f));
             Assert.Contains(LevelScene.Blocks(), b => b.IsInFire() && (b.transform.position - riot.transform.position).magnitude <= 3.0f);
             Assert.Empty(Errors());
