@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Balancity.Host;
 using Balancity.LevelScript;
 using I2.Loc;
 using UnityEngine;
@@ -262,7 +263,7 @@ namespace Balancity.Tests
             LevelScene.MainLoop.AutoSave();
 
             Loading.Instance.LoadScene("MainMenu");
-            Assert.True(EngineDriver.RunUntil(Host.Program.MainMenuLoaded, 10.0f));
+            Assert.True(EngineDriver.RunUntil(Program.MainMenuLoaded, 10.0f));
             GameObject menu = new GameObject("SplashPanel");
             menu.SetActive(false);
             menu.AddComponent<SplashPanel>().Play();
@@ -277,6 +278,59 @@ namespace Balancity.Tests
             LevelScene.Build(BlockType.Residential, new Vector2(2.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => Achieved(homes), 2.0f));
             Assert.True(goals.IsDoingGoal(robberies));
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void TappingTheRewardBalloonOfAnAchievedGoalCreditsItsCoinsOnceAndEndsTheWaitForThePrize()
+        {
+            const int TapLayer = 9;
+            GoalManual manual = Goal<GoalManual>("Manual", 30);
+            manual.m_tapActorPrefab = EngineDriver.CreatePrefab("RewardBalloon");
+            manual.m_tapActorPrefab.layer = TapLayer;
+            manual.m_tapActorPrefab.AddComponent<BoxCollider2D>();
+            TARewardBalloon balloonPrefab = manual.m_tapActorPrefab.AddComponent<TARewardBalloon>();
+            balloonPrefab.m_animationController = manual.m_tapActorPrefab.AddComponent<Animation>();
+            balloonPrefab.m_animationController.playAutomatically = false;
+            balloonPrefab.m_onTapAnimation = EngineDriver.CreateClip("BalloonPop", 0.5f, (0.5f, "OnFinishAnimation"));
+            EngineDriver.AddClip(balloonPrefab.m_animationController, balloonPrefab.m_onTapAnimation);
+            LocalizationStandIn.Terms["Advisor/TapBalloon"] = "Tap the balloon";
+            LevelScene.Start(scene =>
+            {
+                GoalSetup(scene, 0, 1, manual);
+                ProgressionManager.Instance.GetGlobalConfig().m_tapActorsMask = new LayerMask { value = 1 << TapLayer };
+                GameObject start = LevelScene.Child(scene.Level, "Start");
+                start.AddComponent<UnlockGoal>().m_goalToUnlock = manual;
+                start.AddComponent<FinishManualGoal>().m_goalToFinish = manual;
+                WaitGoalPrize prize = LevelScene.Child(scene.Level, "Prize").AddComponent<WaitGoalPrize>();
+                SceneData.Set(prize, "m_useAdvisor", true);
+                SceneData.Set(prize, "m_advisorText", "TapBalloon");
+                SceneData.Set(prize, "m_timeToShowAdvisor", 1.0f);
+                SceneData.Set(prize, "m_timeToHideAdvisor", 10.0f);
+                LevelScene.Child(scene.Level, "After").AddComponent<WaitStep>().m_waitSeconds = 0.0f;
+            });
+            Advisor advisor = Advisor.Instance;
+            int credits = Credits;
+
+            TARewardBalloon Balloon() => Resources.FindObjectsOfTypeAll<TARewardBalloon>().SingleOrDefault(b => b.name == "RewardBalloon(Clone)");
+            Assert.True(EngineDriver.RunUntil(() => Balloon() != null, 1.0f));
+            TARewardBalloon balloon = Balloon();
+            Assert.True(Achieved(manual));
+            Assert.DoesNotContain(Panels(), p => p.gameObject.activeSelf);
+            LevelScene.Touch(new Vector2(4.0f, 2.0f));
+            Assert.True(EngineDriver.RunUntil(() => advisor.m_advisorTextNoImage.text == "Tap the balloon", 4.0f));
+            Assert.Equal(credits, Credits);
+            Assert.True(balloon != null);
+            Assert.True(LogIndex("Run step After") < 0);
+
+            LevelScene.Touch(balloon.transform.position);
+            LevelScene.Touch(balloon.transform.position);
+            Assert.True(EngineDriver.RunUntil(() => Credits == credits + 30, 5.0f));
+            Assert.True(balloon == null);
+            Assert.True(EngineDriver.RunUntil(() => LogIndex("Run step After") >= 0, 2.0f));
+            Assert.True(EngineDriver.RunUntil(() => !advisor.m_advisorPanel.activeSelf, 1.0f));
+            EngineDriver.RunSeconds(2.0f);
+            Assert.Equal(credits + 30, Credits);
             Assert.Empty(Errors());
         }
     }
