@@ -1,0 +1,126 @@
+using System.Linq;
+using Balancity.Host;
+using Balancity.LevelScript;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.Analytics;
+using Xunit;
+
+namespace Balancity.Tests
+{
+    public class LevelScriptTests : GoalTest
+    {
+        private static T Step<T>(LevelScene scene, string name) where T : BaseStep
+        {
+            return LevelScene.Child(scene.Level, name).AddComponent<T>();
+        }
+
+        private static bool Ran(string step)
+        {
+            return LogIndex("Run step " + step + " ") >= 0;
+        }
+
+        private static bool Finished => LogIndex("Finished Level Script!") >= 0;
+
+        [Fact]
+        public void StepsThatActRunInOrderEachFinishingOnceItsChangeIsMadeAndInactiveStepsAreLeftOut()
+        {
+            GameObject shown = null, hidden = null, dancer = null;
+            LevelScene.Start(scene =>
+            {
+                scene.HudPrefab.GetComponent<HudMenuManager>().m_scrollHelper = LevelScene.Child(scene.HudPrefab, "ScrollHelper");
+                shown = LevelScene.Child(scene.Level, "Shown");
+                shown.SetActive(false);
+                hidden = LevelScene.Child(scene.Level, "Hidden");
+                ActorsActivationStep actors = Step<ActorsActivationStep>(scene, "Actors");
+                actors.m_actorsToActivate = new[] { shown, null };
+                actors.m_actorsToDeactivate = new[] { hidden };
+                CameraLookAtStep look = Step<CameraLookAtStep>(scene, "Look");
+                SceneData.Set(look, "m_cameraTargetPos", new Vector2(3.0f, 6.0f));
+                SceneData.Set(look, "m_cameraTargetZoom", 5.0f);
+                LevelConfigStep config = Step<LevelConfigStep>(scene, "Config");
+                config.m_powerupButtons = LevelConfigStep.ConfigAction.Disable;
+                config.m_upsideDownGravity = LevelConfigStep.ConfigAction.Enable;
+                config.m_fires = LevelConfigStep.ConfigAction.Disable;
+                SceneData.Set(Step<GivePowerupsStep>(scene, "Give"), "m_type", Powerup.EPowerupType.Heavy);
+                Step<HudItemsStep>(scene, "Hud").m_scrollHelper = true;
+                SceneData.Set(Step<MarkLevelAsFinishedStep>(scene, "Mark"), "m_scenarioUID", "Mission1");
+                Step<RaiseHeightStep>(scene, "Raise");
+                ToolButtonsStep tools = Step<ToolButtonsStep>(scene, "Tools");
+                SceneData.Set(tools, "m_toolButtonsAction", 1);
+                SceneData.Set(tools, "m_toolButtons", new[] { BlockType.Tree });
+                SceneData.Set(tools, "m_enableDestroyButton", true);
+                FTUEStep ftue = Step<FTUEStep>(scene, "Ftue");
+                SceneData.Set(ftue, "m_finishFTUE", true);
+                SceneData.Set(ftue, "m_analyticsKey", "Intro");
+                dancer = LevelScene.Child(scene.Level, "Dancer");
+                Animation dance = dancer.AddComponent<Animation>();
+                dance.playAutomatically = false;
+                PlayAnimationStep play = Step<PlayAnimationStep>(scene, "Play");
+                play.m_actorToPlay = dancer;
+                play.m_animationToPlay = EngineDriver.CreateClip("Dance", 1.0f);
+                play.m_waitForFinish = true;
+                EngineDriver.AddClip(dance, play.m_animationToPlay);
+                Step<WaitStep>(scene, "Skipped").gameObject.SetActive(false);
+                Step<WaitStep>(scene, "Last").m_waitSeconds = 0.0f;
+            });
+
+            Assert.True(EngineDriver.RunUntil(() => Ran("Play"), 1.0f));
+            EngineDriver.RunSeconds(0.8f);
+            Assert.False(Ran("Last"));
+            Assert.True(EngineDriver.RunUntil(() => Finished, 1.0f));
+            string[] order = { "Actors", "Look", "Config", "Give", "Hud", "Mark", "Raise", "Tools", "Ftue", "Play", "Last" };
+            Assert.Equal(order, order.OrderBy(step => LogIndex("Run step " + step + " ")));
+            Assert.False(Ran("Skipped"));
+
+            Assert.True(shown.activeSelf);
+            Assert.False(hidden.activeSelf);
+            Assert.True(Camera.main.transform.position.x > 0.0f && Camera.main.orthographicSize < 7.0f);
+            Assert.False(LevelScene.Hud.m_powerupButtons.activeSelf);
+            Assert.Equal(new Vector2(0.0f, 10.0f), Physics2D.gravity);
+            Assert.False(LevelConfig.Instance.m_firesEnabled);
+            Assert.Equal(1, ProgressionManager.Instance.GetPowerupCount(Powerup.EPowerupType.Heavy));
+            Assert.True(LevelScene.Hud.m_scrollHelper.activeSelf);
+            Assert.True(ProgressionManager.Instance.HasFinishedLevel("Mission1"));
+            Assert.Equal(1, LevelScene.MainLoop.CurrentMilestone);
+            Assert.False(LevelScene.Button(BlockType.Residential).Enabled);
+            Assert.True(LevelScene.Button(BlockType.Tree).Enabled && LevelScene.DestroyButton.Enabled);
+            Assert.True(ProgressionManager.Instance.HasCompletedFTUE() && ProgressionManager.Instance.HasFinishedLevel("FTUE_Intro"));
+            Assert.Contains(AnalyticsStandIn.Events, e => e.Name == "game.ftueProgress" && (string)e.Data["ftueKey"] == "Intro");
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void AdvisorAndViewStepsWaitForThePlayerToDismissEachTextAndBringTheSpotIntoView()
+        {
+            LocalizationStandIn.Terms["Advisor/Hello"] = "Hello mayor";
+            LocalizationStandIn.Terms["Advisor/Build"] = "Build a home";
+            LevelScene.Start(scene =>
+            {
+                AdvisorStep advisorStep = Step<AdvisorStep>(scene, "Advisor");
+                SceneData.Set(advisorStep, "m_advisorTexts", new[] { "Hello", "Build" });
+                SceneData.Set(advisorStep, "m_waitMode", Advisor.WaitMode.WaitForTap);
+                Step<OnVisibleStep>(scene, "Visible").transform.position = new Vector3(12.0f, 5.0f, 0.0f);
+            });
+            Advisor advisor = Advisor.Instance;
+
+            Assert.True(EngineDriver.RunUntil(() => advisor.m_advisorTextNoImage.text == "H", 1.0f));
+            advisor.OnAdvisorTap();
+            EngineDriver.Frame();
+            Assert.Equal("Hello mayor", advisor.m_advisorTextNoImage.text);
+            EngineDriver.RunSeconds(2.0f);
+            Assert.Equal("Hello mayor", advisor.m_advisorTextNoImage.text);
+            advisor.OnAdvisorTap();
+            Assert.True(EngineDriver.RunUntil(() => advisor.m_advisorTextNoImage.text == "Build a home", 2.0f));
+            Assert.False(Ran("Visible"));
+            advisor.OnAdvisorTap();
+            Assert.True(EngineDriver.RunUntil(() => Ran("Visible") && !advisor.m_advisorPanel.activeSelf, 1.0f));
+
+            EngineDriver.RunSeconds(1.0f);
+            Assert.False(Finished);
+            CameraController.Instance.LookAt(new Vector2(12.0f, 5.0f));
+            Assert.True(EngineDriver.RunUntil(() => Finished, 3.0f));
+            Assert.Empty(Errors());
+        }
+    }
+}
