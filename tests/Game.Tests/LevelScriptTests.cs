@@ -122,5 +122,56 @@ namespace Balancity.Tests
             Assert.True(EngineDriver.RunUntil(() => Finished, 3.0f));
             Assert.Empty(Errors());
         }
+
+        [Fact]
+        public void CityStepsWaitForTheirBlocksJobsHeightAndPopulationCountingOnlyBlocksBuiltSinceTheyStarted()
+        {
+            GoalManualCounter counter = Goal<GoalManualCounter>("HomesCounter", 20);
+            LocalizationStandIn.Terms["goal_homes"] = "Build [COUNT] homes";
+            LevelScene.Start(scene =>
+            {
+                GoalSetup(scene, 0, 1, counter);
+                scene.Milestones.m_milestones[0].m_maxPopulation = 100;
+                WaitBlockStep homes = Step<WaitBlockStep>(scene, "Homes");
+                homes.m_waitForBlockType = BlockType.Residential;
+                homes.m_blocksCount = 2;
+                homes.m_goal = counter;
+                homes.m_overrideDescriptionString = "goal_homes";
+                WaitBlockArrayStep park = Step<WaitBlockArrayStep>(scene, "Park");
+                park.m_waitForBlockType = new[] { BlockType.Tree, BlockType.Terrace };
+                park.m_blocksCount = 1;
+                Step<WaitForFullJobsStep>(scene, "Jobs");
+                Step<WaitHeightStep>(scene, "High").m_height = 10;
+                WaitHeightAndPopulationStep people = Step<WaitHeightAndPopulationStep>(scene, "People");
+                people.m_height = 10;
+                people.m_population = 30;
+            });
+            int credits = Credits;
+
+            LevelScene.Build(BlockType.Terrace, new Vector2(6.0f, 0.0f));
+            LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Panel("Build 2 homes")?.m_progressText.text == "1/2", 1.0f));
+            LevelScene.Build(BlockType.Residential, new Vector2(2.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Ran("Park") && Achieved(counter), 1.0f));
+            LevelScene.Build(BlockType.Tree, new Vector2(-6.0f, 0.0f));
+            EngineDriver.RunSeconds(0.5f);
+            Assert.False(Ran("Jobs"));
+            LevelScene.Build(BlockType.Terrace, new Vector2(4.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Ran("Jobs"), 0.5f));
+
+            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
+            EngineDriver.RunSeconds(1.5f);
+            Assert.False(Ran("High"));
+            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Ran("High"), 1.5f));
+            Assert.False(Ran("People"));
+            Assert.True(EngineDriver.RunUntil(() => Ran("People"), 5.0f));
+            EngineDriver.RunSeconds(1.5f);
+            Assert.False(Finished);
+            LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 1.5f));
+            Assert.True(EngineDriver.RunUntil(() => Finished, 2.0f));
+            Assert.True(EngineDriver.RunUntil(() => Credits == credits + 20, 10.0f));
+            Assert.Empty(Errors());
+        }
     }
 }
