@@ -173,5 +173,51 @@ namespace Balancity.Tests
             Assert.True(EngineDriver.RunUntil(() => Credits == credits + 20, 10.0f));
             Assert.Empty(Errors());
         }
+
+        [Fact]
+        public void TriggerStepsCountOnlySettledBlocksOfTheirKindsInTheirAreaAndTheOneOfEachStepWaitsForThemToWork()
+        {
+            GoalManualCounter counter = Goal<GoalManualCounter>("HomesCounter");
+            LocalizationStandIn.Terms["goal_homes"] = "Build [COUNT] homes";
+            LevelScene.Start(scene =>
+            {
+                GoalSetup(scene, 0, 2, counter);
+                WaitForTrigger homes = Area<WaitForTrigger>(scene, "Homes", new Vector2(4.0f, 0.5f), 5.0f);
+                homes.gameObject.AddComponent<UnlockGoal>().m_goalToUnlock = counter;
+                homes.m_blockType = BlockType.Residential;
+                homes.m_amount = 2;
+                homes.m_goal = counter;
+                homes.m_reuseExistingGoal = true;
+                homes.m_overrideDescriptionString = "goal_homes";
+                Area<WaitForTriggerOneofEach>(scene, "Pair", new Vector2(-4.0f, 0.5f), 4.0f).m_blockType = new[] { BlockType.Residential, BlockType.Office };
+            });
+
+            Assert.Single(Panels(), p => p.gameObject.activeSelf);
+            LevelScene.Build(BlockType.Office, new Vector2(2.0f, 0.0f));
+            EngineDriver.RunSeconds(0.5f);
+            Assert.Equal("0/2", Panel("Build 2 homes").m_progressText.text);
+            LevelScene.Build(BlockType.Residential, new Vector2(4.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Panel("Build 2 homes").m_progressText.text == "1/2", 1.0f));
+            LevelScene.Build(BlockType.Residential, new Vector2(6.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Ran("Pair") && Achieved(counter), 1.0f));
+
+            LevelScene.Build(BlockType.Residential, new Vector2(-5.0f, 0.0f));
+            LevelScene.Build(BlockType.Office, new Vector2(-3.0f, 0.0f));
+            EngineDriver.RunSeconds(1.5f);
+            Assert.False(Finished);
+            LevelScene.Build(BlockType.PowerPlant, new Vector2(-1.0f, 0.0f));
+            Assert.True(EngineDriver.RunUntil(() => Finished, 2.0f));
+            Assert.Empty(Errors());
+        }
+
+        private static T Area<T>(LevelScene scene, string name, Vector2 centre, float width) where T : BaseStep
+        {
+            T step = Step<T>(scene, name);
+            step.transform.position = centre;
+            BoxCollider2D area = step.gameObject.AddComponent<BoxCollider2D>();
+            area.size = new Vector2(width, 1.0f);
+            area.isTrigger = true;
+            return step;
+        }
     }
 }
