@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using Balancity.Host;
 using Balancity.LevelScript;
 using I2.Loc;
@@ -218,6 +220,43 @@ namespace Balancity.Tests
             area.size = new Vector2(width, 1.0f);
             area.isTrigger = true;
             return step;
+        }
+
+        [Fact]
+        public void DisasterStepsStartTheirDisastersAndWaitUntilTheyAreOverThenTheMissionFinishScreenOpens()
+        {
+            LevelScene.Start(scene =>
+            {
+                scene.Managers.GetComponent<EarthquakeManager>().m_earthquakeDuration = new Vector2(1.0f, 1.0f);
+                scene.Managers.GetComponent<FireMgr>().m_fireVFX = EngineDriver.CreatePrefab("FireVfx");
+                scene.Managers.GetComponent<FireMgr>().m_fireVFX.AddComponent<Fire>();
+                scene.Prefab(BlockType.Terrace).GetComponent<Terrace>().m_fireBurnTime = 1.0f;
+                GameObject finish = EngineDriver.CreatePrefab("MissionFinish");
+                finish.AddComponent<BaseMenuPanel>();
+                scene.HudPrefab.GetComponent<HudMenuManager>().m_missionFinishPrefab = finish;
+                SceneData.Set(Step<ForceDisasterStep>(scene, "Quake"), "m_type", 3);
+                SceneData.Set(Step<WaitDisasterStep>(scene, "QuakeOver"), "m_type", 3);
+                ForceMultipleDisasterStep fires = Step<ForceMultipleDisasterStep>(scene, "Fires");
+                Type kind = typeof(ForceMultipleDisasterStep).GetNestedType("DisasterType", BindingFlags.NonPublic);
+                Array types = Array.CreateInstance(kind, 1);
+                types.SetValue(Enum.ToObject(kind, 0), 0);
+                SceneData.Set(fires, "m_types", types);
+                SceneData.Set(Step<WaitDisasterStep>(scene, "FiresOut"), "m_type", 0);
+                Step<FinishMissionStep>(scene, "Finish");
+            });
+            BaseBlock terrace = LevelScene.Build(BlockType.Terrace, new Vector2(0.0f, 0.0f));
+
+            Assert.True(EarthquakeManager.Instance.IsEarthquakeActive());
+            Assert.False(Ran("Fires"));
+            Assert.True(EngineDriver.RunUntil(() => Ran("Fires"), 3.0f));
+            Assert.False(EarthquakeManager.Instance.IsEarthquakeActive());
+            EngineDriver.Frame();
+            Assert.Equal(1, FireMgr.Instance.GetFireCount());
+            Assert.False(Ran("Finish"));
+            Assert.True(EngineDriver.RunUntil(() => Finished, 2.0f));
+            Assert.True(terrace == null);
+            Assert.Equal("MissionFinish(Clone)", LevelScene.Hud.CurrentPanel.name);
+            Assert.Empty(Errors());
         }
     }
 }
