@@ -208,6 +208,16 @@ namespace Balancity.Tests
             Assert.True(goals.IsDoingGoal(robberies) && goals.IsDoingGoal(manual) && goals.IsDoingGoal(city));
             Assert.Equal(4, Panels().Count(p => p.gameObject.activeSelf));
             Assert.Equal("0/2", Panel("Extinguish 2 Fires").m_progressText.text);
+            HudGoalDescription[] shown = Panels().Where(p => p.gameObject.activeSelf).ToArray();
+            float[] PanelsX() => shown.Select(p => p.GetComponent<RectTransform>().anchoredPosition.x).Distinct().ToArray();
+            EngineDriver.RunSeconds(6.0f);
+            Assert.Equal(new[] { -500.0f }, PanelsX());
+            shown[0].OnTapOpenButton();
+            EngineDriver.RunSeconds(1.2f);
+            Assert.Equal(new[] { 0.0f }, PanelsX());
+            shown[0].OnTapOpenButton();
+            EngineDriver.RunSeconds(1.2f);
+            Assert.Equal(new[] { -500.0f }, PanelsX());
 
             KillRobbery(new Vector2(3.0f, 6.0f));
             Assert.True(EngineDriver.RunUntil(() => Panel("Extinguish 2 Fires").m_progressText.text == "1/2", 1.0f));
