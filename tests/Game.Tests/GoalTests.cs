@@ -286,8 +286,8 @@ namespace Balancity.Tests
             Assert.Equal(1, EngineDriver.Log.Count(l => l.Contains("Run step Start")));
             Assert.Equal(2, EngineDriver.Log.Count(l => l.Contains("Run step Checkpoint")));
             LevelScene.Build(BlockType.Residential, new Vector2(2.0f, 0.0f));
-            Assert.True(EngineDriver.RunUntil(() => Achieved(homes), 2.0f));
-            Assert.True(goals.IsDoingGoal(robberies));
+            KillRobbery(new Vector2(3.0f, 6.0f));
+            Assert.True(EngineDriver.RunUntil(() => Achieved(homes) && Achieved(robberies), 2.0f));
             Assert.Empty(Errors());
         }
 
