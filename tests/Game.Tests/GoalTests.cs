@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Balancity.Host;
 using Balancity.LevelScript;
 using I2.Loc;
@@ -12,23 +10,10 @@ using Xunit;
 namespace Balancity.Tests
 {
     /// <summary>
-    /// Clears the game statics that goals keep across levels (the goals manager, the trackers
-    /// registered for block and chopper-target events, the camera step's flag), and builds the
-    /// goal assets and HUD goal panels a level's data would hold.
+    /// Builds the goal assets and HUD goal panels a level's data would hold.
     /// </summary>
     public abstract class GoalTest : EngineTest
     {
-        private const BindingFlags Statics = BindingFlags.NonPublic | BindingFlags.Static;
-
-        protected GoalTest()
-        {
-            typeof(GoalsManager).GetField("s_instance", Statics).SetValue(null, null);
-            ((LinkedList<BaseBlock.ICreateBlockCallBack>)typeof(BaseBlock).GetField("s_createBlockCallback", Statics).GetValue(null)).Clear();
-            ((LinkedList<ChopperTarget.IChopperTargetDestroyedCallBack>)typeof(ChopperTarget)
-                .GetField("s_targetDestroyCallbackLists", Statics).GetValue(null)).Clear();
-            typeof(WaitCameraStep).GetField("sReady", Statics).SetValue(null, false);
-        }
-
         protected static T Goal<T>(string id, int rewardCoins = 0, int priority = 0) where T : GoalBase
         {
             T goal = EngineDriver.CreateAsset<T>();

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Balancity.Host;
 using UnityEngine;
 using UnityEngine.UI;
@@ -157,26 +156,8 @@ namespace Balancity.Tests
         }
     }
 
-    /// <summary>
-    /// Menu tests start from a fresh app run: the menu code's static flags are cleared.
-    /// </summary>
     public abstract class MenuTest : EngineTest
     {
-        protected MenuTest()
-        {
-            SetStatic(typeof(SplashProxyPanel), "m_shownSplash", false);
-            SetStatic(typeof(SplashProxyPanel), "s_requestSplashMsg", null);
-            SetStatic(typeof(SplashPanel), "sFirstTimeRun", true);
-            SetStatic(typeof(SplashPanel), "s_displayedUpdateMenu", false);
-            SetStatic(typeof(BoosterVault), "s_instance", null);
-            SetStatic(typeof(BoosterVault), "s_loaded", false);
-        }
-
-        private static void SetStatic(System.Type type, string field, object value)
-        {
-            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-        }
-
         protected static ProgressionManager Progression => ProgressionManager.Instance;
 
         protected static int LastLogIndex(string text)

@@ -11,18 +11,6 @@ namespace Balancity.Tests
 {
     public class PowerupTests : EngineTest
     {
-        public PowerupTests()
-        {
-            SetStatic(typeof(GoalsManager), "s_instance", null);
-            SetStatic(typeof(BoosterVault), "s_instance", null);
-            SetStatic(typeof(BoosterVault), "s_loaded", false);
-        }
-
-        private static void SetStatic(System.Type type, string field, object value)
-        {
-            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-        }
-
         private static ProgressionManager Progression => ProgressionManager.Instance;
 
         private static StoreConfig Store => Progression.GetGlobalConfig().GetStoreConfig();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Balancity.Host;
@@ -24,13 +23,6 @@ namespace Balancity.Tests
     /// </summary>
     public class ServiceTests : EngineTest
     {
-        public ServiceTests()
-        {
-            // GameServices keeps one store for the process; each test starts with a new one.
-            typeof(GameServices).GetField("s_gameStore", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, new GameStore());
-        }
-
         private static GameObject TextChild(GameObject parent, string name)
         {
             GameObject child = LevelScene.Child(parent, name);
