@@ -320,9 +320,10 @@ namespace Balancity
         }
 
         /// <summary>
-        /// Records the goal as achieved. A goal with a tap actor prefab clears its panel and pays
-        /// through the reward balloon made from the prefab; any other goal plays the achieved
-        /// sequence on its panel, which pays the reward. Either way the coins are paid once.
+        /// Records the goal as achieved and unlocks its reward booster. A goal with a tap actor
+        /// prefab clears its panel and pays through the reward balloon made from the prefab; any
+        /// other goal plays the achieved sequence on its panel, which pays the reward. Either way
+        /// the coins are paid once.
         /// </summary>
         private void CompleteGoal(GoalBase.GoalTracker tracker, HudGoalsContainer hgc)
         {
@@ -334,6 +335,10 @@ namespace Balancity
 
             Debug.Log("Goal completed " + goal.m_goalId);
             MonoSingleton<ProgressionManager>.Instance.AddAchievedGoal(goal.m_goalId);
+            if (goal.m_rewardBooster != null)
+            {
+                MonoSingleton<ProgressionManager>.Instance.UnlockBooster(goal.m_rewardBooster.m_boosterId);
+            }
 
             if (goal.m_tapActorPrefab != null)
             {

@@ -530,7 +530,7 @@ namespace Balancity
 			return boosters;
 		}
 
-		private void UnlockBooster(string boosterId)
+		public void UnlockBooster(string boosterId)
 		{
 			// first booster
 			if ( string.IsNullOrEmpty(m_data.unlockedBoosters) )

@@ -118,6 +118,8 @@ namespace Balancity.Tests
             GoalReachPopulation people = Goal<GoalReachPopulation>("People", 25, 1);
             people.m_minTargetPopulation = people.m_maxTargetPopulation = 15;
             people.m_coolDown = 20.0f;
+            people.m_rewardBooster = EngineDriver.CreateAsset<BoosterPolutionFactor>();
+            people.m_rewardBooster.m_boosterId = "CleanAir";
             GoalReachHeight height = Goal<GoalReachHeight>("Height", 0, 9);
             height.m_minTargetHeight = height.m_maxTargetHeight = 12;
             height.m_requiredGoals = new GoalBase[] { homes };
@@ -144,6 +146,8 @@ namespace Balancity.Tests
             Assert.True(EngineDriver.RunUntil(() => Achieved(homes) && Achieved(people), 3.0f));
             Assert.False(goals.IsDoingGoal(height));
             Assert.True(EngineDriver.RunUntil(() => Credits == credits + 65, 10.0f));
+            ProgressionManager.Instance.GetGlobalConfig().BossterVaultInstance.m_boosts = new BoosterBase[] { people.m_rewardBooster };
+            Assert.Same(people.m_rewardBooster, ProgressionManager.Instance.GetUnlockedBoosters().Single());
             Assert.True(EngineDriver.RunUntil(() => goals.IsDoingGoal(height), 5.0f));
             Assert.False(goals.IsDoingGoal(people));
 
