@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Balancity.Host;
 using DeltaDNA;
 using I2.Loc;
@@ -141,17 +140,6 @@ namespace Balancity.Tests
             booster.name = "Booster_" + id;
             booster.m_boosterId = id;
             return booster;
-        }
-
-        /// <summary>
-        /// Boosters the saved progression holds as unlocked; no game code unlocks one.
-        /// </summary>
-        private static void UnlockBoosters(string ids)
-        {
-            FieldInfo field = typeof(ProgressionManager).GetField("m_data", BindingFlags.Instance | BindingFlags.NonPublic);
-            object data = field.GetValue(Progression);
-            data.GetType().GetField("unlockedBoosters").SetValue(data, ids);
-            field.SetValue(Progression, data);
         }
 
         /// <summary>
@@ -380,7 +368,8 @@ namespace Balancity.Tests
                 StartScreen(scene);
                 BoosterVault.Instance.m_boosts = new[] { costume, cleaner, spare };
             });
-            UnlockBoosters("costume,cleaner");
+            Progression.UnlockBooster("costume");
+            Progression.UnlockBooster("cleaner");
             PlayerProfile.SelectedBoosters = "cleaner";
             LocalizationStandIn.Terms["goal_homes"] = "Build 3 homes";
             LocalizationStandIn.Terms["goal_height"] = "Reach 50 m";
