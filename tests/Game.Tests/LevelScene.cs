@@ -216,8 +216,7 @@ namespace Balancity.Tests
             Managers.AddComponent<EarthquakeManager>().m_earthquakeWaitTime = new Vector2(300.0f, 600.0f);
             Managers.AddComponent<ApprovalRatingManager>();
             Managers.AddComponent<ChopperManager>();
-            typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes)
-                .MakeGenericMethod(typeof(MainLoop).Assembly.GetType("Balancity.PowerupMgr")).Invoke(Managers, null);
+            Managers.AddComponent<PowerupMgr>();
 
             GameObject platform = Root("Platform");
             platform.transform.tag = "Platform";
