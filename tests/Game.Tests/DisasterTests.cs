@@ -453,8 +453,7 @@ namespace Balancity.Tests
         /// </summary>
         private static Residential PopulatedHome()
         {
-            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
-            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
+            LevelScene.PowerAndJobs();
             Residential home = (Residential)LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => ResidentialManager.Instance.TotalPopulationReal == 10, 1.1f));
             return home;

@@ -83,8 +83,7 @@ namespace Balancity.Tests
         public void ThePlatformInTheGameOverTriggerEndsTheGamePostsTheHeightAndOpensTheTallyScreen()
         {
             LevelScene scene = LevelScene.Start(GameOverParts);
-            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
-            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
+            LevelScene.PowerAndJobs();
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             BaseBlock block = LevelScene.Build(BlockType.Terrace, new Vector2(3.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => LevelScene.MainLoop.MaxHeight >= 5, 5.0f));

@@ -96,15 +96,6 @@ namespace Balancity.Tests
             Assert.True(EngineDriver.RunUntil(() => target == null, 1.0f));
             UnityEngine.Object.Destroy(attack);
         }
-
-        /// <summary>
-        /// A windmill and an office that power and employ the homes built within 5 units of x = 0.
-        /// </summary>
-        protected static void PowerAndJobs()
-        {
-            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
-            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
-        }
     }
 
     public class GoalTests : GoalTest
@@ -139,7 +130,7 @@ namespace Balancity.Tests
             Assert.True(goals.IsDoingGoal(people));
             Assert.NotNull(Panel("Reach 15 people"));
 
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => Panel("Build 2 block_Residential_0_p").m_progressText.text == "1/2", 2.0f));
             LevelScene.Build(BlockType.Residential, new Vector2(2.0f, 0.0f));
@@ -211,7 +202,7 @@ namespace Balancity.Tests
             KillRobbery(new Vector2(3.0f, 6.0f));
             Assert.True(EngineDriver.RunUntil(() => Panel("Extinguish 2 Fires").m_progressText.text == "1/2", 1.0f));
             KillRobbery(new Vector2(-3.0f, 6.0f));
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             EngineDriver.RunSeconds(1.5f);
             Assert.True(goals.IsDoingGoal(city));
@@ -253,7 +244,7 @@ namespace Balancity.Tests
                 LevelScene.Child(scene.Level, "High").AddComponent<WaitHeightStep>().m_height = 1000;
             });
             GoalsManager goals = GoalsManager.Instance;
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             KillRobbery(new Vector2(3.0f, 6.0f));
             Assert.True(EngineDriver.RunUntil(() => LogIndex("Run step High") >= 0, 1.0f));

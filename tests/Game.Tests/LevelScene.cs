@@ -468,6 +468,15 @@ namespace Balancity.Tests
         /// <summary>
         /// A child made before its components, so that a prefab's children stay assets.
         /// </summary>
+        /// <summary>
+        /// A windmill and an office that power and employ the homes built within 5 units of x = 0.
+        /// </summary>
+        public static void PowerAndJobs()
+        {
+            Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
+            Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
+        }
+
         public static GameObject Child(GameObject parent, string name)
         {
             GameObject go = new GameObject(name);

@@ -13,15 +13,6 @@ namespace Balancity.Tests
             return (Residential)LevelScene.Build(BlockType.Residential, pos);
         }
 
-        /// <summary>
-        /// A windmill and an office that power and employ the homes built within 5 units of x = 0.
-        /// </summary>
-        private static void PowerAndJobs()
-        {
-            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
-            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
-        }
-
         private static int PopulationAfterCheck()
         {
             EngineDriver.RunSeconds(1.1f);
@@ -110,7 +101,7 @@ namespace Balancity.Tests
         public void PowerJobsAndNearbyTreesRoadsTrainsAndPlaneTunnelsRaiseAHomesPopulation()
         {
             LevelScene.Start();
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             Residential home = Home(new Vector2(0.0f, 0.0f));
 
             Assert.Equal(10, PopulationAfterCheck());
@@ -131,7 +122,7 @@ namespace Balancity.Tests
         {
             LevelScene scene = LevelScene.Start();
             scene.Prefab(BlockType.Residential).GetComponent<Residential>().m_needsElevatorDistance = 3.0f;
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             Residential home = Home(new Vector2(0.0f, 0.0f));
 
             Assert.Equal(0, PopulationAfterCheck());
@@ -216,7 +207,7 @@ namespace Balancity.Tests
         public void TwoPopulatedNeighbourHomesMergeIntoOneNextLevelHomeButAHomeBesideAnOfficeDoesNot()
         {
             LevelScene.Start();
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             Home(new Vector2(0.0f, 0.0f));
             LevelScene.Build(BlockType.Office, new Vector2(1.05f, 0.0f));
 
@@ -258,7 +249,7 @@ namespace Balancity.Tests
         public void EachSecondTheCityLinksPowerAndJobsAndPollutionLowersHappinessPopulationAndApproval()
         {
             LevelScene.Start();
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             Residential home = Home(new Vector2(0.0f, 0.0f));
 
             Assert.Equal(10, PopulationAfterCheck());
@@ -283,7 +274,7 @@ namespace Balancity.Tests
         {
             LevelScene.Start();
             int credits = ProgressionManager.Instance.GetCreditsCount();
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             Home(new Vector2(6.0f, 4.0f));
             Home(new Vector2(0.0f, 0.5f));
 
@@ -301,7 +292,7 @@ namespace Balancity.Tests
         public void ReachingTheMilestonePopulationUnlocksTheSpecialBuildingWhichAdvancesTheMilestoneWithACelebration()
         {
             LevelScene.Start();
-            PowerAndJobs();
+            LevelScene.PowerAndJobs();
             Home(new Vector2(0.0f, 0.0f));
 
             Assert.Equal(10, PopulationAfterCheck());

@@ -336,8 +336,7 @@ namespace Balancity.Tests
             Assert.Contains(Errors(), line => line.Contains("Can't call PostStats if not connected!"));
 
             LevelScene.Start();
-            LevelScene.Build(BlockType.Windmill, new Vector2(-2.0f, 0.0f));
-            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
+            LevelScene.PowerAndJobs();
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => LevelScene.MainLoop.MaxHeight == 10, 10.0f));
 
