@@ -55,8 +55,10 @@ namespace Balancity
         /// <summary>
         /// Called when the level starts playing. Finished goals are dropped. A fresh session (not
         /// loaded from a saved state) also drops the goals not kept after a session and starts the
-        /// kept ones again, so their counts are measured in this level. Every goal gets a panel in
-        /// this level's HUD, then free goal slots are filled from the vault.
+        /// kept ones again, so their counts are measured in this level; a loaded one lets the kept
+        /// ones listen to game events again, now that the load has re-created the saved blocks.
+        /// Every goal gets a panel in this level's HUD, then free goal slots are filled from the
+        /// vault.
         /// </summary>
         public void StartPlaying(bool loaded)
         {
@@ -74,10 +76,17 @@ namespace Balancity
                     Unsubscribe(tracker);
                     m_activeGoals.RemoveAt(i);
                 }
-                else if (!loaded)
+                else
                 {
                     Unsubscribe(tracker);
-                    tracker.OnStart();
+                    if (loaded)
+                    {
+                        Subscribe(tracker);
+                    }
+                    else
+                    {
+                        tracker.OnStart();
+                    }
                 }
             }
 
@@ -113,16 +122,7 @@ namespace Balancity
                     }
                     continue;
                 }
-
-                switch (tracker.UpdateGoalProgress())
-                {
-                    case GoalBase.EGoalProgress.JustProgressed:
-                        hgc.ShowProgression(tracker);
-                        break;
-                    case GoalBase.EGoalProgress.JustCompleted:
-                        CompleteGoal(tracker, hgc);
-                        break;
-                }
+                UpdateTracker(tracker, hgc);
             }
 
             if (Time.time >= m_blockNewGoalsUntil)
@@ -179,29 +179,28 @@ namespace Balancity
 
         /// <summary>
         /// True while a reward balloon has not gone away, or a finished goal's panel has not yet
-        /// handed out the goal's reward.
+        /// handed out the goal's reward. A goal with a reward that has just reached its target (in
+        /// this frame, before the next Update) is completed here first, so it counts as pending.
         /// </summary>
         public bool GoalsPendingWithPrizes()
         {
-            m_rewardBalloons.RemoveAll(balloon => balloon == null);
-            if (m_rewardBalloons.Count > 0)
-            {
-                return true;
-            }
-
             HudGoalsContainer hgc = Container;
-            foreach (GoalBase.GoalTracker tracker in m_activeGoals)
+            bool pending = false;
+            foreach (GoalBase.GoalTracker tracker in m_activeGoals.ToArray())
             {
-                if (tracker.HasCompleted)
+                GoalBase goal = tracker.GoalBase;
+                if (goal != null && goal.HasRewards)
                 {
-                    GoalBase goal = tracker.GoalBase;
-                    if (goal != null && goal.HasRewards && hgc.IsRewardPending(tracker))
+                    if (!tracker.HasCompleted && !m_updatesBlocked && Time.time >= m_blockUpdatesUntil)
                     {
-                        return true;
+                        UpdateTracker(tracker, hgc);
                     }
+                    pending |= tracker.HasCompleted && hgc.IsRewardPending(tracker);
                 }
             }
-            return false;
+
+            m_rewardBalloons.RemoveAll(balloon => balloon == null);
+            return pending || m_rewardBalloons.Count > 0;
         }
 
         /// <summary>
@@ -233,8 +232,8 @@ namespace Balancity
 
         /// <summary>
         /// Called when the autosave is loaded: replaces the goals with the ones written by
-        /// BackupProgress (those still in the vault) and lets them listen to game events again. The
-        /// level start that follows (StartPlaying with loaded set) keeps them.
+        /// BackupProgress (those still in the vault). The level start that follows (StartPlaying
+        /// with loaded set) keeps them and lets them listen to game events again.
         /// </summary>
         public void RestoreProgress()
         {
@@ -263,10 +262,6 @@ namespace Balancity
                 Unsubscribe(tracker);
             }
             m_activeGoals = trackers.FindAll(tracker => tracker.GoalBase != null);
-            foreach (GoalBase.GoalTracker tracker in m_activeGoals)
-            {
-                Subscribe(tracker);
-            }
             Debug.Log("Goals restored: " + m_activeGoals.Count);
         }
 
@@ -317,6 +312,22 @@ namespace Balancity
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Checks a running tracker and shows its progress, or completes its goal.
+        /// </summary>
+        private void UpdateTracker(GoalBase.GoalTracker tracker, HudGoalsContainer hgc)
+        {
+            switch (tracker.UpdateGoalProgress())
+            {
+                case GoalBase.EGoalProgress.JustProgressed:
+                    hgc.ShowProgression(tracker);
+                    break;
+                case GoalBase.EGoalProgress.JustCompleted:
+                    CompleteGoal(tracker, hgc);
+                    break;
+            }
         }
 
         /// <summary>

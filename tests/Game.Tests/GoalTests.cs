@@ -263,6 +263,7 @@ namespace Balancity.Tests
             Assert.False(goals.IsDoingGoal(camera));
             Assert.Equal(2, Panels().Count(p => p.gameObject.activeSelf));
             Assert.Equal("1/2", Panel("Extinguish 2 Fires").m_progressText.text);
+            Assert.Equal("1/2", Panel("Build 2 block_Residential_0_p").m_progressText.text);
             Assert.Equal(1, EngineDriver.Log.Count(l => l.Contains("Run step Start")));
             Assert.Equal(2, EngineDriver.Log.Count(l => l.Contains("Run step Checkpoint")));
             LevelScene.Build(BlockType.Residential, new Vector2(2.0f, 0.0f));

@@ -139,6 +139,7 @@ namespace Balancity.Tests
                 homes.m_blocksCount = 2;
                 homes.m_goal = counter;
                 homes.m_overrideDescriptionString = "goal_homes";
+                Step<WaitGoalPrize>(scene, "Prize");
                 WaitBlockArrayStep park = Step<WaitBlockArrayStep>(scene, "Park");
                 park.m_waitForBlockType = new[] { BlockType.Tree, BlockType.Terrace };
                 park.m_blocksCount = 1;
@@ -154,7 +155,9 @@ namespace Balancity.Tests
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => Panel("Build 2 homes")?.m_progressText.text == "1/2", 1.0f));
             LevelScene.Build(BlockType.Residential, new Vector2(2.0f, 0.0f));
-            Assert.True(EngineDriver.RunUntil(() => Ran("Park") && Achieved(counter), 1.0f));
+            Assert.True(EngineDriver.RunUntil(() => Ran("Prize") && Achieved(counter), 1.0f));
+            Assert.True(EngineDriver.RunUntil(() => Ran("Park"), 10.0f));
+            Assert.InRange(LogIndex("Change to:ClosingToFinished"), 0, LogIndex("Run step Park"));
             LevelScene.Build(BlockType.Tree, new Vector2(-6.0f, 0.0f));
             EngineDriver.RunSeconds(0.5f);
             Assert.False(Ran("Jobs"));
@@ -172,7 +175,7 @@ namespace Balancity.Tests
             Assert.False(Finished);
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 1.5f));
             Assert.True(EngineDriver.RunUntil(() => Finished, 2.0f));
-            Assert.True(EngineDriver.RunUntil(() => Credits == credits + 20, 10.0f));
+            Assert.Equal(credits + 20, Credits);
             Assert.Empty(Errors());
         }
 
