@@ -341,6 +341,7 @@ namespace Balancity
 
         public LoadResult Load(string filename)
         {
+            FileStream file = null;
             try
             {
                 string fullname = Application.persistentDataPath + "/" + filename;
@@ -356,7 +357,7 @@ namespace Balancity
 
                 SaveGameInfo sgi;
                 BinaryFormatter bf = new BinaryFormatter();
-                FileStream file = File.Open(fullname, FileMode.Open);
+                file = File.Open(fullname, FileMode.Open);
                 sgi = (SaveGameInfo)bf.Deserialize(file);
 
                 Debug.Log("LOADED: " + sgi.mayor + "." + sgi.minor + "(" + Time.fixedTime + ")");
@@ -454,6 +455,7 @@ namespace Balancity
             }
             catch
             {
+                if (file != null) file.Close();
                 Debug.LogError("Fatal error loading file:" + filename);
 
                 return LoadResult.OtherError;

@@ -837,6 +837,7 @@ namespace Balancity
 		private LoadLocalStorageResult LoadFromLocalStorage()
 		{
 			string filename = GetLocalStorageFileName();
+			FileStream stream = null;
 			try
 			{
 				
@@ -847,7 +848,7 @@ namespace Balancity
 					ProgressionData progressionDataFromFile = new ProgressionData();
 					progressionDataFromFile.Reset();
 
-					FileStream stream = File.Open(filename, FileMode.Open);
+					stream = File.Open(filename, FileMode.Open);
 					if (!LoadDataFromStream(ref progressionDataFromFile, stream))
 					{
 						stream.Close();
@@ -875,6 +876,7 @@ namespace Balancity
 			}			
 			catch (Exception e)
 			{
+				if (stream != null) stream.Close();
 				Debug.LogError("Could not load progression data:" + e.Message);
 				return LoadLocalStorageResult.ErrorCheckingFile;
 			}

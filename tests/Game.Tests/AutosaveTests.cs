@@ -54,13 +54,19 @@ namespace Balancity.Tests
         }
 
         [Fact]
-        public void AnAutosaveOfAnUnsupportedVersionIsRefused()
+        public void AnAutosaveOfAnUnsupportedVersionIsRefusedAndADamagedOneIsReplacedByTheNextAutosave()
         {
             LevelScene.Start();
-            SaveFile.SetVersion(Path.Combine(m_dataPath, "balance_autosave"), 12);
+            string file = Path.Combine(m_dataPath, "balance_autosave");
+            SaveFile.SetVersion(file, 12);
 
             Assert.Equal(GameState.LoadResult.VersionNotSupported, new GameState().LoadAutoSave());
             Assert.Equal(new[] { "[Error] Save not supported any more" }, Errors());
+
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4 });
+            Assert.Equal(GameState.LoadResult.OtherError, new GameState().LoadAutoSave());
+            LevelScene.MainLoop.AutoSave();
+            Assert.Equal(GameState.LoadResult.Sucessfull, new GameState().LoadAutoSave());
         }
 
         [Fact]

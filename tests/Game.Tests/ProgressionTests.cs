@@ -61,7 +61,7 @@ namespace Balancity.Tests
         }
 
         [Fact]
-        public void ProgressionBelowTheSupportedVersionIsRefusedAndTheLastOldOneGetsStarterCredits()
+        public void ProgressionBelowTheSupportedVersionIsRefusedTheLastOldOneGetsStarterCreditsAndADamagedOneIsReplaced()
         {
             ProgressionManager progression = Start();
             progression.AddCredits(50);
@@ -79,6 +79,15 @@ namespace Balancity.Tests
             SaveFile.SetVersion(ProgressionFile, 9);
             progression = Restart();
             Assert.Equal(ProgressionManager.OLD_STARTERCREDITS + 50, progression.GetCreditsCount());
+            Assert.Equal(42, progression.MaxHeight);
+
+            File.WriteAllBytes(ProgressionFile, new byte[] { 1, 2, 3, 4 });
+            progression = Restart();
+            progression.AddCredits(50);
+            progression.MaxHeight = 42;
+            EngineDriver.Frame();
+            progression = Restart();
+            Assert.Equal(50, progression.GetCreditsCount());
             Assert.Equal(42, progression.MaxHeight);
         }
 
