@@ -464,19 +464,21 @@ namespace Balancity
             
         }
 
+        /// <summary>
+        /// Drops the picked booster's copy and, as a finished exchange does, fills the collection
+        /// again; the saved selection is unchanged.
+        /// </summary>
         public void CancelSelection()
         {
             m_instruction.SetActive(false);
 
-            BoosterButton[] catalogue = m_catalogueContent.GetComponentsInChildren<BoosterButton>();
+            m_moveExchangeCollectionButton.Cancel();
+            Destroy(m_exchangeCollectionButton.gameObject);
+            m_exchangeCollectionButton = null;
 
-            foreach (BoosterButton bb in catalogue)
-            {
-                if (bb != m_selectedCollectionButton)
-                {
-                    bb.gameObject.SetActive(true);
-                }
-            }
+            RefreshCollection();
+
+            m_state = EState.browsing;
 
             BoosterButton[] slots = m_selectionGrid.GetComponentsInChildren<BoosterButton>();
 

@@ -92,6 +92,9 @@ namespace Balancity
             m_image.sprite = selected ? m_selectedSprite : m_sprite;
         }
 
+        /// <summary>
+        /// Disabling the selected button leaves no tool selected.
+        /// </summary>
         public void SetEnabled(bool enabled, bool forceHighlight)
         {
             m_enabled = enabled;
@@ -100,6 +103,10 @@ namespace Balancity
             if (!enabled)
             {
                 RemoveNewHighlight();
+                if (m_selected)
+                {
+                    MonoSingleton<HudBuildButtons>.Instance.SelectTool(HudBuildButtons.ToolMode.None);
+                }
             }
             else if (forceHighlight && m_newHighlight == null)
             {

@@ -1332,6 +1332,12 @@ namespace Balancity
                         MonoSingleton<FallenCitizenManager>.Instance.Init();
                         MonoSingleton<EarthquakeManager>.Instance.Init();
                         GoalsManager.Instance.StartPlaying(m_loadedFromGameState);
+                        // A level loaded from a game state has no start screen: the saved
+                        // boosters start here.
+                        if (m_loadedFromGameState && PlayerProfile.GetSelectedBoostersList() != null)
+                        {
+                            PlayerProfile.GetSelectedBoostersList().ForEach(booster => booster.onStartGame());
+                        }
                         AutoSave();
                         MonoSingleton<LevelConfig>.Instance.RunLevelScript();
 

@@ -155,6 +155,10 @@ namespace Balancity.Tests
             LevelScene.Start(scene =>
             {
                 Arm(scene);
+                // The level's script hands the toolbar over, so the stations are not capped by
+                // the milestone.
+                ToolButtonsStep buttons = Step<ToolButtonsStep>(scene);
+                SceneData.Set(buttons, "m_toolButtonsAction", Enum.Parse(typeof(ToolButtonsStep).GetNestedType("ActionType", BindingFlags.NonPublic), "AllEnabledExceptList"));
                 WaitBlockStep wait = Step<WaitBlockStep>(scene);
                 wait.m_waitForBlockType = BlockType.Terrace;
                 wait.m_blocksCount = 2;

@@ -88,6 +88,7 @@ namespace Balancity.Tests
                 Assert.Equal(1, LevelScene.MainLoop.GetBlockCount(kinds[i]));
             }
             BaseBlock tower = LevelScene.Build(BlockType.ControlTower, new Vector2(4.0f, 6.0f));
+            Assert.Null(LevelScene.Build(BlockType.ControlTower, new Vector2(-4.0f, 9.0f)));
 
             Assert.Equal(BlockType.ControlTower, tower.GetBlockType());
             Assert.Equal(15, LevelScene.Blocks().Count);
@@ -302,6 +303,7 @@ namespace Balancity.Tests
             Assert.Equal(20, PopulationAfterCheck());
             Assert.True(LevelScene.Button(BlockType.SpecialBuilding).Enabled);
             Assert.False(LevelScene.Button(BlockType.Residential).Enabled);
+            Assert.Null(Home(new Vector2(4.0f, 0.0f)));
             LevelScene.Build(BlockType.SpecialBuilding, new Vector2(0.0f, 3.0f));
 
             Assert.Equal(1, LevelScene.MainLoop.CurrentMilestone);

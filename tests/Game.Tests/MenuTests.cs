@@ -355,9 +355,23 @@ namespace Balancity.Tests
             items[20].OnTap();
             Assert.DoesNotContain(panel.m_catalogueContent.GetComponentsInChildren<BoosterButton>(), b => b.DummyParent != null);
 
-            items[0].OnTap();
-            panel.m_catalogueContent.GetComponentsInChildren<BoosterButton>().Single(b => b.DummyParent == items[0].gameObject).OnTapChange();
-            Assert.Equal(BoosterMenuPanel.EState.selecting, panel.State);
+            void Pick(BoosterButton item)
+            {
+                item.OnTap();
+                panel.m_catalogueContent.GetComponentsInChildren<BoosterButton>().Single(b => b.DummyParent == item.gameObject).OnTapChange();
+                Assert.Equal(BoosterMenuPanel.EState.selecting, panel.State);
+            }
+            Pick(items[0]);
+            EngineDriver.RunSeconds(0.5f);
+            panel.CancelSelection();
+            EngineDriver.RunSeconds(1.5f);
+            Assert.Equal(BoosterMenuPanel.EState.browsing, panel.State);
+            Assert.Empty(panel.m_exchange.GetComponentsInChildren<BoosterButton>(true));
+            Assert.Equal("", PlayerProfile.SelectedBoosters);
+            items = panel.m_catalogueGrid.GetComponentsInChildren<BoosterButton>();
+            Assert.Equal(21, items.Length);
+
+            Pick(items[0]);
             slots[0].OnTap();
             EngineDriver.RunSeconds(1.0f);
             Assert.Equal(BoosterMenuPanel.EState.browsing, panel.State);

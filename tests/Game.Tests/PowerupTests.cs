@@ -414,6 +414,12 @@ namespace Balancity.Tests
             Assert.Equal(0.8f, LevelScene.MainLoop.CurrentPerks.PolutionFactor);
             LevelScene.Build(BlockType.PowerPlant, new Vector2(3.0f, 0.0f));
             Assert.Equal(0.84f, PolutionManager.CalculateHappinessFactorAt(Vector3.zero), 3);
+
+            EngineDriver.RunSeconds(11.0f);
+            Assert.True(LevelScene.MainLoop.RestoreRewind());
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying, 30.0f));
+            Assert.Equal(0.8f, LevelScene.MainLoop.CurrentPerks.PolutionFactor);
+            Assert.Equal("TerraceCostume(Clone)", LevelScene.Build(BlockType.Terrace, new Vector2(-2.0f, 0.0f)).name);
             Assert.Empty(Errors());
         }
 
