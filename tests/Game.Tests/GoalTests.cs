@@ -118,7 +118,11 @@ namespace Balancity.Tests
             manual.m_autoStart = false;
             GoalKillChopperTarget elsewhere = Goal<GoalKillChopperTarget>("Elsewhere", 10, 10);
             elsewhere.m_supportedCities = "Mission";
-            LevelScene.Start(scene => GoalSetup(scene, 2, 2, manual, elsewhere, height, people, homes));
+            LevelScene.Start(scene =>
+            {
+                GoalSetup(scene, 2, 2, manual, elsewhere, height, people, homes);
+                scene.Milestones.m_milestones[0].m_maxPopulation = 100;
+            });
             GoalsManager goals = GoalsManager.Instance;
             int credits = Credits;
 
