@@ -231,6 +231,7 @@ namespace Balancity.Tests
                     level.HudPrefab.GetComponent<HudMenuManager>().m_missionFinishPrefab = MissionFinishPrefab();
                     if (finishing.Contains(scene))
                     {
+                        LevelScene.Child(level.Level, "Wait").AddComponent<WaitStep>().m_waitSeconds = 0.5f;
                         LevelScene.Child(level.Level, "Finish").AddComponent<FinishMissionStep>();
                     }
                 });
@@ -251,6 +252,7 @@ namespace Balancity.Tests
             panel.m_nextMissionButton = LevelScene.Child(prefab, "Next").AddComponent<Button>();
             panel.m_canvasGroup = prefab.AddComponent<CanvasGroup>();
             panel.m_myAnimator = prefab.AddComponent<Animator>();
+            panel.m_myAnimator.updateMode = AnimatorUpdateMode.UnscaledTime;
             panel.m_openAnimation = EngineDriver.CreateClip("Open", 2.0f, (0.5f, "StartCoinsCount"), (1.9f, "AnimationFinished"));
             panel.m_closeAnimation = EngineDriver.CreateClip("Close", 1.0f, (0.9f, "AnimationFinished"));
             panel.m_openAnimationNoCoins = EngineDriver.CreateClip("OpenNoCoins", 1.0f, (0.9f, "AnimationFinished"));
@@ -265,6 +267,7 @@ namespace Balancity.Tests
         private static MissionFinishPanel FinishPanel()
         {
             Assert.True(EngineDriver.RunUntil(() => LevelScene.Hud != null && LevelScene.Hud.CurrentPanel is MissionFinishPanel, 30.0f));
+            EngineDriver.Frame();
             return (MissionFinishPanel)LevelScene.Hud.CurrentPanel;
         }
 
@@ -277,6 +280,7 @@ namespace Balancity.Tests
             MissionFinishPanel panel = FinishPanel();
 
             Assert.Equal(MainLoop.MainLoopState.GameOver, LevelScene.MainLoop.State);
+            Assert.Equal(0.0f, Time.timeScale);
             Assert.True(ProgressionManager.Instance.HasFinishedLevel("M1"));
             Assert.True(panel.m_nextMissionButton.interactable);
             Assert.True(HudBuildButtons.Instance == null);

@@ -1,5 +1,6 @@
 // Stand-in for the engine's animator (UnityEngine.Animator): its states are clips looked up by name; the
-// playing state advances in scaled time and sends its clip's events; no controller, no blending.
+// playing state advances in scaled or unscaled time (updateMode) and sends its clip's events; no
+// controller, no blending.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +10,8 @@ namespace UnityEngine
     {
         private List<AnimationClip> m_clips = new List<AnimationClip>();
         [NonSerialized] private AnimationState m_state;
+
+        public AnimatorUpdateMode updateMode { get; set; }
 
         /// <summary>Plays the state (clip) of that name from its start; an unknown name leaves no state playing.</summary>
         public void Play(string stateName)
@@ -45,9 +48,15 @@ namespace UnityEngine
         {
             if (m_state != null && m_state.Playing)
             {
-                m_state.Advance(Time.deltaTime);
+                m_state.Advance(updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
             }
         }
+    }
+
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        UnscaledTime = 2,
     }
 
     public struct AnimatorStateInfo
