@@ -106,7 +106,7 @@ namespace Balancity
         /// </summary>
         public void Update()
         {
-            if (m_updatesBlocked || Time.time < m_blockUpdatesUntil)
+            if (UpdatesBlocked)
             {
                 return;
             }
@@ -191,7 +191,7 @@ namespace Balancity
                 GoalBase goal = tracker.GoalBase;
                 if (goal != null && goal.HasRewards)
                 {
-                    if (!tracker.HasCompleted && !m_updatesBlocked && Time.time >= m_blockUpdatesUntil)
+                    if (!tracker.HasCompleted && !UpdatesBlocked)
                     {
                         UpdateTracker(tracker, hgc);
                     }
@@ -292,6 +292,17 @@ namespace Balancity
         public void BlockNewGoalsFor(float seconds)
         {
             m_blockNewGoalsUntil = Mathf.Max(m_blockNewGoalsUntil, Time.time + seconds);
+        }
+
+        /// <summary>
+        /// True while BlockUpdates or BlockUpdatesFor holds the trackers back.
+        /// </summary>
+        private bool UpdatesBlocked
+        {
+            get
+            {
+                return m_updatesBlocked || Time.time < m_blockUpdatesUntil;
+            }
         }
 
         private string BackupFilePath

@@ -1334,9 +1334,9 @@ namespace Balancity
                         GoalsManager.Instance.StartPlaying(m_loadedFromGameState);
                         // A level loaded from a game state has no start screen: the saved
                         // boosters start here.
-                        if (m_loadedFromGameState && PlayerProfile.GetSelectedBoostersList() != null)
+                        if (m_loadedFromGameState)
                         {
-                            PlayerProfile.GetSelectedBoostersList().ForEach(booster => booster.onStartGame());
+                            PlayerProfile.GetSelectedBoostersList()?.ForEach(booster => booster.onStartGame());
                         }
                         AutoSave();
                         MonoSingleton<LevelConfig>.Instance.RunLevelScript();
