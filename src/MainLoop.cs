@@ -1112,20 +1112,21 @@ namespace Balancity
 
             // This is a second pass because energy and office links refer to other blocks by ID. A
             // link can only be resolved once every block in the save exists. A saved ID that is
-            // missing from the dictionary makes the indexer throw.
+            // missing from the dictionary (its block could not be created) leaves the link unset.
             foreach (var blockData in gs.m_blocks)
             {
                 BaseBlock newBlock;
                 dictNewBlocks.TryGetValue(blockData.blockID, out newBlock);
                 if (newBlock != null)
                 {
-                    if (blockData.energyBlockID > -1)
+                    BaseBlock linkedBlock;
+                    if (blockData.energyBlockID > -1 && dictNewBlocks.TryGetValue(blockData.energyBlockID, out linkedBlock))
                     {
-                        newBlock.EnergyBlock = (EnergyBlock)dictNewBlocks[blockData.energyBlockID];
+                        newBlock.EnergyBlock = (EnergyBlock)linkedBlock;
                     }
-                    if (blockData.officeBlockID > -1)
+                    if (blockData.officeBlockID > -1 && dictNewBlocks.TryGetValue(blockData.officeBlockID, out linkedBlock))
                     {
-                        newBlock.OfficeBlock = (Office)dictNewBlocks[blockData.officeBlockID];
+                        newBlock.OfficeBlock = (Office)linkedBlock;
                     }
                 }
             }

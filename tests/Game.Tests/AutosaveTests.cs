@@ -51,6 +51,15 @@ namespace Balancity.Tests
             Assert.Equal(3.0f, level.Platform.transform.eulerAngles.z, 3);
             Assert.Equal(2, ProgressionManager.Instance.GetPowerupCount(Powerup.EPowerupType.SlowDown));
             Assert.Empty(Errors());
+
+            // A power plant the level can no longer make is skipped; the rest of the city loads.
+            LevelScene.Register(LevelScene.FreeBuild, s => s.Config.m_blocksSetup.GetBlockSetupLevels(BlockType.PowerPlant, 0).m_prefab = null);
+            GameState saved = new GameState();
+            saved.LoadAutoSave();
+            Loading.Instance.LoadSceneForGameState(saved, true);
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying, 30.0f));
+            Assert.Equal(city.Length - 1, City().Length);
+            Assert.Equal(camera, Camera.main.transform.position);
         }
 
         [Fact]
