@@ -384,7 +384,7 @@ namespace Balancity
 							Debug.Log("Field:" + m.Name);
 							var mioptr = type.GetField(m.Name);
 							var aval = mioptr.GetValue(targetObject);
-							Type atype = aval.GetType();
+							Type atype = (aval == null) ? null : aval.GetType();
 							Member2Dictionary(aval, mioptr, targetObject, baseName, d, readToDictionay);
 						}
 						break;

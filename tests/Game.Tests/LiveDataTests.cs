@@ -13,6 +13,8 @@ namespace Balancity.Tests
             GlobalConfig config = BootScene.CreateGlobalConfig();
             config.GetStoreConfig().m_heightCreditsMultiplier = new[] { 1, 2, 3 };
             config.MissionsConfiguration.m_challenges = new[] { new MissionsConfig.ChallengeInfo { m_isAvailable = true } };
+            config.GetStoreConfig().m_majorTipsPanelPrefab = null;
+            config.m_timeServers = new[] { "time.example.org" };
             BootScene.Build(config);
             EngineDriver.Frame();
             return config;
