@@ -225,6 +225,12 @@ namespace Balancity
 
 					O2DReadArray<bool>(array, parentName + "." + targetFieldInfo.Name, d);
 				}
+				else if (readToDictionay && type == typeof(string[]))
+				{
+					string[] array = targetObject as string[];
+
+					O2DReadArray<string>(array, parentName + "." + targetFieldInfo.Name, d);
+				}
 				else
 				{
 					object[] array = targetObject as object[];

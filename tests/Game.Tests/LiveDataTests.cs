@@ -48,6 +48,7 @@ namespace Balancity.Tests
             Assert.Contains("global.m_videoAdInterval\t45", export);
             Assert.Contains("store.m_heightCreditsMultiplier[1]\t7", export);
             Assert.Contains("missions.m_challenges[0].m_isAvailable\tFalse", export);
+            Assert.Contains("global.m_timeServers[0]\ttime.example.org", export);
         }
 
         [Fact]
