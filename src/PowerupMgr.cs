@@ -7,8 +7,8 @@ namespace Balancity
 	internal class PowerupMgr : MonoSingleton<PowerupMgr>
 	{
 		/// <summary>
-		/// Per-type entry for saving; m_active is always written as false and Load reads only type
-		/// and life.
+		/// Per-type entry for saving; m_active tells whether the power-up was running, and Load
+		/// resumes only those.
 		/// </summary>
 		public struct PowerupSaveData
 		{
@@ -37,7 +37,7 @@ namespace Balancity
 			foreach (var p in m_powerups) {
 				s [i].m_type = p.GetPowerupType ();
 				s [i].m_reminingLife = p.RemainingLife;
-				s [i].m_active = false;
+				s [i].m_active = p.IsPowerupActive ();
 				i++;
 			}
 			return s;
@@ -45,12 +45,12 @@ namespace Balancity
 
 		public void Load (PowerupSaveData[] psd)
 		{
-			// For each power-up the first entry of its type is taken; only a positive life resumes
-			// the effect.
+			// For each power-up the first entry of its type is taken; only an active entry with a
+			// positive life resumes the effect.
 			foreach (var p in m_powerups) {
 				foreach (var d in psd) {
 					if (p.GetPowerupType () == d.m_type) {
-						if (d.m_reminingLife > 0) {
+						if (d.m_active && d.m_reminingLife > 0) {
 							p.ContinuePowerup (d.m_reminingLife);
 						}
 						break;
