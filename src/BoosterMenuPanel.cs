@@ -163,9 +163,9 @@ namespace Balancity
             {
                 if (booster != null)
                 {
-                    // Matched by substring against the stored string, so boosters already in slots
-                    // are skipped and counted as selected.
-                    if (!selectedBoosters.Contains(booster.m_boosterId))
+                    // Matched against the stored ids, so boosters already in slots are skipped and
+                    // counted as selected.
+                    if (System.Array.IndexOf(selectedBoosters.Split(','), booster.m_boosterId) < 0)
                     {
                         Debug.Log("Feed booster" + booster.name);
                         GameObject go = Instantiate(m_selectionWidgetTemplate, m_catalogueGrid.gameObject.transform);

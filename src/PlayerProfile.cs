@@ -93,9 +93,9 @@ namespace Balancity
             {
                 currentBoosters = string.Copy(boosterId);
             }
-            else if (!currentBoosters.Contains(boosterId))
+            else if (System.Array.IndexOf(currentBoosters.Split(','), boosterId) < 0)
             {
-                // Appended only if the stored string does not already contain the id.
+                // Appended only if the id is not already one of the stored ids.
                 currentBoosters = currentBoosters + "," + boosterId;
             }
 

@@ -339,8 +339,8 @@ namespace Balancity.Tests
         public void BoosterMenuPutsACollectionBoosterInASlotAndReadsTheSavedSelectionBack()
         {
             GlobalConfig config = BootScene.CreateGlobalConfig();
-            BoosterBase heavy = Booster("Heavy");
-            BoosterVault.Instance.m_boosts = new[] { heavy, Booster("Slow") };
+            BoosterBase heavy = Booster("HeavyPlus");
+            BoosterVault.Instance.m_boosts = new[] { heavy, Booster("Heavy") };
             MainMenuScene scene = new MainMenuScene();
             BootToMainMenu(config);
             BoosterMenuPanel panel = BoosterPanel(scene.Manager.transform);
@@ -376,7 +376,7 @@ namespace Balancity.Tests
             EngineDriver.RunSeconds(1.0f);
             Assert.Equal(BoosterMenuPanel.EState.browsing, panel.State);
             Assert.Same(heavy, slots[0].BoosterRef);
-            Assert.Equal("Heavy", PlayerProfile.SelectedBoosters);
+            Assert.Equal("HeavyPlus", PlayerProfile.SelectedBoosters);
 
             panel.ClosePanel();
             EngineDriver.Frames(2);
@@ -384,6 +384,10 @@ namespace Balancity.Tests
             EngineDriver.RunSeconds(1.5f);
             Assert.Same(heavy, panel.m_selectionGrid.GetComponentsInChildren<BoosterButton>()[0].BoosterRef);
             Assert.DoesNotContain(heavy, panel.m_catalogueGrid.GetComponentsInChildren<BoosterButton>().Select(b => b.BoosterRef));
+            Pick(panel.m_catalogueGrid.GetComponentsInChildren<BoosterButton>()[0]);
+            panel.m_selectionGrid.GetComponentsInChildren<BoosterButton>()[1].OnTap();
+            EngineDriver.RunSeconds(1.0f);
+            Assert.Equal("HeavyPlus,Heavy", PlayerProfile.SelectedBoosters);
             Assert.Empty(Errors());
         }
 
