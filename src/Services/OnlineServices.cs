@@ -259,9 +259,14 @@ internal class OnlineServices
         PlayFab.PlayFabClientAPI.GetPlayerCombinedInfo(infoReq, (res) =>
         {
             Debug.Log("Got facebook ID for playfab user");
-            // Throws inside the callback if the player never stored a FacebookId, because the
-            // indexer has no such key.
-            facebookId = res.InfoResultPayload.UserData[facebookIdKeyName].Value;
+            // A player who never stored a FacebookId answers null, uncached like a failure.
+            PlayFab.ClientModels.UserDataRecord record;
+            if (!res.InfoResultPayload.UserData.TryGetValue(facebookIdKeyName, out record))
+            {
+                facebookIdCallback(null);
+                return;
+            }
+            facebookId = record.Value;
             m_userIdToFacebookId[userId] = facebookId;
             facebookIdCallback(facebookId);
         },
