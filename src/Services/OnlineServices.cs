@@ -109,9 +109,9 @@ internal class OnlineServices
         },
         (error) =>
         {
-            // Any error other than AccountAlreadyLinked is silently ignored. When the Facebook
-            // account belongs to another player, that player is adopted by logging in with
-            // Facebook, and this device is then force-linked to it.
+            // Any error other than AccountAlreadyLinked is logged. When the Facebook account
+            // belongs to another player, that player is adopted by logging in with Facebook, and
+            // this device is then force-linked to it.
             if (error.Error == PlayFab.PlayFabErrorCode.AccountAlreadyLinked)
             {
                 // try to login with facebook id
@@ -147,6 +147,10 @@ internal class OnlineServices
                 {
                     Debug.LogError("Failed to login to Playfab with Facebook!" + loginErr.ErrorMessage);
                 });
+            }
+            else
+            {
+                Debug.LogError("Failed to link FB account!" + error.ErrorMessage);
             }
         });
 
