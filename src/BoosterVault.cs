@@ -8,15 +8,15 @@ namespace Balancity
     [CreateAssetMenu(fileName = "ScriptableData/Boosters/NewVault", menuName = "BalancityBoosters/BoosterValut")]
     public class BoosterVault : ScriptableObject
     {
-        private const string ASSET_PATH = "Assets/ScriptableData/Boosters";
+        private const string ASSET_PATH = "ScriptableData/Boosters";
 
         private static BoosterVault s_instance = null;
         private static bool s_loaded = false;
 
         /// <summary>
-        /// Lazily locates the vault. The first access loads assets from ASSET_PATH once, and later
-        /// accesses only search the loaded objects. If no vault asset is loaded, this logs an error
-        /// and returns null.
+        /// Lazily locates the vault. The first access loads the assets under ASSET_PATH (a path
+        /// inside a Resources folder) once, and later accesses only search the loaded objects. If
+        /// no vault asset is loaded, this logs an error and returns null.
         /// </summary>
         public static BoosterVault Instance
         {

@@ -23,7 +23,7 @@ namespace Balancity
                     if (!s_loaded)
                     {
                         Debug.Log("Loading assets");
-                        Resources.LoadAll("Assets/ScriptableData/Goals");
+                        Resources.LoadAll("ScriptableData/Goals");
                         // Returns the first GoalsVault in memory; with several loaded, which one
                         // wins is not defined here.
                         GoalsVault[] vaults = Resources.FindObjectsOfTypeAll<GoalsVault>();
