@@ -792,6 +792,7 @@ namespace Balancity
 				if (!m_takingScreenShot)
 				{
 					m_takingScreenShot = true;
+					Destroy(m_screenShot);
 					m_screenShot = null;
 					StartCoroutine(gpTakeScreenShot());
 				}

@@ -113,6 +113,9 @@ namespace Balancity.Tests
             EngineDriver.RunSeconds(ProgressionManager.m_cloudSavePeriodTime + 1);
             Assert.True(progression.HasFinishedLevel("L1"));
             Assert.True(progression.HasFinishedLevel("L2"));
+            progression.MaxHeight = 90;
+            EngineDriver.RunSeconds(ProgressionManager.m_cloudSavePeriodTime + 1);
+            Assert.Single(Resources.FindObjectsOfTypeAll<Texture2D>());
             Assert.Empty(Errors());
         }
 
