@@ -215,12 +215,12 @@ namespace Balancity
 		
 		public bool HasShownFTUEBlockText(string blockTypeName)
 		{
-			if(string.IsNullOrEmpty(m_data.finishedLevels))
+			if(string.IsNullOrEmpty(m_data.ftueBlocksShown))
 			{
 				return false;
 			}
 			
-			string[] blocks = m_data.finishedLevels.Split(',');
+			string[] blocks = m_data.ftueBlocksShown.Split(',');
 			foreach(string block in blocks)
 			{
 				if(block == blockTypeName)
@@ -237,13 +237,13 @@ namespace Balancity
 			{
 				return;
 			}
-			if(string.IsNullOrEmpty(m_data.finishedLevels))
+			if(string.IsNullOrEmpty(m_data.ftueBlocksShown))
 			{
-				m_data.finishedLevels = blockTypeName;
+				m_data.ftueBlocksShown = blockTypeName;
 			}
 			else
 			{
-				m_data.finishedLevels = m_data.finishedLevels + ',' + blockTypeName;				
+				m_data.ftueBlocksShown = m_data.ftueBlocksShown + ',' + blockTypeName;				
 			}
 			SaveAtFrameEnd();
 		}
@@ -548,7 +548,7 @@ namespace Balancity
 		
 		private bool HasUnlockedBooster(string boosterId)
 		{
-			return (m_data.unlockedBoosters.Contains(boosterId));
+			return (System.Array.IndexOf(m_data.unlockedBoosters.Split(','), boosterId) >= 0);
 		}
 		
 		public void UnlockScenario(string scenarioId)
@@ -684,13 +684,14 @@ namespace Balancity
 		{
 			yield return new WaitForEndOfFrame();
 
-			var screenShot = new Texture2D(1024, 700);
+			int height = Screen.width * 700 / 1024;
+			var screenShot = new Texture2D(Screen.width, height);
 			screenShot.ReadPixels(
 				new Rect(
 					0, 
 					0, 
 					Screen.width, 
-					Screen.width/1024*700
+					height
 				), 
 				0, 
 				0);          
@@ -716,7 +717,16 @@ namespace Balancity
 					ProgressionData cloudData = new ProgressionData();
 					cloudData.Reset();
 					Debug.Log("+Desiarilize mem stream");
-					if (LoadDataFromStream(ref cloudData, memStream))
+					bool cloudDataLoaded = false;
+					try
+					{
+						cloudDataLoaded = LoadDataFromStream(ref cloudData, memStream);
+					}
+					catch (Exception e)
+					{
+						Debug.LogError("Could not load cloud progression data:" + e.Message);
+					}
+					if (cloudDataLoaded)
 					{
 						Debug.Log("+Merging");
 						if (m_data.MergeWith(cloudData))
@@ -1253,6 +1263,7 @@ namespace Balancity
 						else
 						{
 							goalsAchieved.Add(otherGoal.Key, otherGoal.Value);
+							changed = true;
 						}
 					}
 				}
