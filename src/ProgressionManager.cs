@@ -1268,6 +1268,18 @@ namespace Balancity
 					}
 				}
 
+				if (!string.IsNullOrEmpty(other.unlockedBoosters))
+				{
+					foreach (string otherBooster in other.unlockedBoosters.Split(','))
+					{
+						if (string.IsNullOrEmpty(unlockedBoosters) || Array.IndexOf(unlockedBoosters.Split(','), otherBooster) < 0)
+						{
+							unlockedBoosters = string.IsNullOrEmpty(unlockedBoosters) ? otherBooster : unlockedBoosters + "," + otherBooster;
+							changed = true;
+						}
+					}
+				}
+
 				if (maxGoals < other.maxGoals)
 				{
 					maxGoals = other.maxGoals;

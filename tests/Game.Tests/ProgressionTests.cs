@@ -49,6 +49,7 @@ namespace Balancity.Tests
             progression.MaxHeight = 42;
             progression.MaxHeight = 12;
             progression.AddPowerups(Powerup.EPowerupType.Heavy, 2);
+            progression.UnlockBooster("CleanAir");
             EngineDriver.Frame();
             Assert.True(File.Exists(ProgressionFile));
 
@@ -57,6 +58,10 @@ namespace Balancity.Tests
             Assert.True(progression.HasCompletedFTUE());
             Assert.Equal(42, progression.MaxHeight);
             Assert.Equal(2, progression.GetPowerupCount(Powerup.EPowerupType.Heavy));
+            BoosterBase booster = EngineDriver.CreateAsset<BoosterBase>();
+            booster.m_boosterId = "CleanAir";
+            BoosterVault.Instance.m_boosts = new[] { booster };
+            Assert.Equal(new[] { booster }, progression.GetUnlockedBoosters());
             Assert.Empty(Errors());
         }
 
