@@ -225,6 +225,12 @@ namespace Balancity
 
 					O2DReadArray<bool>(array, parentName + "." + targetFieldInfo.Name, d);
 				}
+				else if (readToDictionay && type == typeof(string[]))
+				{
+					string[] array = targetObject as string[];
+
+					O2DReadArray<string>(array, parentName + "." + targetFieldInfo.Name, d);
+				}
 				else
 				{
 					object[] array = targetObject as object[];
@@ -384,7 +390,7 @@ namespace Balancity
 							Debug.Log("Field:" + m.Name);
 							var mioptr = type.GetField(m.Name);
 							var aval = mioptr.GetValue(targetObject);
-							Type atype = aval.GetType();
+							Type atype = (aval == null) ? null : aval.GetType();
 							Member2Dictionary(aval, mioptr, targetObject, baseName, d, readToDictionay);
 						}
 						break;

@@ -13,6 +13,8 @@ namespace Balancity.Tests
             GlobalConfig config = BootScene.CreateGlobalConfig();
             config.GetStoreConfig().m_heightCreditsMultiplier = new[] { 1, 2, 3 };
             config.MissionsConfiguration.m_challenges = new[] { new MissionsConfig.ChallengeInfo { m_isAvailable = true } };
+            config.GetStoreConfig().m_majorTipsPanelPrefab = null;
+            config.m_timeServers = new[] { "time.example.org" };
             BootScene.Build(config);
             EngineDriver.Frame();
             return config;
@@ -46,6 +48,7 @@ namespace Balancity.Tests
             Assert.Contains("global.m_videoAdInterval\t45", export);
             Assert.Contains("store.m_heightCreditsMultiplier[1]\t7", export);
             Assert.Contains("missions.m_challenges[0].m_isAvailable\tFalse", export);
+            Assert.Contains("global.m_timeServers[0]\ttime.example.org", export);
         }
 
         [Fact]
