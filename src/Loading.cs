@@ -95,7 +95,7 @@ namespace Balancity
             m_loadingAnimation.Play(AnimStart);
             while (m_loadingAnimation.IsPlaying())
             {
-                yield return new WaitForSeconds(loadingWaitTime);
+                yield return new WaitForSecondsRealtime(loadingWaitTime);
             }
 
             //Wait min loading time
@@ -109,7 +109,7 @@ namespace Balancity
             // With the empty scene now in place of the old one, the old scene's assets are
             // unreferenced and UnloadUnusedAssets can free them. The hint timer uses unscaled
             // time, so timeScale does not stretch it.
-            yield return new WaitForSeconds(loadingWaitTime);
+            yield return new WaitForSecondsRealtime(loadingWaitTime);
 
             //free resources
             yield return Resources.UnloadUnusedAssets();
@@ -117,19 +117,19 @@ namespace Balancity
             //Wait end of hint reading time
             while (Time.unscaledTime < endTimeToShowHints)
             {
-                yield return new WaitForSeconds(loadingWaitTime);
+                yield return new WaitForSecondsRealtime(loadingWaitTime);
             }
 
             //wait for cloud data
             while (Services.OnlineServices.IsLoadingCloudData())
             {
                 // Blocks with no timeout until cloud data finishes loading.
-                yield return new WaitForSeconds(0.1f);
+                yield return new WaitForSecondsRealtime(0.1f);
             }
 
             //Load new scene
             yield return SceneManager.LoadSceneAsync(GetScenePath(sceneName));
-            yield return new WaitForSeconds(loadingWaitTime);
+            yield return new WaitForSecondsRealtime(loadingWaitTime);
 
             // A saved state takes precedence. Otherwise a clean start happens only when the new
             // scene has a MainLoop.
@@ -147,7 +147,7 @@ namespace Balancity
             m_loadingAnimation.Play(AnimEnd);
             while (m_loadingAnimation.IsPlaying())
             {
-                yield return new WaitForSeconds(loadingWaitTime);
+                yield return new WaitForSecondsRealtime(loadingWaitTime);
             }
 
             if (showLoadingPanel)

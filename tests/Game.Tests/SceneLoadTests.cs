@@ -33,6 +33,7 @@ namespace Balancity.Tests
             Assert.False(loadingPanel.gameObject.activeSelf);
             GameObject first = content;
 
+            Time.timeScale = 0.0f; // a load started from the pause menu
             Loading.Instance.ReloadScene();
             Assert.True(EngineDriver.RunUntil(() => !Loading.Instance.GetIsLoading(), 30.0f));
             Assert.Equal(2, builds);
