@@ -241,6 +241,7 @@ namespace Balancity
 				if (m_workingScreen)
 				{
 					m_workingScreen.SetActive(true);
+					m_backButton.interactable = false;
 				}
 				m_state = EState.WaitingForPurchase;
 			}

@@ -116,7 +116,9 @@ namespace Balancity.Tests
             Assert.Equal(new[] { true, false }, cards.Select(c => c.m_bestValue.activeSelf));
             Assert.False(store.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Working").gameObject.activeSelf);
 
+            store.GetComponentsInChildren<Button>().Single().onClick.AddListener(store.ClosePanel); // the scene's back button
             cards[0].Purchase();
+            store.OnBackButtonPressed(); // back while the purchase is processing
             EngineDriver.Frame();
             Assert.Equal("Payment declined", menus.CurrentPanel.GetComponentsInChildren<Text>().Single().text);
             Assert.Equal(0, progression.GetCreditsCount());
