@@ -269,9 +269,9 @@ namespace Balancity
 					{
 						go = Instantiate(m_boosterIconTemplate, m_boosterIconTemplate.gameObject.transform.parent);
 						go.SetActive(true);
-						m_selectBoostersIcons[i] = go.GetComponent<BoosterIcon>();
-						m_selectBoostersIcons[i].Setup(this, m_collectionBoosterSlots[i], nextBooster);
-						m_selectBoostersIcons[i].gameObject.SetActive(!isLocked);
+						BoosterIcon icon = go.GetComponent<BoosterIcon>();
+						icon.Setup(this, m_collectionBoosterSlots[i], nextBooster);
+						icon.gameObject.SetActive(!isLocked);
 					}
 				}
 			}

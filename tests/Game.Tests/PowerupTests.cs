@@ -366,7 +366,7 @@ namespace Balancity.Tests
             LevelScene.Start(scene =>
             {
                 StartScreen(scene);
-                BoosterVault.Instance.m_boosts = new[] { costume, cleaner, spare };
+                BoosterVault.Instance.m_boosts = new[] { costume, cleaner, spare }.Concat(Enumerable.Range(0, 8).Select(i => Booster<BoosterBase>("more" + i))).ToArray();
             });
             Progression.UnlockBooster("costume");
             Progression.UnlockBooster("cleaner");
