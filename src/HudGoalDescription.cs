@@ -271,9 +271,9 @@ public class HudGoalDescription : MonoBehaviour {
   }
   private void ChangeToOpeningForAchieved() {
     m_progressText.text = m_goalTracker.GetProgressDescription();
-    // This sets OpeningForProgression, not OpeningForAchieved, so Update does not block new goals
-    // until OpenForAchieved is reached.
-    m_state = EState.OpeningForProgression;
+    // While opening, progress updates and the container leave the achieved sequence alone and
+    // Update blocks new goals.
+    m_state = EState.OpeningForAchieved;
     MoveTo(m_showAllPosition, m_showAllTime, EState.OpenForAchieved, EFilter.SlasticIn );
   }
 

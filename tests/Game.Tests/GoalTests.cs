@@ -206,6 +206,8 @@ namespace Balancity.Tests
             KillRobbery(new Vector2(3.0f, 6.0f));
             Assert.True(EngineDriver.RunUntil(() => Panel("Extinguish 2 Fires").m_progressText.text == "1/2", 1.0f));
             KillRobbery(new Vector2(-3.0f, 6.0f));
+            Assert.True(EngineDriver.RunUntil(() => Achieved(robberies), 1.0f));
+            shown[0].OnTapOpenButton(); // while the achieved panel slides open
             LevelScene.PowerAndJobs();
             LevelScene.Build(BlockType.Residential, new Vector2(0.0f, 0.0f));
             EngineDriver.RunSeconds(1.5f);
