@@ -49,10 +49,12 @@ namespace Balancity
             {
                 m_rewindPowerupAmount.text = rewindPowerupCount.ToString();
                 m_rewindCoinsButton.gameObject.SetActive(false);
+				m_rewindPowerupButton.gameObject.SetActive(true);
             }
             else
             {
 				m_rewindPowerupButton.gameObject.SetActive(false);
+                m_rewindCoinsButton.gameObject.SetActive(true);
             }
             
             ShowMayorTip();
