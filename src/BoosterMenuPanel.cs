@@ -136,6 +136,7 @@ namespace Balancity
                 // them.
                 DestroyObject(bb.gameObject);
             }
+            StopAllCoroutines();
             StartCoroutine(RefreshCollectionRoutine());
         }
         public IEnumerator RefreshCollectionRoutine() {

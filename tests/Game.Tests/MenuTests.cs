@@ -381,9 +381,14 @@ namespace Balancity.Tests
             panel.ClosePanel();
             EngineDriver.Frames(2);
             scene.Manager.OpenPanel(panel);
-            EngineDriver.RunSeconds(1.5f);
-            Assert.Same(heavy, panel.m_selectionGrid.GetComponentsInChildren<BoosterButton>()[0].BoosterRef);
+            EngineDriver.RunSeconds(0.2f);
+            BoosterButton held = panel.m_selectionGrid.GetComponentsInChildren<BoosterButton>()[0];
+            Assert.Same(heavy, held.BoosterRef);
             Assert.DoesNotContain(heavy, panel.m_catalogueGrid.GetComponentsInChildren<BoosterButton>().Select(b => b.BoosterRef));
+            held.OnTap(); // removed while the collection is still filling
+            held.OnTapChange();
+            EngineDriver.RunSeconds(1.5f);
+            Assert.Equal(21, panel.m_catalogueGrid.GetComponentsInChildren<BoosterButton>().Length);
             Assert.Empty(Errors());
         }
 
