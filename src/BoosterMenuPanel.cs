@@ -213,6 +213,7 @@ namespace Balancity
         {
             Debug.Log("Exiting Boost Menu Panel");
             m_state = EState.browsing;
+            m_instruction.SetActive(false);
            
             // Pending moves are cancelled before their objects are destroyed so no callback runs
             // against a closed panel.
