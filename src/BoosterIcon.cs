@@ -198,6 +198,12 @@ public class BoosterIcon : MonoBehaviour,
 
     public void OnDrag(PointerEventData eventData)
     {
+        // A drag that OnBeginDrag refused leaves the icon where it is.
+        if (s_boosterBeingDragged != this)
+        {
+            return;
+        }
+
         var touchState = MonoSingleton<GameInput>.Instance.GetTouchState(0);
         transform.position = touchState.UIPos;
     }
@@ -209,6 +215,10 @@ public class BoosterIcon : MonoBehaviour,
         if (s_boosterBeingDragged == this)
         {
             s_boosterBeingDragged = null;
+        }
+        else
+        {
+            return;
         }
 
         // Snapping back is harmless here: if OnDrop changed the slot, Update moves the icon to the

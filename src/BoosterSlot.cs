@@ -92,11 +92,17 @@ public class BoosterSlot : MonoBehaviour,
     }
 
     /// <summary>
-    /// Runs before the dragged icon's OnEndDrag, while BoosterBeingDragged is still set.
+    /// Runs before the dragged icon's OnEndDrag, while BoosterBeingDragged is still set; a drag
+    /// the icon refused sets none and drops nothing.
     /// </summary>
     public void OnDrop(PointerEventData eventData)
     {
         Debug.Log("Drop something to ");
+
+        if (BoosterIcon.BoosterBeingDragged == null)
+        {
+            return;
+        }
 
         if (m_type == EType.Collection)
         {

@@ -405,6 +405,9 @@ namespace Balancity.Tests
             Drag(cleanerIcon, slots[1]);
 
             screen.OnPressStart();
+            Drag(cleanerIcon, slots[0]); // while the screen closes
+            EngineDriver.RunSeconds(0.6f);
+            Assert.Equal(0.5f, cleanerIcon.transform.localScale.x, 3);
             screen.OnFinishAnimation();
             EngineDriver.Frames(2);
             Assert.Equal("costume,cleaner", PlayerProfile.SelectedBoosters);
