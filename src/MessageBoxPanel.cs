@@ -72,8 +72,9 @@ namespace Balancity
 
         public void OverrideButtonAction(int buttonIdx, UnityAction action)
         {
-            // Existing listeners are removed first so only the given action runs.
-            m_buttons[buttonIdx].onClick.RemoveAllListeners();
+            // A new click event replaces the one shared with the definition, so only the given
+            // action runs: RemoveAllListeners would leave its inspector-set listeners.
+            m_buttons[buttonIdx].onClick = new Button.ButtonClickedEvent();
             m_buttons[buttonIdx].onClick.AddListener(action);
         }
 
