@@ -38,6 +38,10 @@ namespace Balancity
         private bool            m_fastTextSpeed;
 
         private AdvisorDismissedCallback m_dismissedCallback;
+        /// <summary>
+        /// Counts the texts shown, so a timed wait dismisses only its own text.
+        /// </summary>
+        private int m_textCount;
         
 
         public enum WaitMode
@@ -231,6 +235,7 @@ namespace Balancity
                 yield return null;
 
             Debug.Log("Start advisor text:" + textToShow);
+            int textNumber = ++m_textCount;
 
             string animName = m_advisorAnimation.clip.name;
             AnimationState animState = m_advisorAnimation[animName];
@@ -320,10 +325,10 @@ namespace Balancity
             {
                 m_advisorState = AdvisorState.WaitingForTime;
                 // After the wait, dismiss only if nothing else (a tap) already moved the state
-                // away from WaitingForTime.
+                // away from WaitingForTime and no later text has taken the panel.
                 yield return new WaitForSeconds(waitMode == WaitMode.WaitForDefaultTime ? m_defaultWaitTime : customWaitTime);
 
-                if (m_advisorState == AdvisorState.WaitingForTime)
+                if (m_advisorState == AdvisorState.WaitingForTime && textNumber == m_textCount)
                     DismissPanel();
             }
         }

@@ -370,6 +370,8 @@ namespace Balancity.Tests
             advisor.OnAdvisorTap();
             Assert.True(EngineDriver.RunUntil(() => !advisor.m_advisorPanel.activeSelf, 1.0f));
             Assert.True(advisor.ShowText("Bye"));
+            EngineDriver.RunSeconds(4.0f); // past the dismissed tip's own wait
+            Assert.Equal("Bye", advisor.m_advisorTextNoImage.text);
             Assert.True(EngineDriver.RunUntil(() => !advisor.m_advisorPanel.activeSelf && advisor.IsIdle(), 6.0f));
 
             Assert.Equal("0", hud.m_hudCreditsText.text);
