@@ -26,7 +26,7 @@ public class ProgressBar : MonoBehaviour
 
 		fillRect.anchoredPosition = parentRect.anchoredPosition;
 		fillRect.anchorMin = parentRect.anchorMin;
-		fillRect.anchorMin = parentRect.anchorMin;
+		fillRect.anchorMax = parentRect.anchorMax;
 
 		fillRect.sizeDelta = parentRect.sizeDelta;
 

@@ -5,6 +5,7 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         private Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
+        private Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_sizeDelta = new Vector2(100f, 100f);
 
         public Vector2 anchoredPosition
@@ -23,6 +24,12 @@ namespace UnityEngine
         {
             get { return m_anchorMin; }
             set { m_anchorMin = value; }
+        }
+
+        public Vector2 anchorMax
+        {
+            get { return m_anchorMax; }
+            set { m_anchorMax = value; }
         }
     }
 }
