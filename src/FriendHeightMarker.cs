@@ -30,7 +30,7 @@ namespace Balancity
                 {
                     FacebookConnection.GetProfiePicture(facebookId, delegate (Sprite sprite)
                     {
-                        if (sprite != null)
+                        if (sprite != null && m_picture != null)
                         {
                             m_picture.sprite = sprite;
                             m_pictureReady = true;
