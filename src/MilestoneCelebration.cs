@@ -144,6 +144,9 @@ public class MilestoneCelebration : BaseMenuPanel
 
         }
 
+        m_newMilestone = MainLoop.Instance.CurrentMilestone;
+        m_oldMilestone = m_newMilestone - 1;
+
         // The icon layout is built only once. Later entries only change the sprites and names, so
         // the icons stay in the slots chosen on first entry.
         if (m_milestoneImages == null)
@@ -153,9 +156,6 @@ public class MilestoneCelebration : BaseMenuPanel
 
             CreateImages();
         }
-
-        m_newMilestone = MainLoop.Instance.CurrentMilestone;
-        m_oldMilestone = m_newMilestone - 1;
 
         UpdateImages();
 
