@@ -126,6 +126,8 @@ namespace Balancity
                 Debug.Log("Play anuim2:" + m_openAnimationNoCoins.name);
             }
             m_canvasGroup.alpha = 1;
+            // A choice made while the open animation plays is kept for after it.
+            m_userSelection = UserSelection.None;
             // Wait for the completion of the animation
             m_animationFinishedFlag = false;
             // StartCoinsCount is expected from an animation event mid-animation; the counter does
@@ -165,7 +167,6 @@ namespace Balancity
             // Animation finished... make sure the content is the correct one...
             Debug.Log("Animation finito!");
             // Wait for the user to choose something from this screen... then start the close animation
-            m_userSelection = UserSelection.None;
             // Only the first choice counts; GoToNextMission and GoToMainMenu ignore later presses.
             while (m_userSelection == UserSelection.None)
             {
