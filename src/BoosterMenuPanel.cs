@@ -136,6 +136,7 @@ namespace Balancity
                 // them.
                 DestroyObject(bb.gameObject);
             }
+            StopAllCoroutines();
             StartCoroutine(RefreshCollectionRoutine());
         }
         public IEnumerator RefreshCollectionRoutine() {
@@ -212,6 +213,7 @@ namespace Balancity
         {
             Debug.Log("Exiting Boost Menu Panel");
             m_state = EState.browsing;
+            m_instruction.SetActive(false);
            
             // Pending moves are cancelled before their objects are destroyed so no callback runs
             // against a closed panel.

@@ -366,7 +366,7 @@ namespace Balancity.Tests
             LevelScene.Start(scene =>
             {
                 StartScreen(scene);
-                BoosterVault.Instance.m_boosts = new[] { costume, cleaner, spare };
+                BoosterVault.Instance.m_boosts = new[] { costume, cleaner, spare }.Concat(Enumerable.Range(0, 8).Select(i => Booster<BoosterBase>("more" + i))).ToArray();
             });
             Progression.UnlockBooster("costume");
             Progression.UnlockBooster("cleaner");
@@ -405,6 +405,9 @@ namespace Balancity.Tests
             Drag(cleanerIcon, slots[1]);
 
             screen.OnPressStart();
+            Drag(cleanerIcon, slots[0]); // while the screen closes
+            EngineDriver.RunSeconds(0.6f);
+            Assert.Equal(0.5f, cleanerIcon.transform.localScale.x, 3);
             screen.OnFinishAnimation();
             EngineDriver.Frames(2);
             Assert.Equal("costume,cleaner", PlayerProfile.SelectedBoosters);
