@@ -309,9 +309,8 @@ namespace Balancity
 		{
 			SavingData sd = new SavingData();
 
-			// Stored as seconds remaining; a disabled schedule of zero comes back as now minus the
-			// saved time, not as zero.
-			sd.m_nextRiotTimeStamp = m_nextRiotTimeStamp - Time.time;
+			// Stored as seconds remaining; a disabled schedule of zero is kept as zero.
+			sd.m_nextRiotTimeStamp = m_nextRiotTimeStamp == 0 ? 0 : m_nextRiotTimeStamp - Time.time;
 
 			sd.m_protestersArray = new Riot.SavingData[ m_riots.Count ];
 			int i = 0;
@@ -326,7 +325,7 @@ namespace Balancity
 		}
 		public void Load( RiotManager.SavingData fsd )
 		{
-			m_nextRiotTimeStamp = Time.time + fsd.m_nextRiotTimeStamp;
+			m_nextRiotTimeStamp = fsd.m_nextRiotTimeStamp == 0 ? 0 : Time.time + fsd.m_nextRiotTimeStamp;
 
 			foreach( Riot.SavingData p in fsd.m_protestersArray )
 			{

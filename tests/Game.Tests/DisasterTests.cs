@@ -230,9 +230,12 @@ namespace Balancity.Tests
                 ForceDisasterStep fire = Step<ForceDisasterStep>(scene);
                 SceneData.Set(fire, "m_type", Kinds(fire, "Fire").GetValue(0));
             });
-            RiotManager riots = RiotManager.Instance;
-
             Assert.True(LogIndex("No next riot scheduled!") >= 0);
+            GameState autosave = LevelScene.MainLoop.AutoSave();
+            Loading.Instance.LoadSceneForGameState(autosave, true);
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying, 30.0f));
+            Assert.Equal(-1, LogIndex("Spawn new riot!"));
+            RiotManager riots = RiotManager.Instance;
             for (int i = 0; i < 5; i++)
             {
                 LevelScene.Build(BlockType.Terrace, new Vector2(-5.0f + 2.0f * i, 0.0f));
