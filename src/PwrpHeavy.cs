@@ -146,7 +146,7 @@ namespace Balancity
 					r.useAutoMass = (m_extraWeight > 0) ? false:true;
 					r.mass += m_extraWeight;
 					if (m_extraWeight > 0) {
-						BoxCollider2D c = p.GetComponent<BoxCollider2D> ();
+						Collider2D c = p.GetComponent<Collider2D> ();
 						if (c) {
 							Vector3 pMin = c.bounds.min;
 							Vector3 pMax = c.bounds.max;

@@ -201,14 +201,20 @@ namespace Balancity.Tests
         [Fact]
         public void HeavyChainsThePlatformWithExtraMassAndATapEndsItEarlyKeepingTheCountUntilItsLifeRunsOut()
         {
-            LevelScene.Start(scene =>
+            Rigidbody2D ledge = null;
+            LevelScene level = LevelScene.Start(scene =>
             {
                 PwrpHeavy prefab = Button<PwrpHeavy>(scene, 3.0f);
                 prefab.m_chainsPrefab = EngineDriver.CreatePrefab("Chain");
                 prefab.m_chainsPrefab.AddComponent<SpriteRenderer>();
+                GameObject round = LevelScene.Child(scene.Level, "RoundPlatform");
+                round.transform.position = new Vector3(20.0f, -2.0f, 0.0f);
+                round.AddComponent<CircleCollider2D>().radius = 2.0f;
+                ledge = round.AddComponent<Rigidbody2D>();
+                round.AddComponent<Platform>();
             });
             PwrpHeavy heavy = Stocked<PwrpHeavy>(1);
-            Rigidbody2D platform = LevelScene.MainLoop.GetRandomPlatform().GetComponent<Rigidbody2D>();
+            Rigidbody2D platform = level.Platform.GetComponent<Rigidbody2D>();
             int Chains() => platform.GetComponentsInChildren<SpriteRenderer>().Length;
 
             heavy.OnClick();
@@ -228,6 +234,7 @@ namespace Balancity.Tests
             Assert.True(LevelScene.MainLoop.IsStateSaveLocked());
             EngineDriver.RunSeconds(2.5f);
             Assert.Equal(1.0f, platform.mass);
+            Assert.Equal(1.0f, ledge.mass);
             Assert.Equal(0, Count(Powerup.EPowerupType.Heavy));
             Assert.Equal("+", Label(heavy));
             Assert.False(LevelScene.MainLoop.IsStateSaveLocked());
