@@ -389,15 +389,15 @@ namespace Balancity
 						m_energyBlock = null;
 					}
 				}
+			}
 
-				if (m_officeBlock != null) {
-					var position = m_transform.position;
+			if (m_officeBlock != null) {
+				var position = m_transform.position;
 
-					if (!m_officeBlock.CanApplyWorkTo (position.x, position.y, m_objectRadius)) {
-						m_officeBlock.UnRegisterBlock (m_workConsumption);
+				if (!m_officeBlock.CanApplyWorkTo (position.x, position.y, m_objectRadius)) {
+					m_officeBlock.UnRegisterBlock (m_workConsumption);
 
-						m_officeBlock = null;
-					}
+					m_officeBlock = null;
 				}
 			}
 		}

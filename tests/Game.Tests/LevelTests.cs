@@ -249,7 +249,7 @@ namespace Balancity.Tests
         [Fact]
         public void EachSecondTheCityLinksPowerAndJobsAndPollutionLowersHappinessPopulationAndApproval()
         {
-            LevelScene.Start();
+            LevelScene.Start(scene => scene.Prefab(BlockType.Terrace).GetComponent<BaseBlock>().m_workConsumption = 1);
             LevelScene.PowerAndJobs();
             Residential home = Home(new Vector2(0.0f, 0.0f));
 
@@ -267,6 +267,13 @@ namespace Balancity.Tests
             home.transform.position = new Vector3(4.5f, 6.0f, 0.0f);
             Assert.Equal(0, PopulationAfterCheck());
             Assert.Null(home.EnergyBlock);
+
+            BaseBlock worker = LevelScene.Build(BlockType.Terrace, new Vector2(1.5f, 0.0f));
+            EngineDriver.RunSeconds(1.1f);
+            Assert.IsType<Office>(worker.OfficeBlock);
+            worker.transform.position = new Vector3(4.5f, 12.0f, 0.0f);
+            EngineDriver.RunSeconds(1.1f);
+            Assert.Null(worker.OfficeBlock);
             Assert.Empty(Errors());
         }
 
