@@ -35,6 +35,10 @@ namespace Balancity
 		/// Subclasses set the real type in Start; until then, Max matches no attack.
 		/// </summary>
 		protected Type m_type = Type.Max;
+		/// <summary>
+		/// Set when the hit time runs out, so hits before the deferred destroy do not count again.
+		/// </summary>
+		private bool m_destroyed;
 		
 		/////////////////////////////////////////////////////////////////////////////////////////
 		public Type GetTargetType()
@@ -70,8 +74,9 @@ namespace Balancity
 			// Assumes one call per physics step; overlapping attack colliders of the same type
 			// wear the target down faster.
 			m_hitTime -= Time.fixedDeltaTime;
-			if(m_hitTime <= 0)
+			if(m_hitTime <= 0 && !m_destroyed)
 			{
+				m_destroyed = true;
 				OnTargetDestroyed();
 				// Destroy is deferred, so the callbacks below still run this frame.
 				Destroy(gameObject);

@@ -168,6 +168,13 @@ namespace Balancity.Tests
                 SceneData.Set(fire, "m_type", Kinds(fire, "Fire").GetValue(0));
                 WaitDisasterStep fires = Step<WaitDisasterStep>(scene);
                 SceneData.Set(fires, "m_type", Kinds(fires, "Fire").GetValue(0));
+                // The water falls in two jets, each its own attack collider.
+                GameObject water = scene.Prefab(BlockType.FireStation).GetComponent<BasicStation>().m_chopperPrefab.GetComponent<Chopper>().m_targetTypeDefs[0].m_attackPrefab;
+                GameObject jet = LevelScene.Child(water, "Jet");
+                jet.layer = AttackLayer;
+                jet.AddComponent<BoxCollider2D>().isTrigger = true;
+                jet.AddComponent<ChopperAttack>().m_type = ChopperTarget.Type.Fire;
+                scene.Managers.GetComponent<FireMgr>().m_fireVFX.GetComponent<Fire>().m_hitTime = 0.21f;
             });
             FireMgr.Instance.m_fireFighterAchievement.m_stepsToGet = 2;
             Chopper[] fireChoppers = Choppers(LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f)),
@@ -193,6 +200,7 @@ namespace Balancity.Tests
             Assert.Equal(-1, LogIndex("Finished Level Script!"));
             Assert.True(EngineDriver.RunUntil(() => LogIndex("Finished Level Script!") >= 0, 10.0f));
             Assert.Equal(0, FireMgr.Instance.GetFireCount());
+            Assert.Equal(2, EngineDriver.Log.Count(l => l.Contains("Destroyed chopper target Fire")));
             Assert.True(ProgressionManager.Instance.HasUnlockedAchievement(FireMgr.Instance.m_fireFighterAchievement));
             Assert.Equal(2, LevelScene.MainLoop.GetBlockCount(BlockType.Terrace));
 
