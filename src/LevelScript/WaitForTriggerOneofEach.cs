@@ -36,9 +36,10 @@ namespace Balancity.LevelScript
 						m_registeredBlocks.Add(block);
 					}
 					bool isTriggered = false;
-					// Only the count is compared with the array length, so two blocks of the same
-					// type can meet it.
-					if (m_registeredBlocks.Count >= m_blockType.Length)
+					// Each listed type needs as many registered blocks as it has entries; Null entries
+					// take any of the rest.
+					if (m_registeredBlocks.Count >= m_blockType.Length && System.Array.TrueForAll(m_blockType, t => t == BlockType.Null ||
+						m_registeredBlocks.FindAll(b => b.GetBlockType() == t).Count >= System.Array.FindAll(m_blockType, e => e == t).Length))
 					{
 						isTriggered = true;
 						foreach (BaseBlock registeredBlock in m_registeredBlocks)

@@ -206,11 +206,14 @@ namespace Balancity.Tests
             LevelScene.Build(BlockType.Residential, new Vector2(6.0f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => Ran("Pair") && Achieved(counter), 1.0f));
 
-            LevelScene.Build(BlockType.Residential, new Vector2(-5.0f, 0.0f));
-            LevelScene.Build(BlockType.Office, new Vector2(-3.0f, 0.0f));
+            LevelScene.Build(BlockType.Office, new Vector2(-5.5f, 0.0f));
+            LevelScene.Build(BlockType.Office, new Vector2(-4.0f, 0.0f));
             EngineDriver.RunSeconds(1.5f);
             Assert.False(Finished);
             LevelScene.Build(BlockType.PowerPlant, new Vector2(-1.0f, 0.0f));
+            EngineDriver.RunSeconds(1.5f);
+            Assert.False(Finished);
+            LevelScene.Build(BlockType.Residential, new Vector2(-2.5f, 0.0f));
             Assert.True(EngineDriver.RunUntil(() => Finished, 2.0f));
             Assert.Empty(Errors());
         }
