@@ -176,11 +176,11 @@ namespace Balancity
             float duration = Random.Range(m_earthquakeDuration.x, m_earthquakeDuration.y) * MonoSingleton<LevelConfig>.Instance.m_earthquakesDurationFactor;
 
             m_activeEarthquake = true;
-            m_earthquakeWarmTime *= m_waitTimeOverrideFactor;
-            m_activeStartTime = now + m_earthquakeWarmTime;
-            m_activeEndTime = now + m_earthquakeWarmTime +  duration;
+            float warmTime = m_earthquakeWarmTime * m_waitTimeOverrideFactor;
+            m_activeStartTime = now + warmTime;
+            m_activeEndTime = now + warmTime +  duration;
 
-            m_activeFiresTime = now + m_earthquakeWarmTime + duration * 0.5f;
+            m_activeFiresTime = now + warmTime + duration * 0.5f;
 
             m_activeIntensity = Random.Range(m_earthquakeIntensity.x, m_earthquakeIntensity.y) * MonoSingleton<LevelConfig>.Instance.m_earthquakesIntensityFactor;
             m_activeFiresToSpawn = (int)(duration*0.5f);

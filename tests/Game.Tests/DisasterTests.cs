@@ -330,7 +330,8 @@ namespace Balancity.Tests
                 EarthquakeManager quakes = scene.Managers.GetComponent<EarthquakeManager>();
                 quakes.m_minPopulationForEarthquakes = 10;
                 quakes.m_earthquakeWaitTime = new Vector2(24.0f, 24.0f);
-                quakes.m_earthquakeWarmTime = 1.0f;
+                quakes.m_earthquakeWarmTime = 0.5f;
+                quakes.m_waitTimeOverrideFactor = 2.0f;
                 quakes.m_earthquakeDuration = new Vector2(4.0f, 4.0f);
                 quakes.m_earthquakeIntensity = new Vector2(1.0f, 1.0f);
                 scene.Config.m_earthquakesFrequencyFactor = 4.0f;
@@ -357,6 +358,9 @@ namespace Balancity.Tests
             Assert.True(EngineDriver.RunUntil(() => FireMgr.Instance.GetFireCount() == 2, 1.1f));
             Assert.Equal(2, FallenCitizenManager.Instance.GetCitizensCount());
             Assert.True(EngineDriver.RunUntil(() => !quakes.IsEarthquakeActive(), 2.1f));
+            Assert.True(EngineDriver.RunUntil(quakes.IsEarthquakeActive, 1.5f));
+            int shakes = EngineDriver.Log.Count(l => l.StartsWith("EarthquakeShake"));
+            Assert.True(EngineDriver.RunUntil(() => EngineDriver.Log.Count(l => l.StartsWith("EarthquakeShake")) > shakes, 1.1f));
             Assert.Empty(Errors());
         }
 
