@@ -250,14 +250,14 @@ namespace Balancity
 			
 		}
 		/// <summary>
-		/// The next fire time is stored as an absolute Time.time, unlike the riot and robbery
-		/// managers, which store it relative to now.
+		/// The next fire time is stored relative to now, like the riot and robbery managers, so it
+		/// survives a reload where Time.time restarts.
 		/// </summary>
 		public FireMgr.SavingData Save()
 		{
 			SavingData sd = new SavingData();
 
-			sd.m_nextFireTimeStamp = m_nextFireTimeStamp;
+			sd.m_nextFireTimeStamp = m_nextFireTimeStamp - Time.time;
 
 			sd.m_firesArray = new Fire.SavingData[ m_fires.Count ];
 			int i = 0;
@@ -272,7 +272,7 @@ namespace Balancity
 		}
 		public void Load( FireMgr.SavingData fsd )
 		{
-			m_nextFireTimeStamp = fsd.m_nextFireTimeStamp;
+			m_nextFireTimeStamp = Time.time + fsd.m_nextFireTimeStamp;
 
 			// Each fire is rebuilt through StartFireAtBlock and then overwritten by the saved
 			// state, so a block id that no longer resolves makes the rebuild fail.
