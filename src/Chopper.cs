@@ -188,7 +188,9 @@ namespace Balancity
 			csd.targetPos.Set(m_targetPos);
 			csd.state = m_state;
 			csd.idleTimer = m_idleTimer;
-			csd.attackTimer = m_attackTime;
+			// The attack deadline is stored as seconds remaining, so it survives a reload where
+			// Time.time restarts.
+			csd.attackTimer = m_attackTime - Time.time;
 			return csd;
 		}
 
@@ -201,7 +203,7 @@ namespace Balancity
 			m_targetPos = csd.targetPos.Get();
 			m_state = csd.state;
 			m_idleTimer = csd.idleTimer;
-			m_attackTime = csd.attackTimer;
+			m_attackTime = Time.time + csd.attackTimer;
 		}
 		/////////////////////////////////////////////////////////////////////////////////////////
 		void Start()

@@ -403,6 +403,7 @@ namespace Balancity.Tests
             {
                 Arm(scene);
                 scene.Managers.GetComponent<EarthquakeManager>().m_earthquakeDuration = new Vector2(30.0f, 30.0f);
+                scene.Managers.GetComponent<FireMgr>().m_fireVFX.GetComponent<Fire>().m_hitTime = 5.0f;
                 WaitBlockStep wait = Step<WaitBlockStep>(scene);
                 wait.m_waitForBlockType = BlockType.Terrace;
                 wait.m_blocksCount = 1;
@@ -411,9 +412,13 @@ namespace Balancity.Tests
                 ForceDisasterStep quake = Step<ForceDisasterStep>(scene);
                 SceneData.Set(quake, "m_type", Kinds(quake, "Earthquake").GetValue(0));
             });
-            LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f));
+            int station = LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f)).BlockID;
             int terrace = LevelScene.Build(BlockType.Terrace, new Vector2(3.0f, 3.0f)).BlockID;
             EngineDriver.RunSeconds(1.0f);
+            HudBuildButtons.Instance.SelectTool(HudBuildButtons.ToolMode.None);
+            LevelScene.Touch(Live<Fire>().Single().transform.position);
+            Chopper chopper = Choppers(LevelScene.MainLoop.GetBlockByID(station))[0];
+            Assert.True(EngineDriver.RunUntil(() => chopper.Save().state == Chopper.State.WaitAttackToFinish, 10.0f));
             GameState saved = LevelScene.MainLoop.AutoSave();
             Assert.Equal(terrace, saved.m_fires.m_firesArray.Single().m_blockInFireId);
             Assert.Single(saved.m_riots.m_protestersArray);
@@ -424,6 +429,7 @@ namespace Balancity.Tests
 
             GameState autosave = new GameState();
             Assert.Equal(GameState.LoadResult.Sucessfull, autosave.LoadAutoSave());
+            EngineDriver.RunSeconds(1.0f);
             Loading.Instance.LoadSceneForGameState(autosave, true);
             Assert.True(EngineDriver.RunUntil(() => LogIndex("Chopper was loaded") >= 0, 30.0f));
             GameState loaded = LevelScene.MainLoop.AutoSave();
@@ -432,6 +438,10 @@ namespace Balancity.Tests
             float[] after = Numbers(Disasters(loaded)).ToArray();
             Assert.Equal(before.Length, after.Length);
             Assert.All(before.Zip(after), pair => Assert.Equal(pair.First, pair.Second, 3));
+            chopper = Choppers(LevelScene.MainLoop.GetBlockByID(station))[0];
+            EngineDriver.Frame();
+            Assert.True(chopper.IsBusy());
+            Assert.True(EngineDriver.RunUntil(() => !chopper.IsBusy(), 1.1f));
             Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying, 5.0f));
             Assert.Equal(1, FireMgr.Instance.GetFireCount());
             Assert.True(EarthquakeManager.Instance.IsEarthquakeActive());
