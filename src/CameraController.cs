@@ -190,8 +190,9 @@ namespace Balancity
         }
 
         /// <summary>
-        /// Runs in LateUpdate so the shake is applied after this frame's movement. One more
-        /// parallax refresh runs when the position changes without jitter.
+        /// Runs in LateUpdate so the shake is applied after this frame's movement. When the shown
+        /// position differs from the unshaken one without jitter, as when a shake ends, the
+        /// transform goes back to it with one more parallax refresh.
         /// </summary>
         void LateUpdate()
         {
@@ -201,10 +202,12 @@ namespace Balancity
             {
                 //jitter
                 m_transform.position = m_originalPos + new Vector3(deltaPos.x, deltaPos.y, 0);
+                m_lastPos = m_transform.position;
                 posUpdated = true;
             }
             else if (m_lastPos != m_originalPos)
             {
+                m_transform.position = m_originalPos;
                 m_lastPos = m_originalPos;
                 posUpdated = true;
             }

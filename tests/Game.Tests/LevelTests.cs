@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Balancity.Host;
 using Balancity.LevelScript;
 using UnityEngine;
 using Xunit;
@@ -330,7 +331,8 @@ namespace Balancity.Tests
         [Fact]
         public void TwoFingersPanAndZoomTheCameraWithinItsLimitsAndLookAtMovesItThere()
         {
-            LevelScene.Start();
+            LevelScene.Start(scene => SceneData.Set(scene.Camera.GetComponent<CameraController>(), "m_earthquakeJitterParams",
+                new JitterParams { m_time = 0.51f, m_amplitude = 0.5f, m_frequency = 0.15f, m_priority = 1 }));
             Camera camera = Camera.main;
             void Fingers(float left, float right)
             {
@@ -354,6 +356,13 @@ namespace Balancity.Tests
             Assert.InRange(camera.orthographicSize, 4.8f, 5.2f);
             Assert.Equal(20.0f - camera.orthographicSize * camera.aspect, camera.transform.position.x, 3);
             Assert.InRange(camera.transform.position.y, 7.5f, 8.5f);
+
+            Vector3 still = camera.transform.position;
+            CameraController.Instance.EarthquakeShake(1.0f);
+            EngineDriver.Frames(2);
+            Assert.NotEqual(still, camera.transform.position);
+            EngineDriver.RunSeconds(1.0f);
+            Assert.Equal(still, camera.transform.position);
             Assert.Empty(Errors());
         }
 
