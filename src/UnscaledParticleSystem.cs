@@ -17,10 +17,15 @@ namespace Balancity
         void Update()
         {
             // Only while paused: advance by unscaled delta, with children and without restarting.
-            // Otherwise the system runs on normal time.
+            // Simulate leaves the system paused, so once the game resumes it plays again on normal
+            // time.
             if (MonoSingleton<MainLoop>.Instance.IsPaused())
             {
                 m_particleSystem.Simulate(Time.unscaledDeltaTime, true, false);
+            }
+            else if (m_particleSystem.isPaused)
+            {
+                m_particleSystem.Play(true);
             }
         }
     }

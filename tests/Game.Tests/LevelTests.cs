@@ -301,6 +301,9 @@ namespace Balancity.Tests
         public void ReachingTheMilestonePopulationUnlocksTheSpecialBuildingWhichAdvancesTheMilestoneWithACelebration()
         {
             LevelScene.Start();
+            GameObject fireworksPrefab = ProgressionManager.Instance.GetGlobalConfig().GetUIReferences().m_fireworksPrefab;
+            fireworksPrefab.AddComponent<ParticleSystem>();
+            fireworksPrefab.AddComponent<UnscaledParticleSystem>();
             LevelScene.PowerAndJobs();
             Home(new Vector2(0.0f, 0.0f));
 
@@ -317,14 +320,17 @@ namespace Balancity.Tests
             Assert.Equal(1, LevelScene.MainLoop.CurrentMilestone);
             Assert.Equal(20.0f, LevelScene.MainLoop.HeightLimit);
             Assert.True(ProgressionManager.Instance.HasFinishedLevel("FreeBuild_1"));
-            Assert.Contains(Resources.FindObjectsOfTypeAll<Transform>(), t => t.name == "Fireworks(Clone)");
+            ParticleSystem fireworks = Resources.FindObjectsOfTypeAll<Transform>().Single(t => t.name == "Fireworks(Clone)").GetComponent<ParticleSystem>();
             Assert.True(EngineDriver.RunUntil(() => LevelScene.Hud.CurrentPanel != null, 1.0f));
             MilestoneCelebration celebration = Assert.IsType<MilestoneCelebration>(LevelScene.Hud.CurrentPanel);
             Assert.Equal("100", celebration.GetComponentsInChildren<UnityEngine.UI.Text>()[0].text);
             Assert.True(LevelScene.MainLoop.IsPaused());
+            EngineDriver.Frame();
+            Assert.True(fireworks.isPaused);
             celebration.ClosePanel();
             EngineDriver.Frame();
             Assert.False(LevelScene.MainLoop.IsPaused());
+            Assert.False(fireworks.isPaused);
             Assert.Empty(Errors());
         }
 
