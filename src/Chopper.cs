@@ -372,7 +372,7 @@ namespace Balancity
 					{
 						// The sprite flips when direction changes; negating the pitch keeps the
 						// tilt visually continuous across the flip.
-						m_currentPitch = -m_currentPitch;
+						cp = -cp;
 					}
 					m_srenderer.flipX = true;
 					wantedPitch = m_maxPitch;
@@ -381,7 +381,7 @@ namespace Balancity
 				{
 					if(m_srenderer.flipX)
 					{
-						m_currentPitch = -m_currentPitch;
+						cp = -cp;
 					}
 					m_srenderer.flipX = false;
 					wantedPitch = -m_maxPitch;
@@ -503,6 +503,7 @@ namespace Balancity
 			if(ca == null)
 			{
 				Debug.LogError("Missing ChopperAttack component in attack prefab: " + m_attackObject.name);
+				Destroy(m_attackObject);
 				StartMoveAroundBase();
 				return;
 			}
