@@ -226,7 +226,8 @@ namespace Balancity
             SavingData fsd = new SavingData();
             fsd.m_nextEarthquakeTimeStamp = m_nextEarthquakeTimeStamp - Time.time;
             fsd.m_activeEarthquake = m_activeEarthquake;
-            fsd.m_activeStartTime = m_activeStartTime - Time.time;
+            // Zero marks a warm-up that has already ended and is kept as zero.
+            fsd.m_activeStartTime = m_activeStartTime == 0 ? 0 : m_activeStartTime - Time.time;
             fsd.m_activeEndTime = m_activeEndTime - Time.time;
             fsd.m_activeIntensity = m_activeIntensity;
             fsd.m_activeFiresTime = m_activeFiresTime - Time.time;
@@ -251,7 +252,7 @@ namespace Balancity
             }
 
             m_activeEarthquake = fsd.m_activeEarthquake;
-            m_activeStartTime = Time.time + fsd.m_activeStartTime;
+            m_activeStartTime = fsd.m_activeStartTime == 0 ? 0 : Time.time + fsd.m_activeStartTime;
             m_activeEndTime = Time.time + fsd.m_activeEndTime;
             m_activeIntensity = fsd.m_activeIntensity;
             m_activeFiresTime = Time.time + fsd.m_activeFiresTime;

@@ -19,7 +19,9 @@ namespace Balancity
 		protected void Start()
 		{
 			m_type = Type.Riot;
-			ScheduleSetFire();
+			// A riot loaded before its Start keeps the restored fire timer.
+			if ( m_timeToSetFire == 0 )
+				ScheduleSetFire();
 		}
 		protected override void OnTargetDestroyed()
 		{
