@@ -112,14 +112,15 @@ namespace Balancity
         }
         public Bounds GetPlatformsBounds()
         {
-            // Starting from a zero-size box at the origin, the result always includes the origin,
-            // even when the platforms are elsewhere.
+            // The first platform's box is the start, so the origin is included only when a
+            // platform covers it; with no platforms the result is a zero-size box at the origin.
             var bounds = new Bounds(Vector3.zero, Vector3.zero);
             foreach (var p in m_platforms)
             {
                 var c2D = p.gameObject.GetComponent<Collider2D>();
                 var bb = c2D.bounds;
-                bounds.Encapsulate(bb);
+                if (p == m_platforms.First.Value) bounds = bb;
+                else bounds.Encapsulate(bb);
             }
             return bounds;
         }

@@ -61,16 +61,18 @@ namespace Balancity
             {
                 m_time += dt;
                 float t = m_time / m_timeLenght;
-                // Overshoot is clamped to 1. The callback fires before the final position write in
-                // the same frame.
+                // Overshoot is clamped to 1. The final position is written before the callback, so
+                // a callback that starts a new move is not snapped to its target.
                 if (t > 1)
                 {
                     t = 1;
                     m_timeLenght = 0;
+                    m_go.transform.position = m_to;
                     if (m_onFinish != null)
                     {
                         m_onFinish.Call();
                     }
+                    return;
                 }
 
                 // m_go must be set. For example, t = 0.5 places it midway between from and to.

@@ -239,7 +239,7 @@ namespace Balancity
 				}
 			}
 
-			Quaternion rot = new Quaternion(0, 0, 0, 0);
+			Quaternion rot = Quaternion.identity;
 			newCloud.transform.rotation = rot;
 			newCloud.transform.position = pos;
 			newCloud.SetActive(true);

@@ -100,7 +100,7 @@ namespace Balancity
 			m_nextHelpMeCryTime = Time.time + m_helpMeSoundInterval;
 			
 			// The more robberies the more chance to scream help me
-			if ( Random.value * m_robberies.Count > m_helpMeSoundChance )
+			if ( Random.value > m_helpMeSoundChance * m_robberies.Count )
 			{
 				return;
 			}

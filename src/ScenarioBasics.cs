@@ -147,9 +147,10 @@ namespace Balancity
 			texture.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0, false);
 			texture.Apply(false);
 			// Targets are cleared before the UI is hidden so the main camera renders to the screen
-			// again. The render texture is never released here.
+			// again, and the render texture is destroyed once it is no longer a target.
 			m_screenshotCamera.targetTexture = null;
 			RenderTexture.active = null;
+			Destroy(rt);
 			HideScreenshotUI();
 
 			if (!string.IsNullOrEmpty(filePathJPG))
