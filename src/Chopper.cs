@@ -188,7 +188,9 @@ namespace Balancity
 			csd.targetPos.Set(m_targetPos);
 			csd.state = m_state;
 			csd.idleTimer = m_idleTimer;
-			csd.attackTimer = m_attackTime;
+			// The attack deadline is stored as seconds remaining, so it survives a reload where
+			// Time.time restarts.
+			csd.attackTimer = m_attackTime - Time.time;
 			return csd;
 		}
 
@@ -201,7 +203,7 @@ namespace Balancity
 			m_targetPos = csd.targetPos.Get();
 			m_state = csd.state;
 			m_idleTimer = csd.idleTimer;
-			m_attackTime = csd.attackTimer;
+			m_attackTime = Time.time + csd.attackTimer;
 		}
 		/////////////////////////////////////////////////////////////////////////////////////////
 		void Start()
@@ -370,7 +372,7 @@ namespace Balancity
 					{
 						// The sprite flips when direction changes; negating the pitch keeps the
 						// tilt visually continuous across the flip.
-						m_currentPitch = -m_currentPitch;
+						cp = -cp;
 					}
 					m_srenderer.flipX = true;
 					wantedPitch = m_maxPitch;
@@ -379,7 +381,7 @@ namespace Balancity
 				{
 					if(m_srenderer.flipX)
 					{
-						m_currentPitch = -m_currentPitch;
+						cp = -cp;
 					}
 					m_srenderer.flipX = false;
 					wantedPitch = -m_maxPitch;
@@ -501,6 +503,7 @@ namespace Balancity
 			if(ca == null)
 			{
 				Debug.LogError("Missing ChopperAttack component in attack prefab: " + m_attackObject.name);
+				Destroy(m_attackObject);
 				StartMoveAroundBase();
 				return;
 			}

@@ -176,11 +176,11 @@ namespace Balancity
             float duration = Random.Range(m_earthquakeDuration.x, m_earthquakeDuration.y) * MonoSingleton<LevelConfig>.Instance.m_earthquakesDurationFactor;
 
             m_activeEarthquake = true;
-            m_earthquakeWarmTime *= m_waitTimeOverrideFactor;
-            m_activeStartTime = now + m_earthquakeWarmTime;
-            m_activeEndTime = now + m_earthquakeWarmTime +  duration;
+            float warmTime = m_earthquakeWarmTime * m_waitTimeOverrideFactor;
+            m_activeStartTime = now + warmTime;
+            m_activeEndTime = now + warmTime +  duration;
 
-            m_activeFiresTime = now + m_earthquakeWarmTime + duration * 0.5f;
+            m_activeFiresTime = now + warmTime + duration * 0.5f;
 
             m_activeIntensity = Random.Range(m_earthquakeIntensity.x, m_earthquakeIntensity.y) * MonoSingleton<LevelConfig>.Instance.m_earthquakesIntensityFactor;
             m_activeFiresToSpawn = (int)(duration*0.5f);
@@ -226,7 +226,8 @@ namespace Balancity
             SavingData fsd = new SavingData();
             fsd.m_nextEarthquakeTimeStamp = m_nextEarthquakeTimeStamp - Time.time;
             fsd.m_activeEarthquake = m_activeEarthquake;
-            fsd.m_activeStartTime = m_activeStartTime - Time.time;
+            // Zero marks a warm-up that has already ended and is kept as zero.
+            fsd.m_activeStartTime = m_activeStartTime == 0 ? 0 : m_activeStartTime - Time.time;
             fsd.m_activeEndTime = m_activeEndTime - Time.time;
             fsd.m_activeIntensity = m_activeIntensity;
             fsd.m_activeFiresTime = m_activeFiresTime - Time.time;
@@ -251,7 +252,7 @@ namespace Balancity
             }
 
             m_activeEarthquake = fsd.m_activeEarthquake;
-            m_activeStartTime = Time.time + fsd.m_activeStartTime;
+            m_activeStartTime = fsd.m_activeStartTime == 0 ? 0 : Time.time + fsd.m_activeStartTime;
             m_activeEndTime = Time.time + fsd.m_activeEndTime;
             m_activeIntensity = fsd.m_activeIntensity;
             m_activeFiresTime = Time.time + fsd.m_activeFiresTime;

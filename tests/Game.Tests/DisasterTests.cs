@@ -168,6 +168,13 @@ namespace Balancity.Tests
                 SceneData.Set(fire, "m_type", Kinds(fire, "Fire").GetValue(0));
                 WaitDisasterStep fires = Step<WaitDisasterStep>(scene);
                 SceneData.Set(fires, "m_type", Kinds(fires, "Fire").GetValue(0));
+                // The water falls in two jets, each its own attack collider.
+                GameObject water = scene.Prefab(BlockType.FireStation).GetComponent<BasicStation>().m_chopperPrefab.GetComponent<Chopper>().m_targetTypeDefs[0].m_attackPrefab;
+                GameObject jet = LevelScene.Child(water, "Jet");
+                jet.layer = AttackLayer;
+                jet.AddComponent<BoxCollider2D>().isTrigger = true;
+                jet.AddComponent<ChopperAttack>().m_type = ChopperTarget.Type.Fire;
+                scene.Managers.GetComponent<FireMgr>().m_fireVFX.GetComponent<Fire>().m_hitTime = 0.21f;
             });
             FireMgr.Instance.m_fireFighterAchievement.m_stepsToGet = 2;
             Chopper[] fireChoppers = Choppers(LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f)),
@@ -193,6 +200,7 @@ namespace Balancity.Tests
             Assert.Equal(-1, LogIndex("Finished Level Script!"));
             Assert.True(EngineDriver.RunUntil(() => LogIndex("Finished Level Script!") >= 0, 10.0f));
             Assert.Equal(0, FireMgr.Instance.GetFireCount());
+            Assert.Equal(2, EngineDriver.Log.Count(l => l.Contains("Destroyed chopper target Fire")));
             Assert.True(ProgressionManager.Instance.HasUnlockedAchievement(FireMgr.Instance.m_fireFighterAchievement));
             Assert.Equal(2, LevelScene.MainLoop.GetBlockCount(BlockType.Terrace));
 
@@ -230,9 +238,12 @@ namespace Balancity.Tests
                 ForceDisasterStep fire = Step<ForceDisasterStep>(scene);
                 SceneData.Set(fire, "m_type", Kinds(fire, "Fire").GetValue(0));
             });
-            RiotManager riots = RiotManager.Instance;
-
             Assert.True(LogIndex("No next riot scheduled!") >= 0);
+            GameState autosave = LevelScene.MainLoop.AutoSave();
+            Loading.Instance.LoadSceneForGameState(autosave, true);
+            Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying, 30.0f));
+            Assert.Equal(-1, LogIndex("Spawn new riot!"));
+            RiotManager riots = RiotManager.Instance;
             for (int i = 0; i < 5; i++)
             {
                 LevelScene.Build(BlockType.Terrace, new Vector2(-5.0f + 2.0f * i, 0.0f));
@@ -319,7 +330,8 @@ namespace Balancity.Tests
                 EarthquakeManager quakes = scene.Managers.GetComponent<EarthquakeManager>();
                 quakes.m_minPopulationForEarthquakes = 10;
                 quakes.m_earthquakeWaitTime = new Vector2(24.0f, 24.0f);
-                quakes.m_earthquakeWarmTime = 1.0f;
+                quakes.m_earthquakeWarmTime = 0.5f;
+                quakes.m_waitTimeOverrideFactor = 2.0f;
                 quakes.m_earthquakeDuration = new Vector2(4.0f, 4.0f);
                 quakes.m_earthquakeIntensity = new Vector2(1.0f, 1.0f);
                 scene.Config.m_earthquakesFrequencyFactor = 4.0f;
@@ -346,6 +358,9 @@ namespace Balancity.Tests
             Assert.True(EngineDriver.RunUntil(() => FireMgr.Instance.GetFireCount() == 2, 1.1f));
             Assert.Equal(2, FallenCitizenManager.Instance.GetCitizensCount());
             Assert.True(EngineDriver.RunUntil(() => !quakes.IsEarthquakeActive(), 2.1f));
+            Assert.True(EngineDriver.RunUntil(quakes.IsEarthquakeActive, 1.5f));
+            int shakes = EngineDriver.Log.Count(l => l.StartsWith("EarthquakeShake"));
+            Assert.True(EngineDriver.RunUntil(() => EngineDriver.Log.Count(l => l.StartsWith("EarthquakeShake")) > shakes, 1.1f));
             Assert.Empty(Errors());
         }
 
@@ -388,6 +403,7 @@ namespace Balancity.Tests
             {
                 Arm(scene);
                 scene.Managers.GetComponent<EarthquakeManager>().m_earthquakeDuration = new Vector2(30.0f, 30.0f);
+                scene.Managers.GetComponent<FireMgr>().m_fireVFX.GetComponent<Fire>().m_hitTime = 5.0f;
                 WaitBlockStep wait = Step<WaitBlockStep>(scene);
                 wait.m_waitForBlockType = BlockType.Terrace;
                 wait.m_blocksCount = 1;
@@ -396,9 +412,13 @@ namespace Balancity.Tests
                 ForceDisasterStep quake = Step<ForceDisasterStep>(scene);
                 SceneData.Set(quake, "m_type", Kinds(quake, "Earthquake").GetValue(0));
             });
-            LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f));
+            int station = LevelScene.Build(BlockType.FireStation, new Vector2(-5.0f, 0.0f)).BlockID;
             int terrace = LevelScene.Build(BlockType.Terrace, new Vector2(3.0f, 3.0f)).BlockID;
             EngineDriver.RunSeconds(1.0f);
+            HudBuildButtons.Instance.SelectTool(HudBuildButtons.ToolMode.None);
+            LevelScene.Touch(Live<Fire>().Single().transform.position);
+            Chopper chopper = Choppers(LevelScene.MainLoop.GetBlockByID(station))[0];
+            Assert.True(EngineDriver.RunUntil(() => chopper.Save().state == Chopper.State.WaitAttackToFinish, 10.0f));
             GameState saved = LevelScene.MainLoop.AutoSave();
             Assert.Equal(terrace, saved.m_fires.m_firesArray.Single().m_blockInFireId);
             Assert.Single(saved.m_riots.m_protestersArray);
@@ -409,6 +429,7 @@ namespace Balancity.Tests
 
             GameState autosave = new GameState();
             Assert.Equal(GameState.LoadResult.Sucessfull, autosave.LoadAutoSave());
+            EngineDriver.RunSeconds(1.0f);
             Loading.Instance.LoadSceneForGameState(autosave, true);
             Assert.True(EngineDriver.RunUntil(() => LogIndex("Chopper was loaded") >= 0, 30.0f));
             GameState loaded = LevelScene.MainLoop.AutoSave();
@@ -417,6 +438,10 @@ namespace Balancity.Tests
             float[] after = Numbers(Disasters(loaded)).ToArray();
             Assert.Equal(before.Length, after.Length);
             Assert.All(before.Zip(after), pair => Assert.Equal(pair.First, pair.Second, 3));
+            chopper = Choppers(LevelScene.MainLoop.GetBlockByID(station))[0];
+            EngineDriver.Frame();
+            Assert.True(chopper.IsBusy());
+            Assert.True(EngineDriver.RunUntil(() => !chopper.IsBusy(), 1.1f));
             Assert.True(EngineDriver.RunUntil(() => LevelScene.IsPlaying, 5.0f));
             Assert.Equal(1, FireMgr.Instance.GetFireCount());
             Assert.True(EarthquakeManager.Instance.IsEarthquakeActive());

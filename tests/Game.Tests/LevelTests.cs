@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Balancity.Host;
 using Balancity.LevelScript;
 using UnityEngine;
 using Xunit;
@@ -249,7 +250,7 @@ namespace Balancity.Tests
         [Fact]
         public void EachSecondTheCityLinksPowerAndJobsAndPollutionLowersHappinessPopulationAndApproval()
         {
-            LevelScene.Start();
+            LevelScene.Start(scene => scene.Prefab(BlockType.Terrace).GetComponent<BaseBlock>().m_workConsumption = 1);
             LevelScene.PowerAndJobs();
             Residential home = Home(new Vector2(0.0f, 0.0f));
 
@@ -267,6 +268,13 @@ namespace Balancity.Tests
             home.transform.position = new Vector3(4.5f, 6.0f, 0.0f);
             Assert.Equal(0, PopulationAfterCheck());
             Assert.Null(home.EnergyBlock);
+
+            BaseBlock worker = LevelScene.Build(BlockType.Terrace, new Vector2(1.5f, 0.0f));
+            EngineDriver.RunSeconds(1.1f);
+            Assert.IsType<Office>(worker.OfficeBlock);
+            worker.transform.position = new Vector3(4.5f, 12.0f, 0.0f);
+            EngineDriver.RunSeconds(1.1f);
+            Assert.Null(worker.OfficeBlock);
             Assert.Empty(Errors());
         }
 
@@ -293,6 +301,9 @@ namespace Balancity.Tests
         public void ReachingTheMilestonePopulationUnlocksTheSpecialBuildingWhichAdvancesTheMilestoneWithACelebration()
         {
             LevelScene.Start();
+            GameObject fireworksPrefab = ProgressionManager.Instance.GetGlobalConfig().GetUIReferences().m_fireworksPrefab;
+            fireworksPrefab.AddComponent<ParticleSystem>();
+            fireworksPrefab.AddComponent<UnscaledParticleSystem>();
             LevelScene.PowerAndJobs();
             Home(new Vector2(0.0f, 0.0f));
 
@@ -309,21 +320,25 @@ namespace Balancity.Tests
             Assert.Equal(1, LevelScene.MainLoop.CurrentMilestone);
             Assert.Equal(20.0f, LevelScene.MainLoop.HeightLimit);
             Assert.True(ProgressionManager.Instance.HasFinishedLevel("FreeBuild_1"));
-            Assert.Contains(Resources.FindObjectsOfTypeAll<Transform>(), t => t.name == "Fireworks(Clone)");
+            ParticleSystem fireworks = Resources.FindObjectsOfTypeAll<Transform>().Single(t => t.name == "Fireworks(Clone)").GetComponent<ParticleSystem>();
             Assert.True(EngineDriver.RunUntil(() => LevelScene.Hud.CurrentPanel != null, 1.0f));
             MilestoneCelebration celebration = Assert.IsType<MilestoneCelebration>(LevelScene.Hud.CurrentPanel);
             Assert.Equal("100", celebration.GetComponentsInChildren<UnityEngine.UI.Text>()[0].text);
             Assert.True(LevelScene.MainLoop.IsPaused());
+            EngineDriver.Frame();
+            Assert.True(fireworks.isPaused);
             celebration.ClosePanel();
             EngineDriver.Frame();
             Assert.False(LevelScene.MainLoop.IsPaused());
+            Assert.False(fireworks.isPaused);
             Assert.Empty(Errors());
         }
 
         [Fact]
         public void TwoFingersPanAndZoomTheCameraWithinItsLimitsAndLookAtMovesItThere()
         {
-            LevelScene.Start();
+            LevelScene.Start(scene => SceneData.Set(scene.Camera.GetComponent<CameraController>(), "m_earthquakeJitterParams",
+                new JitterParams { m_time = 0.51f, m_amplitude = 0.5f, m_frequency = 0.15f, m_priority = 1 }));
             Camera camera = Camera.main;
             void Fingers(float left, float right)
             {
@@ -347,6 +362,13 @@ namespace Balancity.Tests
             Assert.InRange(camera.orthographicSize, 4.8f, 5.2f);
             Assert.Equal(20.0f - camera.orthographicSize * camera.aspect, camera.transform.position.x, 3);
             Assert.InRange(camera.transform.position.y, 7.5f, 8.5f);
+
+            Vector3 still = camera.transform.position;
+            CameraController.Instance.EarthquakeShake(1.0f);
+            EngineDriver.Frames(2);
+            Assert.NotEqual(still, camera.transform.position);
+            EngineDriver.RunSeconds(1.0f);
+            Assert.Equal(still, camera.transform.position);
             Assert.Empty(Errors());
         }
 
