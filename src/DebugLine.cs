@@ -19,10 +19,10 @@ namespace Balancity
 		{
 			GameObject go = GameObject.Instantiate(MonoSingleton<CheatsManager>.Instance.m_debugLinePrefab, parent.GetWorldPivot(), Quaternion.identity);
 			go.transform.SetParent(MonoSingleton<CheatsManager>.Instance.transform);
-			DebugLine debugText = go.GetComponent<DebugLine>();
+			DebugLine debugLine = go.GetComponent<DebugLine>();
 
-			debugText.m_parent = parent;
-			return debugText;
+			debugLine.m_parent = parent;
+			return debugLine;
 		}
 
 		public void UpdateInfo(Vector3 targetPos)

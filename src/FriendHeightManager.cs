@@ -80,9 +80,9 @@ namespace Balancity
             m_markers = new List<FriendHeightMarker>();
             foreach(FriendScoreInfo score in m_scores)
             {
-                string firebaseId = score.m_playerId;
+                string playerId = score.m_playerId;
                 // Skips the local player and friends with no height yet.
-                if (firebaseId == Services.OnlineServices.UserId)
+                if (playerId == Services.OnlineServices.UserId)
                     continue;
 
                 int playerScore = score.m_playerScore;

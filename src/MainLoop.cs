@@ -101,11 +101,11 @@ namespace Balancity
         {
             // Picks an index in the range [0, Count) and walks to it. With no platforms the range
             // is empty, so the loop falls through to the error.
-            int num = UnityEngine.Random.Range(0, m_platforms.Count);
+            int index = UnityEngine.Random.Range(0, m_platforms.Count);
             foreach (var p in m_platforms)
             {
-                if (num == 0) return p;
-                num--;
+                if (index == 0) return p;
+                index--;
             }
             Debug.LogError("No platforms!");
             return null;
@@ -173,10 +173,10 @@ namespace Balancity
             var lstBlocks = m_blockListByType[(int)blockType];
             var count = lstBlocks.Count;
             if (count == 0) return null;
-            var num = UnityEngine.Random.Range(0, count);
+            var index = UnityEngine.Random.Range(0, count);
             var item = lstBlocks.First;
             // The list has no indexer, so the walk to the random index is O(n).
-            while (num > 0) { item = item.Next; num--; }
+            while (index > 0) { item = item.Next; index--; }
             return item.Value;
         }
 
