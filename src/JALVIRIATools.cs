@@ -258,9 +258,9 @@ namespace Balancity
 								{
 									case (System.Reflection.MemberTypes.Field):
 										{
-											var mioptr = otype.GetField(m.Name);
-											var aval = mioptr.GetValue(o);
-											Member2Dictionary(aval, mioptr, o, parentName + "." + targetFieldInfo.Name + "[" + idx + "]", d, readToDictionay);
+											var fieldInfo = otype.GetField(m.Name);
+											var aval = fieldInfo.GetValue(o);
+											Member2Dictionary(aval, fieldInfo, o, parentName + "." + targetFieldInfo.Name + "[" + idx + "]", d, readToDictionay);
 
 										}
 										break;
@@ -360,9 +360,9 @@ namespace Balancity
 							case (System.Reflection.MemberTypes.Field):
 							{
 								Debug.Log("+Checking member" + m.Name);
-								var mioptr = type.GetField(m.Name);
-								var aval = mioptr.GetValue(targetObject);
-								Member2Dictionary(aval, mioptr, targetObject, parentName + "." + targetFieldInfo.Name, d, readToDictionay);
+								var fieldInfo = type.GetField(m.Name);
+								var aval = fieldInfo.GetValue(targetObject);
+								Member2Dictionary(aval, fieldInfo, targetObject, parentName + "." + targetFieldInfo.Name, d, readToDictionay);
 
 							}
 							break;
@@ -388,10 +388,10 @@ namespace Balancity
 					case (System.Reflection.MemberTypes.Field):
 						{
 							Debug.Log("Field:" + m.Name);
-							var mioptr = type.GetField(m.Name);
-							var aval = mioptr.GetValue(targetObject);
+							var fieldInfo = type.GetField(m.Name);
+							var aval = fieldInfo.GetValue(targetObject);
 							Type atype = (aval == null) ? null : aval.GetType();
-							Member2Dictionary(aval, mioptr, targetObject, baseName, d, readToDictionay);
+							Member2Dictionary(aval, fieldInfo, targetObject, baseName, d, readToDictionay);
 						}
 						break;
 					default:
