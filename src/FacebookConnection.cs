@@ -119,7 +119,7 @@ namespace Balancity
         /// </summary>
         private static Dictionary<string, Sprite> m_profilePictures;
         
-        public static void GetProfiePicture(string userId, Action<Sprite> getPictureCallback)
+        public static void GetProfilePicture(string userId, Action<Sprite> getPictureCallback)
         {
             if (m_profilePictures == null){m_profilePictures = new Dictionary<string, Sprite>();}
             

@@ -28,7 +28,7 @@ namespace Balancity
             Services.OnlineServices.GetFacebookIdFromUserId(m_info.m_playerId, delegate (string facebookId) {
                 if (facebookId != null)
                 {
-                    FacebookConnection.GetProfiePicture(facebookId, delegate (Sprite sprite)
+                    FacebookConnection.GetProfilePicture(facebookId, delegate (Sprite sprite)
                     {
                         if (sprite != null && m_picture != null)
                         {

@@ -21,7 +21,7 @@ namespace Balancity
         const string AutoSignInGameServicesKey = "AutoSignInGameServices";
         const int AutoSignInGameServicesDefault = 0;
 
-        const string SelectedBostersKey = "SelectedBoosters";
+        const string SelectedBoostersKey = "SelectedBoosters";
         const string SelectedBoostersDefault = "";
 
 
@@ -35,14 +35,14 @@ namespace Balancity
                 // Reading back first avoids a disk save when nothing changed.
                 if (value != SelectedBoosters)
                 {
-                    PlayerPrefs.SetString(SelectedBostersKey, value);
+                    PlayerPrefs.SetString(SelectedBoostersKey, value);
                     Save();
                 }
             }
 
             get
             {
-                return PlayerPrefs.GetString(SelectedBostersKey, string.Empty);
+                return PlayerPrefs.GetString(SelectedBoostersKey, string.Empty);
             }
         }
 
@@ -51,7 +51,7 @@ namespace Balancity
             string selectedBooster = SelectedBoosters;
             if (!string.IsNullOrEmpty(selectedBooster))
             {
-                PlayerPrefs.SetString(SelectedBostersKey, string.Empty);
+                PlayerPrefs.SetString(SelectedBoostersKey, string.Empty);
                 Save();
             }
         }
