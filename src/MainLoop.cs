@@ -688,7 +688,7 @@ namespace Balancity
                     // The base coin reward is scaled by the current milestone's multiplier and
                     // truncated. For example, 10 coins at 1.5 gives 15, and 3 coins at 1.5 gives
                     // 4.
-                    _credits = (int)((float)_credits * HeightCreditsMultiplier);
+                    _credits = (int)(_credits * HeightCreditsMultiplier);
                     var _pos = new Vector3(UnityEngine.Random.Range(-1.0f, 1.0f), GameHeightToWorldPos(m_prevMaxHeight), 0);
                     HudMenuManager _hudManager = (HudMenuManager)MonoSingleton<BaseMenuManager>.Instance;
                     GameObject _go = Instantiate(m_globalConfig.GetUIReferences().m_dooberCoin, _pos, Quaternion.identity, _hudManager.m_dooberCanvas.transform);
