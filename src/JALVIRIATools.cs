@@ -390,7 +390,6 @@ namespace Balancity
 							Debug.Log("Field:" + m.Name);
 							var fieldInfo = type.GetField(m.Name);
 							var aval = fieldInfo.GetValue(targetObject);
-							Type atype = (aval == null) ? null : aval.GetType();
 							Member2Dictionary(aval, fieldInfo, targetObject, baseName, d, readToDictionay);
 						}
 						break;

@@ -22,8 +22,7 @@ namespace Balancity
 
         public Vector3 Get()
         {
-            Vector3 v = new Vector3(x, y, z);
-            return v;
+            return new Vector3(x, y, z);
         }
     }
 
@@ -44,8 +43,7 @@ namespace Balancity
 
         public Vector2 Get()
         {
-            Vector2 v = new Vector2(x, y);
-            return v;
+            return new Vector2(x, y);
         }
 
     }
