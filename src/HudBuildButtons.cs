@@ -174,7 +174,7 @@ namespace Balancity
             // type values 0 to 16.
             BlocksSetup blocksSetup = MonoSingleton<LevelConfig>.Instance.GetBlocksSetup();
 
-            for (int i = 0; i < 17; ++i)
+            for (int i = 0; i < (int)BlockType.Max; ++i)
             {
                 BlocksSetup.BlockTypeSetup blockTypeSetup = blocksSetup.GetBlockTypeSetup((BlockType)i);
                 if (blockTypeSetup != null)
