@@ -1387,7 +1387,7 @@ namespace Balancity
 		GameObject InstantiateGhostBlock(GameObject prefab, Vector3 pos, ArrayList componentsToRemove,
 			out BaseBlock blockScript, out Collider2D[] colliders, out SpriteRenderer[] sprites)
 		{
-			GameObject ghostBlock = GameObject.Instantiate(prefab, pos, Quaternion.identity) as GameObject;
+			GameObject ghostBlock = GameObject.Instantiate(prefab, pos, Quaternion.identity);
 			blockScript = ghostBlock.GetComponent<BaseBlock>();
 			colliders = ghostBlock.GetComponentsInChildren<Collider2D>();
 			sprites = ghostBlock.GetComponentsInChildren<SpriteRenderer>();

@@ -187,7 +187,7 @@ namespace Balancity
 					continue;
 				}
 
-				GameObject offerCard = GameObject.Instantiate(offer.m_cardPrefab, m_offerCardsRef.transform) as GameObject;
+				GameObject offerCard = GameObject.Instantiate(offer.m_cardPrefab, m_offerCardsRef.transform);
 				if(offerCard != null)
 				{
 					offerCard.transform.localScale = new Vector3(0.9714845f, 0.9714845f, 1f);
