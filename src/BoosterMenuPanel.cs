@@ -97,7 +97,7 @@ namespace Balancity
             // exactly 8 fresh buttons each time.
             for (int i = 0; i < 8; i++)
             {
-                GameObject go = Instantiate(m_selectionWidgetTemplate, m_selectionGrid.gameObject.transform);
+                Instantiate(m_selectionWidgetTemplate, m_selectionGrid.gameObject.transform);
             }
 
             List<BoosterBase> selected = PlayerProfile.GetSelectedBoostersList();

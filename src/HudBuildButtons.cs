@@ -826,8 +826,7 @@ namespace Balancity
 				// Check for chopper target
 				if (touchState.JustPressed)
 				{
-					Vector3 worldPosTemp = worldTouchPosition;
-					CheckForChopperTarget(worldPosTemp);
+					CheckForChopperTarget(worldTouchPosition);
 				}
 
 				// Reset building position
