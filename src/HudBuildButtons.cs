@@ -1031,8 +1031,8 @@ namespace Balancity
 			}
 			if (absoluteSnapDistance < snapDist)
 			{
-				int results = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), this.results, m_blocksLayerMask.value);
-				if (results == 0)
+				int pointOverlapCount = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), results, m_blocksLayerMask.value);
+				if (pointOverlapCount == 0)
 				{
 					worldPos.x -= snapDistance;
 					Debug.Log("Tap Snap! - " + worldPos + state);
@@ -1330,10 +1330,10 @@ namespace Balancity
 			}
 			if (absoluteSnapDistance < snapDist)
 			{
-				int results = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), this.results, m_blocksLayerMask.value);
+				int pointOverlapCount = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), results, m_blocksLayerMask.value);
 				// A snap that moves the ghost's point into a block marks the spot denied, but the
 				// shift is still shown.
-				if (results != 0)
+				if (pointOverlapCount != 0)
 				{
 					canBuildAtPos = false;
 				}
