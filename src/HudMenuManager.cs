@@ -36,7 +36,7 @@ namespace Balancity
         public StartScreen m_startScreen;
         public Text m_hudCreditsText;
         public AudioClip m_bipSound;
-        private DynamicText<int> m_maxCredits = new DynamicText<int>();
+        private DynamicText<int> m_creditsCounter = new DynamicText<int>();
 
         public float m_milestoneCelebrationStartDelay = 0.5f;
 
@@ -161,15 +161,15 @@ namespace Balancity
         {
             // The counter starts at 0 and counts toward the live credit total, replacing
             // "[CREDITS]" in the label's text.
-            m_maxCredits.InitializeWithGameObject(m_hudCreditsText, "[CREDITS]", 0, m_bipSound, 0.5f);
-            m_maxCredits.FormatType = DynamicTextFormat.CommaSeparated;
+            m_creditsCounter.InitializeWithGameObject(m_hudCreditsText, "[CREDITS]", 0, m_bipSound, 0.5f);
+            m_creditsCounter.FormatType = DynamicTextFormat.CommaSeparated;
         }
 
         protected override void OnBaseMenuUpdate()
         {
             // Called on every menu update so the counter follows spending and rewards as they
             // happen.
-            m_maxCredits.Update(MonoSingleton<ProgressionManager>.Instance.GetCreditsCount());
+            m_creditsCounter.Update(MonoSingleton<ProgressionManager>.Instance.GetCreditsCount());
         }
 
         public void OpenStartScreen()
