@@ -174,7 +174,7 @@ namespace Balancity
             // type values 0 to 16.
             BlocksSetup blocksSetup = MonoSingleton<LevelConfig>.Instance.GetBlocksSetup();
 
-            for (int i = 0; i < 17; ++i)
+            for (int i = 0; i < (int)BlockType.Max; ++i)
             {
                 BlocksSetup.BlockTypeSetup blockTypeSetup = blocksSetup.GetBlockTypeSetup((BlockType)i);
                 if (blockTypeSetup != null)
@@ -826,8 +826,7 @@ namespace Balancity
 				// Check for chopper target
 				if (touchState.JustPressed)
 				{
-					Vector3 worldPosTemp = worldTouchPosition;
-					CheckForChopperTarget(worldPosTemp);
+					CheckForChopperTarget(worldTouchPosition);
 				}
 
 				// Reset building position
@@ -1032,8 +1031,8 @@ namespace Balancity
 			}
 			if (absoluteSnapDistance < snapDist)
 			{
-				int results = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), this.results, m_blocksLayerMask.value);
-				if (results == 0)
+				int pointOverlapCount = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), results, m_blocksLayerMask.value);
+				if (pointOverlapCount == 0)
 				{
 					worldPos.x -= snapDistance;
 					Debug.Log("Tap Snap! - " + worldPos + state);
@@ -1331,10 +1330,10 @@ namespace Balancity
 			}
 			if (absoluteSnapDistance < snapDist)
 			{
-				int results = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), this.results, m_blocksLayerMask.value);
+				int pointOverlapCount = Physics2D.OverlapPointNonAlloc(new Vector2(worldPos.x - snapDistance, worldPos.y), results, m_blocksLayerMask.value);
 				// A snap that moves the ghost's point into a block marks the spot denied, but the
 				// shift is still shown.
-				if (results != 0)
+				if (pointOverlapCount != 0)
 				{
 					canBuildAtPos = false;
 				}
@@ -1387,7 +1386,7 @@ namespace Balancity
 		GameObject InstantiateGhostBlock(GameObject prefab, Vector3 pos, ArrayList componentsToRemove,
 			out BaseBlock blockScript, out Collider2D[] colliders, out SpriteRenderer[] sprites)
 		{
-			GameObject ghostBlock = GameObject.Instantiate(prefab, pos, Quaternion.identity) as GameObject;
+			GameObject ghostBlock = GameObject.Instantiate(prefab, pos, Quaternion.identity);
 			blockScript = ghostBlock.GetComponent<BaseBlock>();
 			colliders = ghostBlock.GetComponentsInChildren<Collider2D>();
 			sprites = ghostBlock.GetComponentsInChildren<SpriteRenderer>();
