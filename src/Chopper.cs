@@ -113,14 +113,14 @@ namespace Balancity
 		/// </summary>
 		public void SetNextTarget(ChopperTarget target)
 		{
-            GameObject targetSignalGo = Instantiate(m_targetSignalPrefab, target.transform.position, Quaternion.identity) as GameObject;
+            GameObject targetSignalGo = Instantiate(m_targetSignalPrefab, target.transform.position, Quaternion.identity);
 			if(targetSignalGo != null)
 			{
                 targetSignalGo.transform.SetParent(target.transform);
                 Destroy(targetSignalGo, 5.0f);
 			}
 			
-			GameObject chopperSignalGo = Instantiate(m_chopperSignalPrefab, transform.position, Quaternion.identity) as GameObject;
+			GameObject chopperSignalGo = Instantiate(m_chopperSignalPrefab, transform.position, Quaternion.identity);
 			if(chopperSignalGo != null)
 			{
                 chopperSignalGo.transform.SetParent(transform);
@@ -490,7 +490,7 @@ namespace Balancity
 			}
 
 			Vector3 attackPos = new Vector3(attackX, ttd.m_attackPivot.y + chopperPos.y, 0);
-			m_attackObject = Instantiate(ttd.m_attackPrefab, attackPos, attackRot) as GameObject;
+			m_attackObject = Instantiate(ttd.m_attackPrefab, attackPos, attackRot);
 			if(m_attackObject == null)
 			{
 				Debug.LogError("Could not instantiate chopper attack prefab for chopper " + gameObject.name + " and type " + tt.ToString());

@@ -139,7 +139,7 @@ namespace Balancity
 				citizenPrefab = m_citizenPrefab[Random.Range(0, m_citizenPrefab.Length)];
 			}
 
-			GameObject citizenGo = (GameObject)Instantiate(citizenPrefab, citizenPos, citizenRotation);
+			GameObject citizenGo = Instantiate(citizenPrefab, citizenPos, citizenRotation);
 			if(citizenGo == null)
 			{
 				Debug.LogError("Failed to instantiate citizen!");

@@ -192,7 +192,7 @@ namespace Balancity
 		public Fire StartFireAtBlock( BaseBlock bb )
 		{
 			// Create fire object
-			GameObject go = GameObject.Instantiate( m_fireVFX, bb.GetWorldPivot(), Quaternion.identity ) as GameObject;
+			GameObject go = GameObject.Instantiate( m_fireVFX, bb.GetWorldPivot(), Quaternion.identity );
 			if ( go == null )
 			{
 				Debug.LogError( "Could not instantiate fire obj!" );

@@ -50,7 +50,7 @@ namespace Balancity
                 // The integer Random.Range excludes the max, so the index is valid. The array must
                 // not be empty.
                 int prefabIdx = Random.Range(0, prefabsCount);
-                GameObject go = (GameObject)Instantiate(m_fireworkPrefabs[prefabIdx], pos, Quaternion.identity);
+                GameObject go = Instantiate(m_fireworkPrefabs[prefabIdx], pos, Quaternion.identity);
                 // Parented so the final Destroy removes the spawned fireworks too.
                 go.transform.parent = this.transform;
             }

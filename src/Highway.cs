@@ -41,7 +41,7 @@ namespace Balancity
 			for(int i = 0; i < m_carCount; ++i)
 			{
 				GameObject carPrefab = m_carPrefabs[Random.Range(0, m_carPrefabs.Length)];
-				m_cars[i] = Instantiate(carPrefab, transform.position, transform.rotation) as GameObject;
+				m_cars[i] = Instantiate(carPrefab, transform.position, transform.rotation);
 
 				// Speed varies by ±20%, so a base of 3 gives 2.4 to 3.6. Start positions 0, 0.3,
 				// 0.6… spread the cars along the first segment, and they stop when the road tilts

@@ -165,7 +165,7 @@ namespace Balancity
 							int chIt = 0;
 							for (float rw = 0f; rw < numChains; rw++) {
 								ChainHolder h;
-								GameObject go = GameObject.Instantiate (m_chainPrefab, p.transform) as GameObject;
+								GameObject go = GameObject.Instantiate (m_chainPrefab, p.transform);
 								Vector3 chPos = go.transform.localPosition;
 								chPos.y = -0.2f;
 								if (left) {

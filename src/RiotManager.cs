@@ -221,7 +221,7 @@ namespace Balancity
 		private Riot SpawnRiotAtPlatform( Platform plat, Vector3 pos )
 		{
 			// Spawn geometry
-			GameObject go = GameObject.Instantiate( m_protesterPrefab, pos, plat.transform.rotation ) as GameObject;
+			GameObject go = GameObject.Instantiate( m_protesterPrefab, pos, plat.transform.rotation );
 			if ( go == null )
 			{
 				Debug.LogError( "Failed to instantiate protester!" );

@@ -219,7 +219,7 @@ namespace Balancity
 		private Robbery SpawnRobberyAtPlatform( Platform plat, Vector3 criminalPos, Vector3 citizenPos )
 		{
 			// Spawn geometry
-			GameObject go = GameObject.Instantiate( m_criminalPrefab, criminalPos, plat.transform.rotation ) as GameObject;
+			GameObject go = GameObject.Instantiate( m_criminalPrefab, criminalPos, plat.transform.rotation );
 			if ( go == null )
 			{
 				Debug.LogError( "Failed to instantiate criminal!" );
@@ -230,7 +230,7 @@ namespace Balancity
 			
 			
 			// Spawn geometry
-			GameObject goCitizen = GameObject.Instantiate( m_citizenPrefab[ Random.Range( 0, m_citizenPrefab.Length) ], citizenPos, plat.transform.rotation ) as GameObject;
+			GameObject goCitizen = GameObject.Instantiate( m_citizenPrefab[ Random.Range( 0, m_citizenPrefab.Length) ], citizenPos, plat.transform.rotation );
 			if ( goCitizen == null )
 			{
 				Debug.LogError( "Failed to instantiate citizen!" );

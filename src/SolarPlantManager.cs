@@ -97,7 +97,7 @@ namespace Balancity
                     // Smoke is created on the first heating frame and destroyed in StopHeating, so
                     // each entry has at most one.
                     GlobalConfig config = MonoSingleton<ProgressionManager>.Instance.GetGlobalConfig();
-                    m_smokeParticle = (GameObject)GameObject.Instantiate(config.GetUIReferences().m_solarPlantHeatingFx);
+                    m_smokeParticle = GameObject.Instantiate(config.GetUIReferences().m_solarPlantHeatingFx);
                 }
                 m_smokeParticle.transform.position = m_block.GetWorldPivot();
 

@@ -54,7 +54,7 @@ namespace Balancity
             // The int overload of Random.Range excludes its upper bound, and m_trainPrefabs must
             // not be empty.
             GameObject trainPrefab = m_trainPrefabs[Random.Range(0, m_trainPrefabs.Length)];
-            m_train = (GameObject)GameObject.Instantiate(trainPrefab, transform.position, Quaternion.identity);
+            m_train = GameObject.Instantiate(trainPrefab, transform.position, Quaternion.identity);
 
             MonoSingleton<GroundTransportationManager>.Instance.RegisterVehicle(m_train, m_trainSpeed, maxExtents, basePlatform.transform, 0.5f, 45.0f);
         }
