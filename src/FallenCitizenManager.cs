@@ -81,7 +81,7 @@ namespace Balancity
 			
 			// The chance scales with the citizen count. Example: 0.3 with 2 citizens gives 60%,
 			// and 4 or more always cry.
-			if(Random.value > m_helpMeSoundChance * (float)m_citizens.Count)
+			if(Random.value > m_helpMeSoundChance * m_citizens.Count)
 			{
 				return;
 			}
@@ -103,7 +103,7 @@ namespace Balancity
 					if(n == 0)
 					{
 						float zoom = MonoSingleton<ProgressionManager>.Instance.GetGlobalConfig().GetCameraConfig().m_disasterLookAtZoom;
-						MonoSingleton<CameraController>.Instance.LookAt((Vector2)fc.transform.position, zoom, 0f);
+						MonoSingleton<CameraController>.Instance.LookAt(fc.transform.position, zoom, 0f);
 						return;
 					}
 					--n;

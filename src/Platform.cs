@@ -88,7 +88,7 @@ namespace Balancity
 		{
 			MainLoop mainLoop = MonoSingleton<MainLoop>.Instance;
 			// MainLoop may already be destroyed during shutdown, so unregistering is skipped then.
-			if ((bool)mainLoop)
+			if (mainLoop)
 			{
 				MonoSingleton<MainLoop>.Instance.UnRegisterPlatform(this);
 			}

@@ -477,7 +477,7 @@ namespace Balancity
 				// The probe grid starts at pivot minus radius, so its points follow each plant's
 				// position rather than the global cell grid.
 				Vector3 probe = new Vector3(0, 0, pos.z);
-				float polutFactor = ((PowerPlant)b).m_polutionFactor;
+				float polutFactor = plant.m_polutionFactor;
 				probe.x = pos.x - dist;
 				while (probe.x <= pos.x + dist)
 				{

@@ -157,7 +157,7 @@ namespace Balancity
 							// Chains cover 90% of the width, one every m_chainDistance, e.g. a
 							// width of 10 gives 9 / 3.6 = 2.5, rounded to 2, plus one = 3 chains.
 							numChains = w / m_chainDistance;
-							numChains = (float)System.Math.Round ((double)numChains);
+							numChains = (float)System.Math.Round (numChains);
 							numChains++;
 							float wPerChain = m_extraWeight / numChains;
 

@@ -37,7 +37,7 @@ namespace Balancity
                 return false;
             }
 
-            int tNumCollisions = Physics2D.OverlapPointNonAlloc(new Vector2(worldPosX, worldPosY), results, (int)MonoSingleton<ProgressionManager>.Instance.GetGlobalConfig().m_tapActorsMask);
+            int tNumCollisions = Physics2D.OverlapPointNonAlloc(new Vector2(worldPosX, worldPosY), results, MonoSingleton<ProgressionManager>.Instance.GetGlobalConfig().m_tapActorsMask);
 
             if (tNumCollisions == 0)
             {
