@@ -19,8 +19,7 @@ namespace Balancity
         {
             // The int Random.Range excludes the max, so min 1 and max 3 gives 1 or 2. When min
             // equals max, it returns min.
-            GoalTrackerBuildBlock tracker = new GoalTrackerBuildBlock(this, m_blockType, m_level, Random.Range(m_countMin, m_countMax), m_overrideDescriptionId);
-            return tracker;
+            return new GoalTrackerBuildBlock(this, m_blockType, m_level, Random.Range(m_countMin, m_countMax), m_overrideDescriptionId);
         }
         
         [System.Serializable]

@@ -14,8 +14,7 @@ namespace Balancity
 
         public override GoalTracker CreateTracker()
         {
-            GoalTrackerKillChopperTarget tracker = new GoalTrackerKillChopperTarget(this, Random.Range(m_countMin, m_countMax), m_type, m_localizationKey);
-            return tracker;
+            return new GoalTrackerKillChopperTarget(this, Random.Range(m_countMin, m_countMax), m_type, m_localizationKey);
         }
 
         [System.Serializable]

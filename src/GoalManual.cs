@@ -10,8 +10,7 @@ namespace Balancity
 
         public override GoalTracker CreateTracker()
         {
-            GoalTrackerManual tracker = new GoalTrackerManual(this, m_localizationDescriptionKey);
-            return tracker;
+            return new GoalTrackerManual(this, m_localizationDescriptionKey);
         }
         
         [System.Serializable]
@@ -65,9 +64,7 @@ namespace Balancity
             {
                 if (!string.IsNullOrEmpty(m_localizationKey))
                 {
-                    string loc = I2.Loc.LocalizationManager.GetTermTranslation(m_localizationKey);
-
-                    return loc;
+                    return I2.Loc.LocalizationManager.GetTermTranslation(m_localizationKey);
                 }
                 else
                 {

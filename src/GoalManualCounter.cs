@@ -18,8 +18,7 @@ namespace Balancity
         {
             // Random.Range with int arguments excludes the maximum, so the target is m_countMin to
             // m_countMax-1; with min and max both 1 the target is always 1.
-            GoalTrackerManualCounter goalTracker = new GoalTrackerManualCounter(this, UnityEngine.Random.Range(m_countMin, m_countMax), m_overrideDescriptionId);
-            return goalTracker;
+            return new GoalTrackerManualCounter(this, UnityEngine.Random.Range(m_countMin, m_countMax), m_overrideDescriptionId);
         }
 
         [System.Serializable]

@@ -8,8 +8,7 @@ namespace Balancity
     {
         public override GoalBase.GoalTracker CreateTracker()
         {
-            GoalTrackerMoveCamera goalTracker = new GoalTrackerMoveCamera(this);
-            return goalTracker;
+            return new GoalTrackerMoveCamera(this);
         }
 
         public class GoalTrackerMoveCamera : GoalTracker

@@ -17,8 +17,7 @@ namespace Balancity
         {
             // The float Random.Range includes both ends, so the target can be any value from
             // m_minTargetHeight to m_maxTargetHeight.
-            GoalTrackerReachHeight goalTracker = new GoalTrackerReachHeight(this, MainLoop.Instance.MaxHeight, UnityEngine.Random.Range(m_minTargetHeight, m_maxTargetHeight));
-            return goalTracker;
+            return new GoalTrackerReachHeight(this, MainLoop.Instance.MaxHeight, UnityEngine.Random.Range(m_minTargetHeight, m_maxTargetHeight));
         }
 
         [System.Serializable]

@@ -20,10 +20,9 @@ namespace Balancity
         {
             // Height and population targets are drawn independently, each inclusive of its min and
             // max.
-            GoalTrackerReachHeightPeople goalTracker = new GoalTrackerReachHeightPeople(this, MainLoop.Instance.MaxHeight, UnityEngine.Random.Range(m_minTargetHeight, m_maxTargetHeight),
+            return new GoalTrackerReachHeightPeople(this, MainLoop.Instance.MaxHeight, UnityEngine.Random.Range(m_minTargetHeight, m_maxTargetHeight),
                                                                                     ResidentialManager.Instance.TotalPopulationReal, 
                                                                                     UnityEngine.Random.Range(m_minTargetPopulation, m_maxTargetPopulation));
-            return goalTracker;
         }
 
         [System.Serializable]

@@ -15,8 +15,7 @@ namespace Balancity
         {
             // Target is any float in the inclusive min-to-max range; the population value passed
             // in becomes the start.
-            GoalTrackerReachPopulation goalTracker = new GoalTrackerReachPopulation(this, ResidentialManager.Instance.TotalPopulationReal, UnityEngine.Random.Range(m_minTargetPopulation, m_maxTargetPopulation));
-            return goalTracker;
+            return new GoalTrackerReachPopulation(this, ResidentialManager.Instance.TotalPopulationReal, UnityEngine.Random.Range(m_minTargetPopulation, m_maxTargetPopulation));
         }
 
         [System.Serializable]

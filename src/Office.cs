@@ -142,8 +142,7 @@ namespace Balancity
 			{
 				return m_spriteNoEnergy;
 			}
-			var sprite = m_spriteNormal;
-			return sprite;
+			return m_spriteNormal;
 		}
 	}
 }

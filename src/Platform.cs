@@ -86,9 +86,8 @@ namespace Balancity
 
 		protected void OnDestroy()
 		{
-			MainLoop mainLoop = MonoSingleton<MainLoop>.Instance;
 			// MainLoop may already be destroyed during shutdown, so unregistering is skipped then.
-			if (mainLoop)
+			if (MonoSingleton<MainLoop>.Instance)
 			{
 				MonoSingleton<MainLoop>.Instance.UnRegisterPlatform(this);
 			}

@@ -239,8 +239,7 @@ namespace Balancity
 				}
 			}
 
-			Quaternion rot = Quaternion.identity;
-			newCloud.transform.rotation = rot;
+			newCloud.transform.rotation = Quaternion.identity;
 			newCloud.transform.position = pos;
 			newCloud.SetActive(true);
 

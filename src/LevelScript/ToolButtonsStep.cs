@@ -48,8 +48,7 @@ namespace Balancity.LevelScript
 				bool enable = m_toolButtonsAction == ActionType.EnableList;
 				// Highlighting applies only when enabling; disabled buttons are never highlighted.
 				bool highlight = enable && m_highlightButtons;
-				BlockType[] toolButtons = m_toolButtons;
-				foreach (BlockType type in toolButtons)
+				foreach (BlockType type in m_toolButtons)
 				{
 					HudBuildButtons.Instance.EnableBlockButton(type, enable, highlight);
 				}
@@ -66,8 +65,7 @@ namespace Balancity.LevelScript
 				// When enabling all, highlight goes to the whole bar; when disabling all, it goes
 				// to the listed exceptions instead.
 				bool highlightExceptions = !enableAll && m_highlightButtons;
-				BlockType[] toolButtons = m_toolButtons;
-				foreach (BlockType blockType in toolButtons)
+				foreach (BlockType blockType in m_toolButtons)
 				{
 					HudBuildButtons.Instance.EnableBlockButton(blockType, !enableAll, highlightExceptions);
 				}

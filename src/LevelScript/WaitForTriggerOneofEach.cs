@@ -23,8 +23,7 @@ namespace Balancity.LevelScript
 			BaseBlock block = other.gameObject.GetComponent<BaseBlock>();
 			if (block != null)
 			{
-				BlockType[] blockTypes = m_blockType;
-				foreach (BlockType type in blockTypes)
+				foreach (BlockType type in m_blockType)
 				{
 					// A Null entry matches any block; moving or still-growing blocks are skipped.
 					if ((type != BlockType.Null && type != block.GetBlockType()) || block.IsMoving() || !(block.m_transform.localScale.x >= block.m_desiredScale.x))
