@@ -6,9 +6,9 @@ namespace Balancity
 	public class ChopperManager : MonoSingleton<ChopperManager>
 	{
 		/// <summary>
-		/// Fixed size 4 must match ChopperTarget.Type.Max; the lists are indexed by target type.
+		/// One list per target type, indexed by ChopperTarget.Type.
 		/// </summary>
-		List<Chopper>[]				m_chopperList = new List<Chopper> [4];
+		List<Chopper>[]				m_chopperList = new List<Chopper> [(int)ChopperTarget.Type.Max];
 		
 		protected override void SingletonAwake()
 		{
