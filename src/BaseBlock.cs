@@ -658,12 +658,12 @@ namespace Balancity
 				Texture2D dynamicTexture = m_spriteRenderer.sprite.texture;
 
 				// so we have to copy the size and position of the original sprite, to maintain the texture fidelity
-				var modSimTextureFidelity = m_spriteRenderer.sprite.textureRect;
+				var textureRect = m_spriteRenderer.sprite.textureRect;
 
 				r.material.mainTexture = dynamicTexture;
 
-				r.material.mainTextureOffset = new Vector2(modSimTextureFidelity.min.x/dynamicTexture.width,modSimTextureFidelity.min.y/dynamicTexture.height);
-				r.material.mainTextureScale = new Vector2(modSimTextureFidelity.width/dynamicTexture.width,modSimTextureFidelity.height/dynamicTexture.height);
+				r.material.mainTextureOffset = new Vector2(textureRect.min.x/dynamicTexture.width,textureRect.min.y/dynamicTexture.height);
+				r.material.mainTextureScale = new Vector2(textureRect.width/dynamicTexture.width,textureRect.height/dynamicTexture.height);
 				// The effect is sized to the collider's half-extents. z is kept at 1 so the effect
 				// keeps its depth.
 				var newScale = GetCollider().bounds.extents;

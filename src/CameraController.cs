@@ -302,35 +302,35 @@ namespace Balancity
         {
             float widescreenX = m_camera.orthographicSize * m_camera.aspect;
             float screenY = m_camera.orthographicSize;
-            float camXMin = m_originalPos.x;
-            float camYMin = m_originalPos.y;
+            float camX = m_originalPos.x;
+            float camY = m_originalPos.y;
             bool cameraModified = false;
             
             //Clamp Camera within Limits
-            if ((camXMin - widescreenX) < m_horizontalLimits.x)
+            if ((camX - widescreenX) < m_horizontalLimits.x)
             {
-                camXMin = m_horizontalLimits.x + widescreenX;
+                camX = m_horizontalLimits.x + widescreenX;
                 cameraModified = true;
             }
-            if ((camXMin + widescreenX) > m_horizontalLimits.y)
+            if ((camX + widescreenX) > m_horizontalLimits.y)
             {
-                camXMin = m_horizontalLimits.y - widescreenX;
+                camX = m_horizontalLimits.y - widescreenX;
                 cameraModified = true;
             }
-            if ((camYMin + screenY) > m_verticalLimits.y)
+            if ((camY + screenY) > m_verticalLimits.y)
             {
-                camYMin = m_verticalLimits.y - screenY;
+                camY = m_verticalLimits.y - screenY;
                 cameraModified = true;
             }
-            if ((camYMin - screenY) < m_verticalLimits.x)
+            if ((camY - screenY) < m_verticalLimits.x)
             {
-                camYMin = m_verticalLimits.x + screenY;
+                camY = m_verticalLimits.x + screenY;
                 cameraModified = true;
             }
 
             if(cameraModified)
             {
-                m_originalPos = new Vector3(camXMin, camYMin, m_originalPos.z);
+                m_originalPos = new Vector3(camX, camY, m_originalPos.z);
                 m_transform.position = m_originalPos;
             }
         }

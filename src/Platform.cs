@@ -11,7 +11,7 @@ namespace Balancity
 		/// <summary>
 		/// One-element buffer reused for each raycast so only the nearest hit is kept.
 		/// </summary>
-		private RaycastHit2D[] sHitResult = new RaycastHit2D[1];
+		private RaycastHit2D[] m_hitResult = new RaycastHit2D[1];
 
 		protected void Start()
 		{
@@ -69,18 +69,18 @@ namespace Balancity
 		public bool GetExactPositionOverPlatform(out Vector2 resultPos, Vector2 floatingPosOverPlatform)
 		{
 			// Casts along gravity, only against this object's layer, for the surface point below.
-			if (Physics2D.RaycastNonAlloc(floatingPosOverPlatform, Physics2D.gravity, sHitResult, 1000000f, 1 << base.gameObject.layer) == 0)
+			if (Physics2D.RaycastNonAlloc(floatingPosOverPlatform, Physics2D.gravity, m_hitResult, 1000000f, 1 << base.gameObject.layer) == 0)
 			{
 				resultPos = default(Vector2);
 				return false;
 			}
 			// Fails if another collider on the same layer is hit first.
-			if (sHitResult[0].collider.gameObject != base.gameObject)
+			if (m_hitResult[0].collider.gameObject != base.gameObject)
 			{
 				resultPos = default(Vector2);
 				return false;
 			}
-			resultPos = sHitResult[0].point;
+			resultPos = m_hitResult[0].point;
 			return true;
 		}
 

@@ -165,11 +165,11 @@ namespace Balancity
 		public void AddPolutionSink(Vector3 sinkPos, float polutionAmount)
 		{
 			float cellWidth = ProgressionManager.Instance.GetGlobalConfig().PolutionPlantCellWidth;
-			float hiteavyF = cellWidth * 0.5f;
+			float halfCellWidth = cellWidth * 0.5f;
 			foreach (var pf in m_polutionList)
 			{
 				Vector3 diffVec = pf.m_pos - sinkPos;
-				if (System.Math.Abs(diffVec.x) < hiteavyF && System.Math.Abs(diffVec.y) < hiteavyF)
+				if (System.Math.Abs(diffVec.x) < halfCellWidth && System.Math.Abs(diffVec.y) < halfCellWidth)
 				{
 					pf.AddSinkToPolutionFocus(polutionAmount);
 					return;
@@ -311,7 +311,7 @@ namespace Balancity
 					numCloudsDestPolFact = 1;
 
 				float cellWidth = ProgressionManager.Instance.GetGlobalConfig().PolutionPlantCellWidth;
-				float heavyCellWidth = cellWidth * 0.5f;
+				float halfCellWidth = cellWidth * 0.5f;
 
 				if (m_clouds.Count < numCloudsDestPolFact)
 				{
@@ -321,7 +321,7 @@ namespace Balancity
 						// center.
 						Vector3 randomRot = new Vector3(UnityEngine.Random.Range(-1.0f, 1.0f), UnityEngine.Random.Range(-1.0f, 1.0f), 0.0f);
 						randomRot.Normalize();
-						randomRot *= heavyCellWidth;
+						randomRot *= halfCellWidth;
 						Vector3 newCloudPos = m_pos + randomRot;
 						GameObject newCloud = pm.GetNewCloud(newCloudPos);
 						PolutionCloud polutCloud = new PolutionCloud();
@@ -419,7 +419,7 @@ namespace Balancity
 						cloud.m_cloud.transform.position = newpos;
 
 						// check distance
-						if ((m_pos - newpos).sqrMagnitude > heavyCellWidth * heavyCellWidth * 1.2f)
+						if ((m_pos - newpos).sqrMagnitude > halfCellWidth * halfCellWidth * 1.2f)
 						{
 							var next = it.Next;
 							m_cloudsToKill.AddLast(it.Value);

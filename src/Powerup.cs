@@ -134,14 +134,14 @@ namespace Balancity
 			}
 			// The icon alpha is touched only when the enabled state flips, e.g. 1.0 to 0.25 when a
 			// power-up becomes unusable.
-			bool wasEnabled = IsEnabled ();
-			if (m_wasEnabled != wasEnabled) {
-				m_wasEnabled = wasEnabled;
+			bool isEnabled = IsEnabled ();
+			if (m_wasEnabled != isEnabled) {
+				m_wasEnabled = isEnabled;
 				if (m_iconObject) {
 					var i = m_iconObject.GetComponent<Image> ();
 					if (i) {
 						var c = i.color;
-						c.a = wasEnabled ? 1.0f : 0.25f;
+						c.a = isEnabled ? 1.0f : 0.25f;
 						i.color = c;
 					}
 				}

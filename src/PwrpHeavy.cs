@@ -215,8 +215,8 @@ namespace Balancity
 			float w = 0.25f;
 			yield return new WaitForSeconds (w);
 			int doWait = 0;
-			foreach (var go in m_chains) {
-				go.m_go.SetActive (true);
+			foreach (var chain in m_chains) {
+				chain.m_go.SetActive (true);
 				// doWait counts 0, -1: the wait happens on every second chain, so chains appear in
 				// pairs 0.25 s apart.
 				if (doWait < 0) {

@@ -67,12 +67,12 @@ namespace Balancity
 
 			// The cursor offset scales with screen density relative to 240 dpi, e.g. 480 dpi
 			// doubles it. Unknown dpi (0) counts as 240.
-			float factor = Screen.dpi;
-			if (factor <= 0) {
-				factor = 240;
+			float dpi = Screen.dpi;
+			if (dpi <= 0) {
+				dpi = 240;
 			}
-			float factor2 = factor / 240;
-			m_adjustedCursorRelPos = m_cursorRelPos * factor2;
+			float factor = dpi / 240;
+			m_adjustedCursorRelPos = m_cursorRelPos * factor;
 
 			// Block input
 			MonoSingleton<MainLoop>.Instance.LockStateSave ();

@@ -59,8 +59,8 @@ namespace Balancity
 
             // The search starts from the current MaxHeight and only raises it, so this update
             // never lowers the stored height.
-            float newMaxes = MonoSingleton<MainLoop>.Instance.MaxHeight;
-            FallenCitizenManager usat = MonoSingleton<FallenCitizenManager>.Instance;
+            float newMaxHeight = MonoSingleton<MainLoop>.Instance.MaxHeight;
+            FallenCitizenManager fallenCitizenManager = MonoSingleton<FallenCitizenManager>.Instance;
             int defaultTotal = 0;
 
             foreach (var bbase in blockList)
@@ -90,16 +90,16 @@ namespace Balancity
                     if (GetPUSelectedBlock() != bbase)
                     {
                         float blockHeight = MainLoop.WorldPosToGameHeight(top);
-                        if (blockHeight > newMaxes)
-                            newMaxes = blockHeight;
+                        if (blockHeight > newMaxHeight)
+                            newMaxHeight = blockHeight;
                     }
 
-                    float ttt = r.GetSpeed();
+                    float speed = r.GetSpeed();
                     // A citizen falls only when the block is both fast and tilted past the
                     // thresholds, and is spawned at half the block's velocity.
-                    if (ttt > usat.m_blockSpeedThresholdToSpawn && r.IsMoreRotatedThan(usat.m_blockAngleThresholdToSpawn))
+                    if (speed > fallenCitizenManager.m_blockSpeedThresholdToSpawn && r.IsMoreRotatedThan(fallenCitizenManager.m_blockAngleThresholdToSpawn))
                     {
-                        usat.SpawnCitizenAtPos(r.transform.position, r.GetVelocity() * 0.5f, null);
+                        fallenCitizenManager.SpawnCitizenAtPos(r.transform.position, r.GetVelocity() * 0.5f, null);
                     }
                 }
             }
@@ -115,9 +115,9 @@ namespace Balancity
                 m_averageHappinessFactor = m_totalPopulation / (float)defaultTotal;
             }
 
-            MonoSingleton<MainLoop>.Instance.MaxHeight = (int)newMaxes;
+            MonoSingleton<MainLoop>.Instance.MaxHeight = (int)newMaxHeight;
             if (MonoSingleton<LevelConfig>.Instance.m_useMaxHeight)
-                MonoSingleton<ScenarioBasics>.Instance.CheckHeightAchievements((int)newMaxes);
+                MonoSingleton<ScenarioBasics>.Instance.CheckHeightAchievements((int)newMaxHeight);
 
             if (lastPop != m_totalPopulation)
             {
