@@ -339,7 +339,7 @@ namespace Balancity
         /// The first frame with two touches only records the pivot and distance; movement starts on
         /// the next frame.
         /// </summary>
-        bool CameraPanAndZoom(bool limitHorizontally = false, bool limiteVeritcally = false)
+        bool CameraPanAndZoom(bool limitHorizontally = false, bool limitVertically = false)
         {
             bool cameraMoved = false;
             
@@ -366,7 +366,7 @@ namespace Balancity
                         Vector3 moveVec = m_camera.ScreenToWorldPoint(midpoint) - m_camera.ScreenToWorldPoint(m_dragPivot);
                         m_originalPos -= moveVec;
                         // A limited axis is pinned to 0 rather than clamped.
-                        if (limiteVeritcally)
+                        if (limitVertically)
                         {
                             m_originalPos.y = 0f;
                         }

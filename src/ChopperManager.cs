@@ -52,8 +52,8 @@ namespace Balancity
 			Chopper optimalChopper = null;
 			float optimalDist = 100000000.0f;
 			
-			Chopper sencondaryChopper = null; //The one busy with lowest passible distance to the target
-			float sencondaryDist = 100000000.0f;
+			Chopper secondaryChopper = null; //The one busy with lowest passible distance to the target
+			float secondaryDist = 100000000.0f;
 			
 			foreach(Chopper chopper in list)
 			{
@@ -61,10 +61,10 @@ namespace Balancity
 				float d = (chopper.transform.position - target.transform.position).sqrMagnitude;
 				if(chopper.IsBusy())
 				{
-					if(d < sencondaryDist)
+					if(d < secondaryDist)
 					{
-						sencondaryDist = d;
-						sencondaryChopper = chopper;
+						secondaryDist = d;
+						secondaryChopper = chopper;
 					}
 				}
 				else
@@ -85,7 +85,7 @@ namespace Balancity
 			else
 			{
 				// Queuing on a busy chopper replaces any target already queued on it.
-				sencondaryChopper.SetNextTarget(target);
+				secondaryChopper.SetNextTarget(target);
 			}
 			return true;
 		}

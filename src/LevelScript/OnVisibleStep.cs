@@ -9,14 +9,14 @@ namespace Balancity.LevelScript
 		public bool m_yNearMiddle = false;
 		public float m_yDistance;
 
-		private bool m_isVIsible = false;
+		private bool m_isVisible = false;
 
 		public override IEnumerator Run()
 		{
 			Camera camera = Camera.main;
 			// Waits frame by frame until this object is in front of the main camera and inside the
 			// viewport horizontally.
-			while (m_isVIsible == false) {
+			while (m_isVisible == false) {
 				Vector3 screenPoint = camera.WorldToViewportPoint (transform.position);
 
 				bool inZ = screenPoint.z > 0;
@@ -30,7 +30,7 @@ namespace Balancity.LevelScript
 				else
 					inY = screenPoint.y > 0 && screenPoint.y < 1;
 
-				m_isVIsible = inZ && inX && inY;
+				m_isVisible = inZ && inX && inY;
 
 				yield return null;
 			}
