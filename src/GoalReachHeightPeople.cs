@@ -21,8 +21,8 @@ namespace Balancity
             // Height and population targets are drawn independently, each inclusive of its min and
             // max.
             return new GoalTrackerReachHeightPeople(this, MainLoop.Instance.MaxHeight, UnityEngine.Random.Range(m_minTargetHeight, m_maxTargetHeight),
-                                                                                    ResidentialManager.Instance.TotalPopulationReal, 
-                                                                                    UnityEngine.Random.Range(m_minTargetPopulation, m_maxTargetPopulation));
+                                                    ResidentialManager.Instance.TotalPopulationReal, 
+                                                    UnityEngine.Random.Range(m_minTargetPopulation, m_maxTargetPopulation));
         }
 
         [System.Serializable]
