@@ -302,35 +302,35 @@ namespace Balancity
         {
             float widescreenX = m_camera.orthographicSize * m_camera.aspect;
             float screenY = m_camera.orthographicSize;
-            float camXMin = m_originalPos.x;
-            float camYMin = m_originalPos.y;
+            float camX = m_originalPos.x;
+            float camY = m_originalPos.y;
             bool cameraModified = false;
             
             //Clamp Camera within Limits
-            if ((camXMin - widescreenX) < m_horizontalLimits.x)
+            if ((camX - widescreenX) < m_horizontalLimits.x)
             {
-                camXMin = m_horizontalLimits.x + widescreenX;
+                camX = m_horizontalLimits.x + widescreenX;
                 cameraModified = true;
             }
-            if ((camXMin + widescreenX) > m_horizontalLimits.y)
+            if ((camX + widescreenX) > m_horizontalLimits.y)
             {
-                camXMin = m_horizontalLimits.y - widescreenX;
+                camX = m_horizontalLimits.y - widescreenX;
                 cameraModified = true;
             }
-            if ((camYMin + screenY) > m_verticalLimits.y)
+            if ((camY + screenY) > m_verticalLimits.y)
             {
-                camYMin = m_verticalLimits.y - screenY;
+                camY = m_verticalLimits.y - screenY;
                 cameraModified = true;
             }
-            if ((camYMin - screenY) < m_verticalLimits.x)
+            if ((camY - screenY) < m_verticalLimits.x)
             {
-                camYMin = m_verticalLimits.x + screenY;
+                camY = m_verticalLimits.x + screenY;
                 cameraModified = true;
             }
 
             if(cameraModified)
             {
-                m_originalPos = new Vector3(camXMin, camYMin, m_originalPos.z);
+                m_originalPos = new Vector3(camX, camY, m_originalPos.z);
                 m_transform.position = m_originalPos;
             }
         }
@@ -339,7 +339,7 @@ namespace Balancity
         /// The first frame with two touches only records the pivot and distance; movement starts on
         /// the next frame.
         /// </summary>
-        bool CameraPanAndZoom(bool limitHorizontally = false, bool limiteVeritcally = false)
+        bool CameraPanAndZoom(bool limitHorizontally = false, bool limitVertically = false)
         {
             bool cameraMoved = false;
             
@@ -366,7 +366,7 @@ namespace Balancity
                         Vector3 moveVec = m_camera.ScreenToWorldPoint(midpoint) - m_camera.ScreenToWorldPoint(m_dragPivot);
                         m_originalPos -= moveVec;
                         // A limited axis is pinned to 0 rather than clamped.
-                        if (limiteVeritcally)
+                        if (limitVertically)
                         {
                             m_originalPos.y = 0f;
                         }

@@ -157,7 +157,7 @@ namespace Balancity
 							// Chains cover 90% of the width, one every m_chainDistance, e.g. a
 							// width of 10 gives 9 / 3.6 = 2.5, rounded to 2, plus one = 3 chains.
 							numChains = w / m_chainDistance;
-							numChains = (float)System.Math.Round ((double)numChains);
+							numChains = (float)System.Math.Round (numChains);
 							numChains++;
 							float wPerChain = m_extraWeight / numChains;
 
@@ -165,7 +165,7 @@ namespace Balancity
 							int chIt = 0;
 							for (float rw = 0f; rw < numChains; rw++) {
 								ChainHolder h;
-								GameObject go = GameObject.Instantiate (m_chainPrefab, p.transform) as GameObject;
+								GameObject go = GameObject.Instantiate (m_chainPrefab, p.transform);
 								Vector3 chPos = go.transform.localPosition;
 								chPos.y = -0.2f;
 								if (left) {
@@ -215,8 +215,8 @@ namespace Balancity
 			float w = 0.25f;
 			yield return new WaitForSeconds (w);
 			int doWait = 0;
-			foreach (var go in m_chains) {
-				go.m_go.SetActive (true);
+			foreach (var chain in m_chains) {
+				chain.m_go.SetActive (true);
 				// doWait counts 0, -1: the wait happens on every second chain, so chains appear in
 				// pairs 0.25 s apart.
 				if (doWait < 0) {
